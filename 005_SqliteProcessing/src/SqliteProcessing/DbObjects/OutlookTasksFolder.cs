@@ -1,0 +1,101 @@
+using System;
+using DBWrapper;
+using DBWrapper.Interfaces;
+ using Shared;
+ using Shared.Extensions;
+ using SqliteProcessing.DbHelpers;
+using SqliteProcessing.RestoreObjects;
+
+namespace SqliteProcessing.DbObjects
+{
+	/// <summary>
+	/// An Outlook tasks folder, stored by Outlook id and path; new folders start writable.
+	/// </summary>
+	[SQLiteTable("OutlookTasksFolders")]
+    public class OutlookTasksFolder : DbObject, IDBRecord, IRelationItem
+    {
+        [SQLiteColumnName("id")] 
+		private long dbId = -1;
+		public long DbId
+		{
+			get
+			{
+				return dbId;
+			}
+			set
+			{
+
+			}
+		}
+
+        [SQLiteColumnName("name")]
+        private string name = "";
+        public string Name
+        {
+            get
+            {
+                return name;
+            }
+            set
+            {
+                SetProperty(ref name, value, "name");
+            }
+        }
+
+        [SQLiteColumnName("outlook_folder_id")]
+        private string outlookFolderId = "";
+        public string OutlookFolderId
+        {
+            get
+            {
+                return outlookFolderId;
+            }
+            set
+            {
+                SetProperty(ref outlookFolderId, value, "outlookFolderId");
+            }
+        }
+
+        [SQLiteColumnName("outlook_folder_path")]
+        private string outlookFolderPath = "";
+        public string OutlookFolderPath
+        {
+            get
+            {
+                return outlookFolderPath;
+            }
+            set
+            {
+                SetProperty(ref outlookFolderPath, value, "outlookFolderPath");
+            }
+        }
+
+        [SQLiteColumnName("is_read_only")]
+        private bool isReadOnly = false;
+        public bool IsReadOnly
+        {
+            get
+            {
+                return isReadOnly;
+            }
+            set
+            {
+                SetProperty(ref isReadOnly, value, "isReadOnly");
+            }
+        }
+
+        /// <summary>
+        /// Read-only folders get a translated lower-case suffix, e.g. "Tasks (read-only)";
+        /// relations copy this text into their stored right-hand name.
+        /// </summary>
+        public string DisplayName
+        {
+            get
+            {
+                return IsReadOnly ? string.Format("{0} ({1})", Name, "read-only".Translate().ToLower()) : Name;
+            }
+        }
+    }
+
+
+}

@@ -1,0 +1,446 @@
+#region Usings
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using Google.GData.Client;
+using OutlookGmailSync.Core;
+using OutlookGmailSync.Dialogs;
+using OutlookGmailSync.Wrappers;
+using Shared.Communication;
+using System.ServiceModel;
+using Microsoft.Win32;
+using Shared;
+using Shared.Core;
+using Shared.Managers;
+using CommunicationCore.Core;
+using Shared.Constants;
+#endregion
+
+namespace OutlookGmailSync.Managers
+{
+    #region CommunicationManager
+    /// <summary>
+    /// Serves the main application's commands. Each command that touches contacts runs inside
+    /// DoSafe, so failures come back as error entries in the return object rather than as
+    /// exceptions.
+    /// </summary>
+    class CommunicationManager : ISyncManager
+    {
+        #region Private vars ===================================================================
+
+        /// <summary>
+        /// Every command shares this cancel check. Closing the progress dialog early fires the same
+        /// event, and RunActionWithProgressDialog clears it before each run.
+        /// </summary>
+        public static Func<bool> IsActionCanceled = () => SynchronizationProcessesManager.CheckIfEventSignaled(SynchronizationProcessesManager.SyncCanceledEventName);
+
+        #endregion Private vars
+
+        #region DoSafe ================================================================
+
+        /// <summary>
+        /// Runs the action and turns any exception into an error entry on the returned object. Only
+        /// the general branch writes a log file; request and authentication errors are just
+        /// returned.
+        /// </summary>
+        public static ServiceReturnObject<T> DoSafe<T>(Action action, SyncSettings settings)
+        {
+            var ret = new ServiceReturnObject<T>();
+            ret.Initialize(default(T));
+
+            try
+            {
+                action();
+            }
+            catch (GDataRequestException ex)
+            {
+                ret.AddError(ex.Message, ex.StackTrace);
+            }
+            catch (AuthenticationException ex)
+            {
+                ret.AddError("Authentication error: " + ex.Message, ex.StackTrace);
+            }
+            catch (Exception exc)
+            {
+                ret.AddError(exc.Message, exc.StackTrace);
+
+                // Without settings there is no folder for the log, so the error is only returned.
+                if (settings != null)
+                {
+                    string errorFolderName = System.IO.Path.Combine(settings.SettingsFolderPath, "ErrorLogs");
+                    if (!System.IO.Directory.Exists(errorFolderName))
+                    {
+                        System.IO.Directory.CreateDirectory(errorFolderName);
+                    }
+
+                    // Hours have no leading zero, so 9:05:03 gives a name starting
+                    // "error_9_05_03_". Two errors in the same second share one name, and the
+                    // later StreamWriter overwrites the earlier file.
+                    var fName = DateTime.Now.ToString("H_mm_ss_MM.dd.yyyy");
+                    System.IO.TextWriter sw = new System.IO.StreamWriter(System.IO.Path.Combine(errorFolderName, "error_" + fName + ".log"));
+                    sw.WriteLine("RalneLia version: " + ProductInfo.VersionNumber);
+                    sw.WriteLine("OS vesion: " + Environment.OSVersion + (Environment.Is64BitOperatingSystem ? " x64" : " x86"));
+                    sw.WriteLine("");
+                    sw.WriteLine("");
+                    sw.WriteLine("Message:\n" + exc.Message);
+                    sw.WriteLine("");
+                    sw.WriteLine("Stack trace:\n" + exc.StackTrace);
+                    sw.Close();
+                }
+            }
+
+            return ret;
+        }
+
+        #endregion DoSafe
+
+        public ServiceReturnObject<bool> SyncContacts(List<GmailAccount> credentials, SyncSettings settings, bool silentSync, ref bool showDeleteDialog, ref bool deleteDialogresult)
+        {
+            InternalLogger.Log("+ Client Channel: Host processing SyncContacts Command");
+            // Ref parameters cannot be used inside lambdas. The flags travel through these locals
+            // and are copied back after DoSafe returns.
+            bool localShowDeleteDialog = showDeleteDialog;
+            bool localDeleteDialogresult = deleteDialogresult; 
+
+            var result = DoSafe<bool>(
+                () =>
+                {
+                    var callbacks = OperationContext.Current.GetCallbackChannel<IStateCallback>();
+
+                    var syncManager = new SyncContactsManager
+                    {
+                        SendCallbackAction = (percent, message) =>
+                        {
+                            // After a cancel, the caller's percent is dropped and -1 with "Action
+                            // canceled" is sent instead.
+                            if (IsActionCanceled())
+                            {
+                                callbacks.UpdateState(-1, "Action canceled");
+                                return;
+                            }
+
+                            callbacks.UpdateState(percent, message);
+                        },
+                        ActionCanceled = IsActionCanceled,
+                        ShowDeleteDialog = localShowDeleteDialog,
+                        DeleteDialogResult = localDeleteDialogresult
+                    };
+
+                    // One manager serves every account in turn. Its delete-dialog flags are read
+                    // only after the last account.
+                    Action sync = delegate
+                    {
+                        foreach (var gmailAccount in credentials)
+                        {                          
+                            syncManager.SyncAll(gmailAccount, settings);
+                        }
+
+                        localShowDeleteDialog = syncManager.ShowDeleteDialog;
+                        localDeleteDialogresult = syncManager.DeleteDialogResult;
+                        callbacks.UpdateConfigOptions(syncManager.ShowDeleteDialog, syncManager.DeleteDialogResult);
+                    };
+
+                    // The progress dialog calls this only when it is closed before the work has
+                    // finished.
+                    Action cancel = delegate { callbacks.UpdateState(100, "Synchronization canceled."); };
+
+                    // run dialog
+                    RunActionWithProgressDialog(syncManager, sync, settings, "Synchronization state", cancel, silentSync);
+                },
+                settings
+                );
+
+            // If DoSafe caught an error, these still hold the values the caller passed in, unless
+            // the sync delegate had already updated them.
+            showDeleteDialog = localShowDeleteDialog;
+            deleteDialogresult = localDeleteDialogresult;
+
+            return result;
+        }
+
+        public ServiceReturnObject<bool> CheckCredentials(string username, string password)
+        {
+            InternalLogger.Log("+ Client Channel: Host processing CheckCredentials Command");
+            // Not wrapped in DoSafe, so an exception here is not turned into an error entry.
+            return new ServiceReturnObject<bool>() { Value = GmailWrapper.CheckCredentials(username, password) };
+        }
+
+        void ISyncManager.Close()
+        {
+            InternalLogger.Log("+ Client Channel: Host processing Close Command");
+
+            // The reply returns at once. Application.Exit runs only after the close event is
+            // signalled.
+            SynchronizationProcessesManager.StartThreadWithoutWait(
+                () =>
+                {
+                    SynchronizationProcessesManager.WaitForEvent(SynchronizationProcessesManager.CloseSyncUtilityEventName);
+                    Application.Exit();
+                });
+        }
+
+        public ServiceReturnObject<bool> AddContactById(string contactId, List<GmailAccount> credentials, SyncSettings settings)
+        {
+            InternalLogger.Log("+ Client Channel: Host processing AddContactById Command");
+            // DoSafe wraps the whole loop. An exception for one account skips all remaining
+            // accounts, and no progress dialog is shown.
+            var result = DoSafe<bool>(
+                () =>
+                {
+
+                    var callbacks = OperationContext.Current.GetCallbackChannel<IStateCallback>();
+
+                    var syncManager = new SyncContactsManager
+                    {                        
+                        SendCallbackAction = (percent, message) =>
+                        {
+                            if (IsActionCanceled())
+                            {
+                                callbacks.UpdateState(-1, "Action canceled");
+                                return;
+                            }
+                            
+                            callbacks.UpdateState(percent, message);
+                        },
+                        LogCurrentStateAction = (percent, state) => LogManager.Log(state, LogMessageType.Success),
+                        ActionCanceled = IsActionCanceled
+                    };
+
+                    foreach (var gmailAccount in credentials)
+                    {
+                        syncManager.AddContactToGmail(contactId, gmailAccount, settings);
+                    }
+
+                },
+                settings
+                );
+            return result;
+        }
+
+        public ServiceReturnObject<bool> UpdateContactById(string contactId, List<GmailAccount> credentials, SyncSettings settings)
+        {
+            InternalLogger.Log("+ Client Channel: Host processing UpdateContactById Command");
+            // Same rule as AddContactById: a failing account stops the loop for the accounts after
+            // it.
+            var result = DoSafe<bool>(
+                () =>
+                {
+
+                    var callbacks = OperationContext.Current.GetCallbackChannel<IStateCallback>();
+
+                    var syncManager = new SyncContactsManager
+                    {                        
+                        SendCallbackAction = (percent, message) =>
+                        {
+                            if (IsActionCanceled())
+                            {
+                                callbacks.UpdateState(-1, "Action canceled");
+                                return;
+                            }
+                            
+                            callbacks.UpdateState(percent, message);
+                        },
+                        LogCurrentStateAction = (percent, state) => LogManager.Log(state, LogMessageType.Success),
+                        ActionCanceled = IsActionCanceled
+                    };
+                    foreach (var gmailAccount in credentials)
+                    {
+                        syncManager.UpdateContact(contactId, gmailAccount, settings);
+                    }
+                },
+                settings);
+            return result;
+        }
+
+        public ServiceReturnObject<bool> BackupContacts(string fileName, ContactsFolderInfo folder, SyncSettings settings)
+        {
+            InternalLogger.Log("+ Client Channel: Host processing BackupContacts Command");
+            var result = DoSafe<bool>(
+                () =>
+                {
+                    var callbacks = OperationContext.Current.GetCallbackChannel<IStateCallback>();
+
+                    var brm = new BackupRestoreManager(new OutlookWrapper(settings, folder))
+                    {                        
+                        SendCallbackAction =
+                            (percent, message) =>
+                            {
+                                if (IsActionCanceled())
+                                {
+                                    callbacks.UpdateState(-1, "Action canceled");
+                                    return;
+                                }
+                                
+                                callbacks.UpdateState(percent, message);
+                            },
+                        ActionCanceled = IsActionCanceled
+                    };
+
+                    var title = "Export state";
+                    // No cancel action is passed. Closing early only fires the canceled event.
+                    RunActionWithProgressDialog(brm, () => brm.ExportContacts(fileName), settings, title);
+                },
+                settings);
+            return result;
+        }
+
+        public ServiceReturnObject<bool> RestoreContacts(string fileName, ContactsFolderInfo folder, SyncSettings settings)
+        {
+            InternalLogger.Log("+ Client Channel: Host processing RestoreContacts Command");
+            var result = DoSafe<bool>(
+                () =>
+                {
+                    var callbacks = OperationContext.Current.GetCallbackChannel<IStateCallback>();
+                    
+                    var brm = new BackupRestoreManager(new OutlookWrapper(settings, folder))
+                    {
+                        SendCallbackAction =
+                            (percent, message) =>
+                            {
+                                // Progress is silently dropped when there is no callback channel.
+                                if (callbacks != null)
+                                {
+                                    if (IsActionCanceled())
+                                    {
+                                        callbacks.UpdateState(-1, "Action canceled");
+                                        return;
+                                    }
+
+                                    callbacks.UpdateState(percent, message);
+                                }
+                            },
+                        ActionCanceled = IsActionCanceled
+                    };
+
+                    var title = "Import state";
+                    RunActionWithProgressDialog(brm, () => brm.ImportContacts(fileName), settings, title);
+                },
+                settings
+            );
+            return result;
+        }
+
+
+
+        /// <summary>
+        /// Runs dialogAction under a progress dialog. With silentSync the work starts without
+        /// showing the dialog.
+        /// </summary>
+        private void RunActionWithProgressDialog(Core.Logger logger, Action dialogAction, SyncSettings settings,
+                                                 string title = "Synchronization state",
+                                                 Action cancelAction = null,
+                                                 bool silentSync = false)
+        {
+            // Must come before the dialog starts. A cancel left over from an earlier run would
+            // otherwise stop this one immediately.
+            SynchronizationProcessesManager.ResetEvent(SynchronizationProcessesManager.SyncCanceledEventName);
+
+            SynchronizationProcessesManager.StartThreadWithoutWait(
+                delegate
+                {
+                    var dlg = new ProgressDialog
+                    {
+                        Text = ProductInfo.DialogCaption + title,
+                        Settings = settings,
+                        EventsLogger = logger
+                    };
+
+                    // This replaces any state action set on the logger earlier, so state goes to
+                    // both the log and the dialog.
+                    logger.LogCurrentStateAction = (percent, state) =>
+                    {
+                        LogManager.Log(state, LogMessageType.Success);
+                        dlg.UpdateStatus(percent, state);
+                    };
+
+                    logger.AddErrorDetailAction = (message, stackTrace) =>
+                    {
+                        dlg.AddErrorDetail(message, stackTrace);
+                    };
+
+                    // Closing before IsWorkFinished counts as a cancel. cancelAction runs first,
+                    // then the event is fired, which makes IsActionCanceled return true for the
+                    // running work.
+                    dlg.FormClosed += (s, e) =>
+                    {
+                        if (cancelAction != null && !dlg.IsWorkFinished)
+                        {
+                            cancelAction();
+                        }
+                        if (!dlg.IsWorkFinished)
+                        {
+                            SynchronizationProcessesManager.FireEvent(SynchronizationProcessesManager.SyncCanceledEventName);
+                            dlg.ActionCanceled = true;
+                        }
+                    };
+                    dlg.DialogAction = dialogAction;
+                    if (silentSync)
+                    {
+                        dlg.StartWork();
+                    }
+                    else
+                    {
+                        dlg.ShowDialog();
+                    }
+                }
+                );
+        }
+
+        /// <summary>
+        /// The channel and manager are created outside DoSafe, so failures there are not caught.
+        /// The ref flags are copied into the manager before the lambda, so the lambda never
+        /// captures them.
+        /// </summary>
+        public ServiceReturnObject<bool> DeleteContactsById(List<string> contactsIds, List<GmailAccount> credentials, SyncSettings settings, ref bool showDeleteDialog, ref bool deleteDialogResult)
+        {
+            InternalLogger.Log("+ Client Channel: Host processing DeleteContactsById Command");
+            var callbacks = OperationContext.Current.GetCallbackChannel<IStateCallback>();
+
+            var syncManager = new SyncContactsManager
+            {
+                LogCurrentStateAction = (percent, state) => LogManager.Log(state, LogMessageType.Success),
+                ActionCanceled = IsActionCanceled,
+                ShowDeleteDialog = showDeleteDialog,
+                DeleteDialogResult = deleteDialogResult
+            };
+
+            var result = DoSafe<bool>(
+                () =>
+                {
+                    foreach (var gmailAccount in credentials)
+                    {
+                        syncManager.DeleteContactsFromGmail(contactsIds, gmailAccount, settings);                       
+                    }
+
+                    // Skipped when a delete throws. The flags below are still copied back from the
+                    // manager.
+                    callbacks.UpdateConfigOptions(syncManager.ShowDeleteDialog, syncManager.DeleteDialogResult);
+                },
+                settings
+                );
+            showDeleteDialog = syncManager.ShowDeleteDialog;
+            deleteDialogResult = syncManager.DeleteDialogResult;
+            return result;
+        }
+
+        /// <summary>
+        /// As an explicit interface member this is reached only through ISyncManager. The default
+        /// for bChannel therefore comes from that declaration, not from this one.
+        /// </summary>
+        void ISyncManager.Ping(bool bChannel = true)
+        {
+            if (bChannel)
+            {
+                InternalLogger.Log("+ Client Channel: Host process Ping Successfully");
+            }
+            else
+            {
+                InternalLogger.Log("+ Sync App: Host process Ping Successfully");
+            }
+        }
+    }
+    #endregion CommunicationManager
+
+
+
+}
