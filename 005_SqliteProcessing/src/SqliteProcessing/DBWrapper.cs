@@ -981,7 +981,8 @@ namespace SqliteProcessing
                 MutexAccessRule everyoneRule = new MutexAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), MutexRights.FullControl, AccessControlType.Allow);
                 MutexSecurity dBWrapperSecurity = new MutexSecurity();
                 dBWrapperSecurity.AddAccessRule(everyoneRule);
-                dBWrapperMutex.SetAccessControl(dBWrapperSecurity);
+                // Mono keeps no access lists on named mutexes and throws here; the mutex works without one.
+                try { dBWrapperMutex.SetAccessControl(dBWrapperSecurity); } catch (PlatformNotSupportedException) { }
 
                 bool haveHandle = false;
                 try
@@ -1447,7 +1448,7 @@ namespace SqliteProcessing
             return this.GetObjects<T>(new List<long>() { id }, loadAssociations: true).FirstOrDefault();
         }
 
-        public List<T> GetObjects<T>(IList<long> ids = null, Dictionary<string, object> parameters = null, bool loadAssociations = false) where T : class
+        public List<T> GetObjects<T>(IList<long> ids = null, Dictionary<string, object> conditions = null, bool loadAssociations = false) where T : class
         {
             var objType = typeof(T);
             var objectTable = GetTableName(objType);
@@ -1461,9 +1462,9 @@ namespace SqliteProcessing
                 query += string.Format(" AND id in ({0})", string.Join(",", ids));
             }
 
-            if (parameters != null && parameters.Keys.Count > 0)
+            if (conditions != null && conditions.Keys.Count > 0)
             {
-                foreach (var oneParam in parameters)
+                foreach (var oneParam in conditions)
                 {
                     // Strings are not treated as IList, so only real lists take the IN branch.
                     // Their items are joined without quoting.

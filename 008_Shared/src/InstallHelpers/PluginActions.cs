@@ -166,7 +166,7 @@ namespace InstallHelpers
         public static void AddPluginToTrustedAddinList(string sSubKeyName, bool fAddLogs = true)
         {
             // The Resiliency lists are only handled for Outlook major version 15 and later.
-            if (OutlookInfo.MajorVersion < 15)
+            if (Shared.InstallHelpers.OutlookInfo.MajorVersion < 15)
             {
                 return;
             }
@@ -177,11 +177,11 @@ namespace InstallHelpers
             {
                 if (sSubKeyName.Equals("DoNotDisableAddinList"))
                 {
-                    sFullPath = $@"Software\Microsoft\Office\{OutlookInfo.MajorVersion}.0\Outlook\Resiliency\DoNotDisableAddinList";
+                    sFullPath = $@"Software\Microsoft\Office\{Shared.InstallHelpers.OutlookInfo.MajorVersion}.0\Outlook\Resiliency\DoNotDisableAddinList";
                 }
                 else if (sSubKeyName.Equals(@"Policies\AddinList"))
                 {
-                    sFullPath = $@"Software\Policies\Microsoft\Office\{OutlookInfo.MajorVersion}.0\Outlook\Resiliency\AddinList";
+                    sFullPath = $@"Software\Policies\Microsoft\Office\{Shared.InstallHelpers.OutlookInfo.MajorVersion}.0\Outlook\Resiliency\AddinList";
                 }
                 else
                 {
@@ -254,10 +254,10 @@ namespace InstallHelpers
             RegistryKey rootKey = null;
             try
             {
-                string sFullPath = $@"Software\Microsoft\Office\{OutlookInfo.MajorVersion}.0\Outlook\Resiliency\{sSubKeyName}";
+                string sFullPath = $@"Software\Microsoft\Office\{Shared.InstallHelpers.OutlookInfo.MajorVersion}.0\Outlook\Resiliency\{sSubKeyName}";
 
                 // A 32-bit Outlook on a 64-bit OS keeps these keys in the 32-bit registry view.
-                if (Environment.Is64BitOperatingSystem && !OutlookInfo.Outlook64)
+                if (Environment.Is64BitOperatingSystem && !Shared.InstallHelpers.OutlookInfo.Outlook64)
                 {
                     rootKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
                     if (rootKey != null)

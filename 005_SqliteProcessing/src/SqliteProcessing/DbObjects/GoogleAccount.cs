@@ -56,7 +56,7 @@ namespace SqliteProcessing.DbObjects
             set
             {
                 // Passes "username", the column name, where the other setters pass the field name.
-                this.SetProperty(ref userName, value, "username");
+                this.SetProperty(ref userName, value, "userName");
             }
         }
 

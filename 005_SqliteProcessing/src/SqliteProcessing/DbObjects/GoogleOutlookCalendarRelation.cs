@@ -83,7 +83,7 @@ namespace SqliteProcessing.DbObjects
         public Shared.Constants.CalendarSyncSource MergeDirection
         {
             get { return (Shared.Constants.CalendarSyncSource)mergeDirection; }
-            set { SetProperty(ref mergeDirection, (long)value, "MergeDirection"); }
+            set { SetProperty(ref mergeDirection, (long)value, "mergeDirection"); }
         }
 
         public bool IsInitialBackupPerformed
@@ -183,7 +183,7 @@ namespace SqliteProcessing.DbObjects
 
         public bool IsExistsForOutlookFolder(OutlookCalendar folder)
         {
-            return dbWrapper.GetObjects<GoogleOutlookCalendarRelation>(null).Any(x => x.GoogleCalendarId == GoogleCalendarId 
+            return dbWrapper.GetObjects<GoogleOutlookCalendarRelation>().Any(x => x.GoogleCalendarId == GoogleCalendarId 
                 && x.outlookCalendarId == folder.DbId);
         }
 

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data.SQLite;
 using System.Linq;
-using SqliteProcessor;
-using SqliteProcessing.Xml;
 using DBWrapper.Interfaces;
 using Shared;
 using Shared.Extensions;
@@ -119,13 +117,13 @@ namespace SqliteProcessing.DbObjects
         public Shared.Constants.CalendarSyncSource MergeDirection
         {
             get { return (Constants.CalendarSyncSource)mergeDirection; }
-            set { SetProperty(ref mergeDirection, (long)value, "MergeDirection"); }
+            set { SetProperty(ref mergeDirection, (long)value, "mergeDirection"); }
         }
 
         public Shared.Constants.EnumConflictTypes ConflictResolutionType
         {
             get { return (Constants.EnumConflictTypes)conflictResolveType; }
-            set { SetProperty(ref conflictResolveType, (long)value, "ConflictResolutionType"); }
+            set { SetProperty(ref conflictResolveType, (long)value, "conflictResolveType"); }
         }
 
         public bool IsPictureSync

@@ -3,6 +3,7 @@ using System.Linq;
 using DBWrapper;
 using DBWrapper.Interfaces;
 using Shared;
+using Constants = Shared.Constants;
 using Shared.Extensions;
 
 namespace SqliteProcessing.DbObjects
@@ -159,7 +160,7 @@ namespace SqliteProcessing.DbObjects
 		/// filters. Rows with no account are always dropped; rows with a missing list or folder are
 		/// kept only when includeBrokenRules is true.
 		/// </summary>
-		public static List<GoogleOutlookTasksRelation> LoadAssociations(DBWrapper.DBWrapper dbWrapper, List<GoogleOutlookTasksRelation> relations, bool includeBrokenRules = false)
+		public static List<GoogleOutlookTasksRelation> LoadAssociations(DBWrapper dbWrapper, List<GoogleOutlookTasksRelation> relations, bool includeBrokenRules = false)
 		{
 			var googleTasksLists = dbWrapper.GetObjects<GoogleTasksList>(relations.Select(x => x.GoogleTasksListId).Distinct().ToList());
 			var googleAccounts = dbWrapper.GetObjects<GoogleAccount>(relations.Select(x => x.googleAccountId).Distinct().ToList()).ToDictionary(x => x.DbId, x => x);

@@ -35,7 +35,7 @@ namespace SqliteProcessing.DbObjects
             {
                 // Unlike the other classes, the name passed here is the column name rather than
                 // the field name.
-                SetProperty(ref storageKey, value, "storage_key");
+                SetProperty(ref storageKey, value, "storageKey");
             }
         }
 
@@ -49,7 +49,7 @@ namespace SqliteProcessing.DbObjects
             }
             set
             {
-                SetProperty(ref itemId, value, "item_id");
+                SetProperty(ref itemId, value, "itemId");
             }
         }
 

@@ -3,6 +3,7 @@ using System.Linq;
 using DBWrapper;
 using DBWrapper.Interfaces;
 using Shared;
+using Constants = Shared.Constants;
 
 namespace SqliteProcessing.DbObjects
 {
@@ -70,7 +71,7 @@ namespace SqliteProcessing.DbObjects
         }
 
 
-	    public static HashStorageInfo GetByKey(DBWrapper.DBWrapper dbWrapper, string key)
+	    public static HashStorageInfo GetByKey(DBWrapper dbWrapper, string key)
 	    {
 	        return dbWrapper.GetObjects<HashStorageInfo>(conditions: new Dictionary<string, object>
 	        {
@@ -82,7 +83,7 @@ namespace SqliteProcessing.DbObjects
         /// Returns the existing row for the key or adds one. An existing row keeps its old source,
         /// even when a different source is passed.
         /// </summary>
-        public static HashStorageInfo GetOrInsertByKey(DBWrapper.DBWrapper dbWrapper, string key, string source)
+        public static HashStorageInfo GetOrInsertByKey(DBWrapper dbWrapper, string key, string source)
 	    {
 	        var result = GetByKey(dbWrapper, key);
 	        return result == null ? Add(dbWrapper, new HashStorageInfo { DBWrapper = dbWrapper, Key = key, Source = source }) : result;

@@ -35,7 +35,7 @@ namespace SqliteProcessing.DbObjects
             {
                 // The name given is the column name, matching HashLongRelation, not the field name
                 // as elsewhere.
-                SetProperty(ref storageKey, value, "storage_key");
+                SetProperty(ref storageKey, value, "storageKey");
             }
         }
 
@@ -49,7 +49,7 @@ namespace SqliteProcessing.DbObjects
             }
             set
             {
-                SetProperty(ref itemId, value, "item_id");
+                SetProperty(ref itemId, value, "itemId");
             }
         }
 

@@ -75,7 +75,7 @@ namespace SqliteProcessing.DbObjects
         /// straight into the SQL text, and distinct with order by timestamp works on event rows, so
         /// the ordering of sessions rests on how SQLite applies it.
         /// </summary>
-        public static Dictionary<long, List<LogEvent>> GetLatestSessions(DBWrapper.DBWrapper dbWrapper, int count)
+        public static Dictionary<long, List<LogEvent>> GetLatestSessions(DBWrapper dbWrapper, int count)
         {
             return dbWrapper.GetObjects<LogEvent>(@"select * from logevents where log_session_id in (select distinct(log_session_id) from logevents order by timestamp desc limit {0});".Apply(count))
                             .GroupBy(x => x.LogSessionId)

@@ -120,7 +120,7 @@ namespace SqliteProcessing.DbObjects
         /// Looks up by Outlook id and adds a row only when none exists. Two callers racing with the
         /// same id can both add one, as the lookup and insert are separate steps.
         /// </summary>
-        public static OutlookCalendar GetOrCreate(DBWrapper.DBWrapper dbWrapper, OutlookCalendarInfo calendar)
+        public static OutlookCalendar GetOrCreate(DBWrapper dbWrapper, OutlookCalendarInfo calendar)
         {
             var outlookCalendar = GetCalendarByOutlookId(dbWrapper, calendar.Id);
             if (outlookCalendar == null)
@@ -138,7 +138,7 @@ namespace SqliteProcessing.DbObjects
         /// Returns the first match or null; with duplicate rows the one returned depends on query
         /// order.
         /// </summary>
-        public static OutlookCalendar GetCalendarByOutlookId(DBWrapper.DBWrapper dbWrapper, string calendarId)
+        public static OutlookCalendar GetCalendarByOutlookId(DBWrapper dbWrapper, string calendarId)
         {
             return
                 dbWrapper.GetObjects<OutlookCalendar>(conditions: new Dictionary<string, object>

@@ -3,7 +3,6 @@ using DBWrapper;
 using DBWrapper.Interfaces;
  using Shared;
  using Shared.Extensions;
- using SqliteProcessing.DbHelpers;
 using SqliteProcessing.RestoreObjects;
 
 namespace SqliteProcessing.DbObjects

@@ -2,7 +2,7 @@ using Shared.Constants;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using Shared.Core.Licensing;
+using static Shared.Core.Licensing;
 
 namespace SqliteProcessing.RestoreObjects
 {

@@ -11,7 +11,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.ServiceModel;
 using System.ServiceModel.Description;
-using Shared.Interfaces;
 using System.ServiceModel.Channels;
 
 

@@ -56,7 +56,7 @@ namespace Shared.Core
             }
         }
 
-        public static string GetComplexEventLog(int lItemsCount)
+        public static string GetComplexEventLog(int lItemsCount = 0)
         {
             var lPresentedTextLogMessage = string.Empty;
 
@@ -139,6 +139,10 @@ namespace Shared.Core
                 // "System.IO.IOException-0024"; when HResult is empty or the order is negative the
                 // running exception count in hex replaces it, making the key unlikely to group.
                 Key = string.Format("{0}-{1}", InstanceType, (!string.IsNullOrEmpty(HResult) && (lOrderNumber >= 0)) ? HResult : ExceptionCount.ToString("X"));
+            }
+
+            public GeneralException(Exception lException) : this(lException, ExceptionCount)
+            {
             }
 
             public GeneralException(string logEvent)

@@ -11,6 +11,7 @@ using Microsoft.Win32;
 
 using Shared.ExtMAPI;
 using Shared.Managers;
+using InstallHelpers;
 
 namespace Shared.InstallHelpers
 {

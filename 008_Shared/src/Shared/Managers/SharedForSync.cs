@@ -26,7 +26,8 @@ namespace Shared.Managers
             MutexAccessRule allowEveryoneRule = new MutexAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), MutexRights.FullControl, AccessControlType.Allow);
             MutexSecurity mSec = new MutexSecurity();
             mSec.AddAccessRule(allowEveryoneRule);
-            mutex.SetAccessControl(mSec);
+            // Mono keeps no access lists on named mutexes and throws here; the mutex works without one.
+            try { mutex.SetAccessControl(mSec); } catch (PlatformNotSupportedException) { }
         }
 
         public SingleGlobalInstance(string mutexId, int timeOut = -1)
@@ -99,7 +100,8 @@ namespace Shared.Managers
                 MutexAccessRule allowEveryoneRule = new MutexAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), MutexRights.FullControl, AccessControlType.Allow);
                 MutexSecurity mSec = new MutexSecurity();
                 mSec.AddAccessRule(allowEveryoneRule);
-                mutex.SetAccessControl(mSec);
+                // Mono keeps no access lists on named mutexes and throws here; the mutex works without one.
+            try { mutex.SetAccessControl(mSec); } catch (PlatformNotSupportedException) { }
 
                 bool haveLock = false;
                 try
