@@ -452,7 +452,9 @@ $@"Outlook Session Information:
 
             // The OS caption is read through WMI. The plain OSVersion string is the fallback when
             // no caption comes back.
-            var wmi = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem").Get().OfType<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).FirstOrDefault();
+            object wmi = null;
+            try { wmi = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem").Get().OfType<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).FirstOrDefault(); }
+            catch (NotImplementedException) { /* Mono has no WMI: the OSVersion string below is used. */ }
             var osName = (wmi != null) ? $"{wmi.ToString()} ({OSVersion.Version.ToString()})" : OSVersion.ToString();
 
             sBody += "Hello" + Environment.NewLine + Environment.NewLine;

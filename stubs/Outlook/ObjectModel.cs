@@ -24,7 +24,15 @@ namespace Microsoft.Office.Interop.Outlook
     {
         string Version { get; }
         NameSpace Session { get; }
+        Explorers Explorers { get; }
+        Inspectors Inspectors { get; }
         NameSpace GetNamespace(string Type);
+
+        /// <summary>
+        /// A new, unsaved item. Typed dynamic, as the embedded (no-PIA) interop types give Outlook's
+        /// VARIANT results, so that <c>MailItem item = application.CreateItem(...)</c> binds.
+        /// </summary>
+        dynamic CreateItem(OlItemType ItemType);
         OlObjectClass Class { get; }
     }
 
@@ -35,7 +43,18 @@ namespace Microsoft.Office.Interop.Outlook
         string CurrentProfileName { get; }
         MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType);
         MAPIFolder GetFolderFromID(string EntryIDFolder, object EntryIDStore = null);
+        object GetItemFromID(string EntryIDItem, object EntryIDStore = null);
         OlObjectClass Class { get; }
+    }
+
+    public interface Explorers
+    {
+        int Count { get; }
+    }
+
+    public interface Inspectors
+    {
+        int Count { get; }
     }
 
     public interface Folder : MAPIFolder
@@ -67,6 +86,30 @@ namespace Microsoft.Office.Interop.Outlook
         MAPIFolder GetRootFolder();
     }
 
+    public interface _MailItem
+    {
+        Attachments Attachments { get; }
+        string Subject { get; set; }
+        string To { get; set; }
+        string Body { get; set; }
+        void Close(OlInspectorClose SaveMode);
+        void Display(object Modal = null);
+    }
+
+    public interface MailItem : _MailItem
+    {
+    }
+
+    public interface Attachments
+    {
+        Attachment Add(object Source, object Type = null, object Position = null, object DisplayName = null);
+    }
+
+    /// <summary>An attached file; the code reads none of its members.</summary>
+    public interface Attachment
+    {
+    }
+
     public interface PropertyAccessor
     {
         object GetProperty(string SchemaName);
@@ -86,6 +129,13 @@ namespace Microsoft.Office.Interop.Outlook
         olFolderNotes = 12,
         olFolderTasks = 13,
         olFolderDrafts = 16
+    }
+
+    public enum OlInspectorClose
+    {
+        olSave = 0,
+        olDiscard = 1,
+        olPromptForSave = 2
     }
 
     public enum OlObjectClass

@@ -1,9 +1,11 @@
 // Stand-in for Outlook's object model: a small working Outlook behind the interfaces (not Outlook; see
 // the README). One profile ("Outlook") holds one store, "Personal Folders", with the default folders
 // Outlook makes; folders and items live in memory, shared by every Application made in the process.
+// It runs with its main window (one explorer) open; a displayed item counts as an open inspector.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace Microsoft.Office.Interop.Outlook
@@ -14,11 +16,19 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>The version the stand-in reports: Outlook 2003, whose add-in builds its own toolbar.</summary>
         public const string StandInVersion = "11.0";
         private static NameSpaceClass session;
+        private static readonly ExplorersClass explorers = new ExplorersClass();
+        internal static readonly InspectorsClass inspectors = new InspectorsClass();
 
         public string Version => StandInVersion;
         public OlObjectClass Class => OlObjectClass.olApplication;
         public NameSpace Session => session ?? (session = new NameSpaceClass(this));
+        public Explorers Explorers => explorers;
+        public Inspectors Inspectors => inspectors;
         public NameSpace GetNamespace(string Type) => Session;
+
+        /// <summary>A new, unsaved item of the default store, in the folder that items of its type are saved to.</summary>
+        public dynamic CreateItem(OlItemType ItemType) =>
+            ((NameSpaceClass)Session).stores[0].FolderForNewItems(ItemType).Items.Add(ItemType);
     }
 
     internal class NameSpaceClass : NameSpace
@@ -44,6 +54,16 @@ namespace Microsoft.Office.Interop.Outlook
             var folder = stores.SelectMany(s => s.AllFolders()).FirstOrDefault(f => f.EntryID == EntryIDFolder);
             if (folder == null) { throw new System.Runtime.InteropServices.COMException("The folder was not found.", -2147221233); }
             return folder;
+        }
+
+        /// <summary>A saved item or, as in Outlook, a folder with that entry ID.</summary>
+        public object GetItemFromID(string EntryIDItem, object EntryIDStore = null)
+        {
+            var folders = stores.SelectMany(s => s.AllFolders()).ToList();
+            object found = folders.SelectMany(f => ((ItemsClass)f.Items).list.Cast<StandInItem>()).FirstOrDefault(i => i.EntryID == EntryIDItem)
+                ?? (object)folders.FirstOrDefault(f => f.EntryID == EntryIDItem);
+            if (found == null) { throw new System.Runtime.InteropServices.COMException("The item was not found.", -2147221233); }
+            return found;
         }
 
         internal void AddRoot(FolderClass root) => folders.list.Add(root);
@@ -93,16 +113,22 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         internal IEnumerable<FolderClass> AllFolders() => root.SelfAndDescendants();
+
+        /// <summary>The default folder that new items of a type are saved to; mail, and types without a folder of their own, go to Drafts.</summary>
+        internal FolderClass FolderForNewItems(OlItemType itemType) =>
+            defaults[itemType == OlItemType.olMailItem ? OlDefaultFolders.olFolderDrafts
+                : DefaultFolders.Where(f => f.ItemType == itemType).Select(f => f.Type).DefaultIfEmpty(OlDefaultFolders.olFolderDrafts).First()];
     }
 
-    internal class FolderClass : Folder
+    /// <summary>A folder of the stand-in store; public, so that code reading a folder through dynamic binds its members.</summary>
+    public class FolderClass : Folder
     {
         private readonly StoreClass store;
         private readonly FoldersClass folders;
         private readonly ItemsClass items;
         private readonly PropertyAccessorClass propertyAccessor = new PropertyAccessorClass();
 
-        public FolderClass(NameSpace session, StoreClass store, object parent, string name, OlItemType itemType)
+        internal FolderClass(NameSpace session, StoreClass store, object parent, string name, OlItemType itemType)
         {
             Session = session;
             this.store = store;
@@ -206,7 +232,7 @@ namespace Microsoft.Office.Interop.Outlook
         {
             var folder = (FolderClass)Parent;
             OlItemType itemType = Type == null ? folder.DefaultItemType : (OlItemType)Convert.ToInt32(Type);
-            return new StandInItem(this, itemType);
+            return itemType == OlItemType.olMailItem ? new MailItemClass(this) : new StandInItem(this, itemType);
         }
     }
 
@@ -233,6 +259,80 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         public void Delete() => items.list.Remove(this);
+    }
+
+    /// <summary>A mail item: it keeps its subject, recipients, body and attached files.</summary>
+    internal class MailItemClass : StandInItem, MailItem
+    {
+        private readonly AttachmentsClass attachments = new AttachmentsClass();
+
+        internal MailItemClass(ItemsClass items) : base(items, OlItemType.olMailItem) { }
+
+        public Attachments Attachments => attachments;
+        public string Subject { get; set; } = string.Empty;
+        public string To { get; set; } = string.Empty;
+        public string Body { get; set; } = string.Empty;
+
+        /// <summary>Opens the item in an inspector; the stand-in shows no window, so Modal waits for nothing.</summary>
+        public void Display(object Modal = null) => ApplicationClass.inspectors.Open(this);
+
+        /// <summary>Closes the item's inspector; olSave saves the item first, otherwise an unsaved item stays out of its folder.</summary>
+        public void Close(OlInspectorClose SaveMode)
+        {
+            if (SaveMode == OlInspectorClose.olSave) { Save(); }
+            ApplicationClass.inspectors.Close(this);
+        }
+    }
+
+    internal class AttachmentsClass : Attachments
+    {
+        internal readonly List<AttachmentClass> list = new List<AttachmentClass>();
+
+        /// <summary>Attaches a copy of the file at Source, read now as Outlook does; a missing file throws.</summary>
+        public Attachment Add(object Source, object Type = null, object Position = null, object DisplayName = null)
+        {
+            var path = (string)Source;
+            if (!File.Exists(path))
+            {
+                throw new System.Runtime.InteropServices.COMException("Cannot find this file. Verify the path and file name are correct.", -2147024894);
+            }
+            var attachment = new AttachmentClass(Path.GetFileName(path.Replace('\\', Path.DirectorySeparatorChar)), File.ReadAllBytes(path));
+            list.Add(attachment);
+            return attachment;
+        }
+    }
+
+    internal class AttachmentClass : Attachment
+    {
+        public AttachmentClass(string fileName, byte[] content)
+        {
+            FileName = fileName;
+            Content = content;
+        }
+
+        internal string FileName { get; }
+        internal byte[] Content { get; }
+    }
+
+    /// <summary>The explorer windows: the stand-in Outlook runs with its main window open.</summary>
+    internal class ExplorersClass : Explorers
+    {
+        public int Count => 1;
+    }
+
+    /// <summary>The items open in inspector windows.</summary>
+    internal class InspectorsClass : Inspectors
+    {
+        private readonly List<object> list = new List<object>();
+
+        public int Count => list.Count;
+
+        internal void Open(object item)
+        {
+            if (!list.Contains(item)) { list.Add(item); }
+        }
+
+        internal void Close(object item) => list.Remove(item);
     }
 
     internal class PropertyAccessorClass : PropertyAccessor
