@@ -632,7 +632,7 @@ namespace WPFControls
         /// <param name="sExcMessage">Verification error message</param>
         private void VerificationComplete(VerificationExceptions lexResult, List<OlFolder> olCalendarFolders, string sExcMessage)
         {
-            bool lVerifyed = lexResult == VerificationExceptions.None || olCalendarFolders.Count > 0;
+            bool lVerifyed = lexResult == VerificationExceptions.Successfully || olCalendarFolders.Count > 0;
             if (lVerifyed)
             {
                 //verifyed or invalid calendar
@@ -640,17 +640,17 @@ namespace WPFControls
 
                 GoogleAccountRules.RulesChangedForVerifyedAccount = lVerifyed;
             }
-            else if (lexResult == VerificationExceptions.InvalidCredentials)
+            else if (lexResult == VerificationExceptions.InvalidCredentialsException)
             {
                 //wrong credentials
                 msgError.SetMessageText(ErrorMessage.Type.InvalidCredentials, null);
             }
-            else if (lexResult == VerificationExceptions.NetworkProblem)
+            else if (lexResult == VerificationExceptions.WebException)
             {
                 //network inaccessibility
                 msgError.SetMessageText(ErrorMessage.Type.Web, sExcMessage);
             }
-            else if (lexResult == VerificationExceptions.Exception)
+            else if (lexResult == VerificationExceptions.Other)
             {
                 //other type of exeptions tp be cetched with error message
                 msgError.SetMessageText(ErrorMessage.Type.Other, sExcMessage);

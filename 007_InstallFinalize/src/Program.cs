@@ -6,7 +6,6 @@ using WPFControls.Templates.CustomizedWindow;
 using System.Windows.Forms;
 using System.Windows.Threading;
 using Shared.InstallHelpers;
-using InstallHelpers = InstallFinalize.InstallHelpers;
 using Shared.Core;
 
 namespace InstallFinalize
@@ -194,17 +193,8 @@ namespace InstallFinalize
                     InstallHelpers.MSOfficeFixes.FixCentennialInterfacesInClassesRoot();
                 }
                 else if (processedArgs.Contains("/licenseexpired"))
-                {                    
-                    CustomizedWindow.SetToIgnorOutlook();
-                    // The callback shuts down the current dispatcher; Dispatcher.Run then pumps
-                    // messages until that shutdown, so the prompt stays responsive before the exit
-                    // with -2.
-                    var mustExit = WPFControls.LicenseExpired.CheckExpired(() => Dispatcher.CurrentDispatcher.BeginInvokeShutdown(DispatcherPriority.Normal), false);
-                    if (mustExit)
-                    {
-                        System.Windows.Threading.Dispatcher.Run();
-                        Environment.Exit(-2);
-                    }
+                {
+                    CheckLicenseExpired();
                 }
             }
             catch (Exception ex)
@@ -218,6 +208,25 @@ namespace InstallFinalize
             InstallHelpers.InstallLogger.Log("");
 
             Environment.Exit(0);
+        }
+
+        /// <summary>
+        /// Kept out of Main: the WPF types it names are loaded only when /licenseexpired runs, so the
+        /// other switches also run where WPF is absent (Mono).
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void CheckLicenseExpired()
+        {
+            CustomizedWindow.SetToIgnorOutlook();
+            // The callback shuts down the current dispatcher; Dispatcher.Run then pumps
+            // messages until that shutdown, so the prompt stays responsive before the exit
+            // with -2.
+            var mustExit = WPFControls.LicenseExpired.CheckExpired(() => Dispatcher.CurrentDispatcher.BeginInvokeShutdown(DispatcherPriority.Normal), false);
+            if (mustExit)
+            {
+                System.Windows.Threading.Dispatcher.Run();
+                Environment.Exit(-2);
+            }
         }
 
         private static string GetParamValue(IEnumerable<string> processedArgs, string paramName)

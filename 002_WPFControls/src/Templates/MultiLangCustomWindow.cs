@@ -3,7 +3,6 @@ using Shared.Localizations;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
-using save_metadata_to_file_explorer.Dependencies;
 
 namespace WPFControls.Templates
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using Shared.Localizations;
-using save_metadata_to_file_explorer.Dependencies;
 
 namespace WPFControls.Templates.UserControls
 {

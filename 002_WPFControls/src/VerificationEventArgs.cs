@@ -1,0 +1,11 @@
+using System;
+
+namespace WPFControls
+{
+    /// <summary>
+    /// Details passed with a verification event to the dialog's LogVerificationEvents action.
+    /// </summary>
+    public class VerificationEventArgs : EventArgs
+    {
+    }
+}
