@@ -1,6 +1,7 @@
 // Stand-in for Outlook's object model (Microsoft.Office.Interop.Outlook): the interfaces and enums that
-// the project's code calls and its own declaration files lack. The working stand-in Outlook behind them
-// is in StandIn.cs. This is not Outlook; see the README.
+// the project's code calls and its own declaration files lack (those files are compiled in beside this one,
+// see the csproj). The working stand-in Outlook behind them is in StandIn.cs and the StandIn*.cs files
+// beside it. This is not Outlook; see the README.
 using System;
 using System.Collections;
 using System.Runtime.InteropServices;
@@ -36,15 +37,23 @@ namespace Microsoft.Office.Interop.Outlook
         OlObjectClass Class { get; }
     }
 
-    public interface NameSpace
+    /// <summary>The session; the project's <see cref="_NameSpace"/> declares its lookups.</summary>
+    public interface NameSpace : _NameSpace
     {
         Application Application { get; }
         Folders Folders { get; }
-        string CurrentProfileName { get; }
-        MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType);
-        MAPIFolder GetFolderFromID(string EntryIDFolder, object EntryIDStore = null);
-        object GetItemFromID(string EntryIDItem, object EntryIDStore = null);
         OlObjectClass Class { get; }
+
+        /// <summary>
+        /// A saved item or folder. Typed dynamic here, as the embedded (no-PIA) interop types give Outlook's
+        /// VARIANT results, so that <c>AppointmentItem item = session.GetItemFromID(id)</c> binds.
+        /// </summary>
+        new dynamic GetItemFromID(string EntryIDItem, object EntryIDStore = null);
+    }
+
+    /// <summary>A recipient; the code reads none of its members.</summary>
+    public interface Recipient
+    {
     }
 
     public interface Explorers
@@ -62,20 +71,22 @@ namespace Microsoft.Office.Interop.Outlook
         OlObjectClass Class { get; }
     }
 
-    public interface Folders : IEnumerable
+    /// <summary>A folder's sub-folders; the project's <see cref="_Folders"/> declares Add.</summary>
+    public interface Folders : _Folders
     {
         int Count { get; }
         MAPIFolder this[object Index] { get; }
-        MAPIFolder Add(string Name, object Type = null);
         object Parent { get; }
     }
 
-    public interface Items : IEnumerable
+    /// <summary>A folder's items; the project's <see cref="_Items"/> declares Add, Find, Restrict and the cursor.</summary>
+    public interface Items : _Items
     {
-        int Count { get; }
         object this[object Index] { get; }
-        object Add(object Type = null);
         object Parent { get; }
+
+        /// <summary>Sorts this collection (not the folder) by the property named, e.g. "[Start]".</summary>
+        void Sort(string Property, object Descending = null);
     }
 
     public interface Store
@@ -100,13 +111,111 @@ namespace Microsoft.Office.Interop.Outlook
     {
     }
 
-    public interface Attachments
+    /// <summary>An item's attached files (the project's <see cref="Attachment"/> declares one file).</summary>
+    public interface Attachments : IEnumerable
     {
         Attachment Add(object Source, object Type = null, object Position = null, object DisplayName = null);
     }
 
-    /// <summary>An attached file; the code reads none of its members.</summary>
-    public interface Attachment
+    public interface _ContactItem
+    {
+        Attachments Attachments { get; }
+        string EntryID { get; }
+        DateTime CreationTime { get; }
+        DateTime LastModificationTime { get; }
+        string Body { get; set; }
+        string Categories { get; set; }
+        string Title { get; set; }
+        string FirstName { get; set; }
+        string MiddleName { get; set; }
+        string LastName { get; set; }
+        string Suffix { get; set; }
+        string FullName { get; }
+        string NickName { get; set; }
+        string CompanyName { get; set; }
+        string JobTitle { get; set; }
+        string Email1Address { get; set; }
+        string Email2Address { get; set; }
+        string Email3Address { get; set; }
+        string IMAddress { get; set; }
+        string WebPage { get; set; }
+        DateTime Birthday { get; set; }
+        DateTime Anniversary { get; set; }
+        string HomeAddressStreet { get; set; }
+        string HomeAddressPostOfficeBox { get; set; }
+        string HomeAddressCity { get; set; }
+        string HomeAddressState { get; set; }
+        string HomeAddressPostalCode { get; set; }
+        string HomeAddressCountry { get; set; }
+        string BusinessAddressStreet { get; set; }
+        string BusinessAddressPostOfficeBox { get; set; }
+        string BusinessAddressCity { get; set; }
+        string BusinessAddressState { get; set; }
+        string BusinessAddressPostalCode { get; set; }
+        string BusinessAddressCountry { get; set; }
+        string OtherAddressStreet { get; set; }
+        string OtherAddressPostOfficeBox { get; set; }
+        string OtherAddressCity { get; set; }
+        string OtherAddressState { get; set; }
+        string OtherAddressPostalCode { get; set; }
+        string OtherAddressCountry { get; set; }
+        string MobileTelephoneNumber { get; set; }
+        string BusinessTelephoneNumber { get; set; }
+        string Business2TelephoneNumber { get; set; }
+        string HomeTelephoneNumber { get; set; }
+        string Home2TelephoneNumber { get; set; }
+        string BusinessFaxNumber { get; set; }
+        string HomeFaxNumber { get; set; }
+        string OtherFaxNumber { get; set; }
+        string PagerNumber { get; set; }
+        string OtherTelephoneNumber { get; set; }
+        string AssistantTelephoneNumber { get; set; }
+        string CallbackTelephoneNumber { get; set; }
+        string CarTelephoneNumber { get; set; }
+        string CompanyMainTelephoneNumber { get; set; }
+        string ISDNNumber { get; set; }
+        string PrimaryTelephoneNumber { get; set; }
+        string RadioTelephoneNumber { get; set; }
+        string TelexNumber { get; set; }
+        string TTYTDDTelephoneNumber { get; set; }
+        bool HasPicture { get; }
+        void AddPicture(string Path);
+        void RemovePicture();
+        void Save();
+        void Delete();
+        void SaveAs(string Path, object Type = null);
+    }
+
+    public interface ContactItem : _ContactItem
+    {
+    }
+
+    public interface _AppointmentItem
+    {
+        string EntryID { get; }
+        DateTime LastModificationTime { get; }
+        string Subject { get; set; }
+        string Body { get; set; }
+        string Location { get; set; }
+        DateTime Start { get; set; }
+        DateTime End { get; set; }
+        bool AllDayEvent { get; set; }
+        bool ReminderSet { get; set; }
+        int ReminderMinutesBeforeStart { get; set; }
+        bool IsRecurring { get; }
+        OlRecurrenceState RecurrenceState { get; }
+        RecurrencePattern GetRecurrencePattern();
+        void Save();
+        void Delete();
+        void SaveAs(string Path, object Type = null);
+    }
+
+    public interface AppointmentItem : _AppointmentItem
+    {
+    }
+
+    /// <summary>A task; the project's <see cref="_TaskItem"/> declares its members.</summary>
+    public interface TaskItem : _TaskItem
     {
     }
 
@@ -129,6 +238,15 @@ namespace Microsoft.Office.Interop.Outlook
         olFolderNotes = 12,
         olFolderTasks = 13,
         olFolderDrafts = 16
+    }
+
+    public enum OlTaskStatus
+    {
+        olTaskNotStarted = 0,
+        olTaskInProgress = 1,
+        olTaskComplete = 2,
+        olTaskWaiting = 3,
+        olTaskDeferred = 4
     }
 
     public enum OlInspectorClose

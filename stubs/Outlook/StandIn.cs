@@ -1,12 +1,16 @@
 // Stand-in for Outlook's object model: a small working Outlook behind the interfaces (not Outlook; see
 // the README). One profile ("Outlook") holds one store, "Personal Folders", with the default folders
-// Outlook makes; folders and items live in memory, shared by every Application made in the process.
+// Outlook makes; folders and items are shared by every Application made in the process, and, when the
+// environment variable OUTLOOK_STANDIN_DIR names a folder, by every process (StandInProfile.cs).
 // It runs with its main window (one explorer) open; a displayed item counts as an open inspector.
+// The items are in StandInItems.cs, the filters of Find/Restrict in StandInFilter.cs, the files of
+// SaveAs/OpenSharedItem in StandInFiles.cs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
 
 namespace Microsoft.Office.Interop.Outlook
 {
@@ -15,20 +19,22 @@ namespace Microsoft.Office.Interop.Outlook
     {
         /// <summary>The version the stand-in reports: Outlook 2003, whose add-in builds its own toolbar.</summary>
         public const string StandInVersion = "11.0";
-        private static NameSpaceClass session;
         private static readonly ExplorersClass explorers = new ExplorersClass();
         internal static readonly InspectorsClass inspectors = new InspectorsClass();
 
+        /// <summary>Starts the stand-in Outlook: the first Application of the process opens the profile.</summary>
+        public ApplicationClass() { StandInProfile.Open(this); }
+
         public string Version => StandInVersion;
         public OlObjectClass Class => OlObjectClass.olApplication;
-        public NameSpace Session => session ?? (session = new NameSpaceClass(this));
+        public NameSpace Session => StandInProfile.Session;
         public Explorers Explorers => explorers;
         public Inspectors Inspectors => inspectors;
         public NameSpace GetNamespace(string Type) => Session;
 
         /// <summary>A new, unsaved item of the default store, in the folder that items of its type are saved to.</summary>
         public dynamic CreateItem(OlItemType ItemType) =>
-            ((NameSpaceClass)Session).stores[0].FolderForNewItems(ItemType).Items.Add(ItemType);
+            StandInItem.Create(((NameSpaceClass)Session).stores[0].FolderForNewItems(ItemType), ItemType);
     }
 
     internal class NameSpaceClass : NameSpace
@@ -40,38 +46,62 @@ namespace Microsoft.Office.Interop.Outlook
         {
             Application = application;
             folders = new FoldersClass(this, null);
-            stores.Add(new StoreClass(this, "Personal Folders"));
         }
 
         public Application Application { get; }
         public Folders Folders => folders;
         public string CurrentProfileName => "Outlook";
         public OlObjectClass Class => OlObjectClass.olNamespace;
-        public MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType) => stores[0].GetDefaultFolder(FolderType);
+
+        /// <summary>The stand-in has no MAPI session under it.</summary>
+        public object MAPIOBJECT => null;
+
+        public MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType)
+        {
+            StandInProfile.Refresh();
+            return stores[0].GetDefaultFolder(FolderType);
+        }
 
         public MAPIFolder GetFolderFromID(string EntryIDFolder, object EntryIDStore = null)
         {
-            var folder = stores.SelectMany(s => s.AllFolders()).FirstOrDefault(f => f.EntryID == EntryIDFolder);
-            if (folder == null) { throw new System.Runtime.InteropServices.COMException("The folder was not found.", -2147221233); }
+            StandInProfile.Refresh();
+            var folder = AllFolders().FirstOrDefault(f => f.EntryID == EntryIDFolder);
+            if (folder == null) { throw new COMException("The folder was not found.", -2147221233); }
             return folder;
         }
 
         /// <summary>A saved item or, as in Outlook, a folder with that entry ID.</summary>
-        public object GetItemFromID(string EntryIDItem, object EntryIDStore = null)
+        public dynamic GetItemFromID(string EntryIDItem, object EntryIDStore = null)
         {
-            var folders = stores.SelectMany(s => s.AllFolders()).ToList();
-            object found = folders.SelectMany(f => ((ItemsClass)f.Items).list.Cast<StandInItem>()).FirstOrDefault(i => i.EntryID == EntryIDItem)
+            StandInProfile.Refresh();
+            var folders = AllFolders().ToList();
+            object found = folders.SelectMany(f => f.contents).FirstOrDefault(i => i.EntryID == EntryIDItem)
                 ?? (object)folders.FirstOrDefault(f => f.EntryID == EntryIDItem);
-            if (found == null) { throw new System.Runtime.InteropServices.COMException("The item was not found.", -2147221233); }
+            if (found == null) { throw new COMException("The item was not found.", -2147221233); }
             return found;
         }
+
+        object _NameSpace.GetItemFromID(string EntryIDItem, object EntryIDStore) => GetItemFromID(EntryIDItem, EntryIDStore);
+
+        /// <summary>The stand-in's recipients carry no entry IDs, so no recipient is found.</summary>
+        public Recipient GetRecipientFromID(string EntryID) =>
+            throw new COMException("The recipient was not found.", -2147221233);
+
+        /// <summary>Reads a vCard, iCalendar or saved item file (see StandInFiles.cs) into a new, unsaved item.</summary>
+        public object OpenSharedItem(string Path)
+        {
+            StandInProfile.Refresh();
+            return StandInFiles.Open(this, Path);
+        }
+
+        internal IEnumerable<FolderClass> AllFolders() => stores.SelectMany(s => s.AllFolders());
 
         internal void AddRoot(FolderClass root) => folders.list.Add(root);
     }
 
     internal class StoreClass : Store
     {
-        private static readonly (OlDefaultFolders Type, string Name, OlItemType ItemType)[] DefaultFolders =
+        internal static readonly (OlDefaultFolders Type, string Name, OlItemType ItemType)[] DefaultFolders =
         {
             (OlDefaultFolders.olFolderDeletedItems, "Deleted Items", OlItemType.olMailItem),
             (OlDefaultFolders.olFolderInbox, "Inbox", OlItemType.olMailItem),
@@ -84,19 +114,18 @@ namespace Microsoft.Office.Interop.Outlook
             (OlDefaultFolders.olFolderNotes, "Notes", OlItemType.olNoteItem),
             (OlDefaultFolders.olFolderTasks, "Tasks", OlItemType.olTaskItem),
         };
-        private readonly Dictionary<OlDefaultFolders, FolderClass> defaults = new Dictionary<OlDefaultFolders, FolderClass>();
-        private readonly FolderClass root;
+        internal readonly Dictionary<OlDefaultFolders, FolderClass> defaults = new Dictionary<OlDefaultFolders, FolderClass>();
+        internal readonly NameSpaceClass session;
+        internal FolderClass root;
 
-        public StoreClass(NameSpaceClass session, string displayName)
+        /// <summary>A store with its root folder; <see cref="AddDefaultFolders"/> makes Outlook's default folders in a new one.</summary>
+        public StoreClass(NameSpaceClass session, string displayName, string storeId = null, string rootId = null)
         {
+            this.session = session;
             DisplayName = displayName;
-            StoreID = StandInIds.New();
-            root = new FolderClass(session, this, session, displayName, OlItemType.olMailItem);
+            StoreID = storeId ?? StandInIds.New();
+            root = new FolderClass(session, this, session, displayName, OlItemType.olMailItem, rootId);
             session.AddRoot(root);
-            foreach (var folder in DefaultFolders)
-            {
-                defaults[folder.Type] = (FolderClass)root.Folders.Add(folder.Name, folder.ItemType);
-            }
         }
 
         public string DisplayName { get; }
@@ -107,12 +136,22 @@ namespace Microsoft.Office.Interop.Outlook
         {
             if (!defaults.TryGetValue(FolderType, out FolderClass folder))
             {
-                throw new System.Runtime.InteropServices.COMException("The default folder does not exist.", -2147221233);
+                throw new COMException("The default folder does not exist.", -2147221233);
             }
             return folder;
         }
 
+        internal void AddDefaultFolders()
+        {
+            foreach (var folder in DefaultFolders)
+            {
+                defaults[folder.Type] = root.AddSubFolder(folder.Name, folder.ItemType);
+            }
+        }
+
         internal IEnumerable<FolderClass> AllFolders() => root.SelfAndDescendants();
+
+        internal FolderClass DeletedItems => defaults[OlDefaultFolders.olFolderDeletedItems];
 
         /// <summary>The default folder that new items of a type are saved to; mail, and types without a folder of their own, go to Drafts.</summary>
         internal FolderClass FolderForNewItems(OlItemType itemType) =>
@@ -123,32 +162,47 @@ namespace Microsoft.Office.Interop.Outlook
     /// <summary>A folder of the stand-in store; public, so that code reading a folder through dynamic binds its members.</summary>
     public class FolderClass : Folder
     {
-        private readonly StoreClass store;
-        private readonly FoldersClass folders;
-        private readonly ItemsClass items;
-        private readonly PropertyAccessorClass propertyAccessor = new PropertyAccessorClass();
+        internal readonly StoreClass store;
+        internal readonly FoldersClass folders;
+        internal readonly List<StandInItem> contents = new List<StandInItem>();
+        internal readonly PropertyAccessorClass propertyAccessor = new PropertyAccessorClass();
+        internal string name;
 
-        internal FolderClass(NameSpace session, StoreClass store, object parent, string name, OlItemType itemType)
+        internal FolderClass(NameSpace session, StoreClass store, object parent, string name, OlItemType itemType, string entryId = null)
         {
             Session = session;
             this.store = store;
             Parent = parent;
-            Name = name;
+            this.name = name;
             DefaultItemType = itemType;
-            EntryID = StandInIds.New();
+            EntryID = entryId ?? StandInIds.New();
             folders = new FoldersClass(session, this);
-            items = new ItemsClass(this);
         }
 
         public Application Application => Session.Application;
         public NameSpace Session { get; }
-        public object Parent { get; }
+        public object Parent { get; internal set; }
         public OlItemType DefaultItemType { get; }
         public string DefaultMessageClass => MessageClasses.For(DefaultItemType);
         public string EntryID { get; }
-        public Folders Folders => folders;
-        public Items Items => items;
-        public string Name { get; set; }
+
+        public Folders Folders
+        {
+            get { StandInProfile.Refresh(); return folders; }
+        }
+
+        /// <summary>A new collection over the folder's items each time, as in Outlook: its sort, filter and cursor are its own.</summary>
+        public Items Items
+        {
+            get { StandInProfile.Refresh(); return new ItemsClass(this); }
+        }
+
+        public string Name
+        {
+            get => name;
+            set => StandInProfile.Commit(() => name = value);
+        }
+
         public string StoreID => store.StoreID;
         public string FolderPath => Parent is FolderClass parent ? parent.FolderPath + "\\" + Name : "\\\\" + Name;
         public bool IsSharePointFolder => false;
@@ -159,9 +213,9 @@ namespace Microsoft.Office.Interop.Outlook
         internal IEnumerable<FolderClass> SelfAndDescendants() =>
             new[] { this }.Concat(folders.list.SelectMany(f => f.SelfAndDescendants()));
 
-        internal FolderClass AddSubFolder(string name, OlItemType itemType)
+        internal FolderClass AddSubFolder(string name, OlItemType itemType, string entryId = null)
         {
-            var folder = new FolderClass(Session, store, this, name, itemType);
+            var folder = new FolderClass(Session, store, this, name, itemType, entryId);
             folders.list.Add(folder);
             return folder;
         }
@@ -190,12 +244,17 @@ namespace Microsoft.Office.Interop.Outlook
         public MAPIFolder Add(string Name, object Type = null)
         {
             if (owner == null) { throw new InvalidOperationException("A store is added through the profile, not as a folder."); }
-            if (list.Any(f => string.Equals(f.Name, Name, StringComparison.OrdinalIgnoreCase)))
+            FolderClass added = null;
+            StandInProfile.Commit(() =>
             {
-                throw new System.Runtime.InteropServices.COMException("Cannot create the folder.", -2147352567);
-            }
-            OlItemType itemType = Type == null ? owner.DefaultItemType : ToItemType(Type);
-            return owner.AddSubFolder(Name, itemType);
+                if (list.Any(f => string.Equals(f.Name, Name, StringComparison.OrdinalIgnoreCase)))
+                {
+                    throw new COMException("Cannot create the folder.", -2147352567);
+                }
+                OlItemType itemType = StandInArgs.IsMissing(Type) ? owner.DefaultItemType : ToItemType(Type);
+                added = owner.AddSubFolder(Name, itemType);
+            });
+            return added;
         }
 
         public IEnumerator GetEnumerator() => list.ToList().GetEnumerator();
@@ -216,102 +275,110 @@ namespace Microsoft.Office.Interop.Outlook
         }
     }
 
+    /// <summary>
+    /// A collection over a folder's saved items, made afresh by each <c>Folder.Items</c>, as in Outlook.
+    /// Restrict gives a new collection that keeps only the items its filter matches; Sort orders this one.
+    /// </summary>
     internal class ItemsClass : Items
     {
-        internal readonly List<object> list = new List<object>();
+        private readonly FolderClass folder;
+        private readonly Func<object, bool> restriction;
+        private string sortProperty;
+        private bool sortDescending;
+        private List<object> cursor;
+        private int cursorPosition;
+        private List<object> found;
+        private int foundPosition;
 
-        public ItemsClass(FolderClass folder) { Parent = folder; }
-
-        public int Count => list.Count;
-        public object Parent { get; }
-        public object this[object Index] => list[Convert.ToInt32(Index) - 1];
-        public IEnumerator GetEnumerator() => list.ToList().GetEnumerator();
-
-        /// <summary>Makes a new, unsaved item of the folder's type (or of the type asked for).</summary>
-        public object Add(object Type = null)
+        public ItemsClass(FolderClass folder, Func<object, bool> restriction = null, string sortProperty = null, bool sortDescending = false)
         {
-            var folder = (FolderClass)Parent;
-            OlItemType itemType = Type == null ? folder.DefaultItemType : (OlItemType)Convert.ToInt32(Type);
-            return itemType == OlItemType.olMailItem ? new MailItemClass(this) : new StandInItem(this, itemType);
-        }
-    }
-
-    /// <summary>An item of the stand-in store; it joins its folder's items when it is saved.</summary>
-    public class StandInItem
-    {
-        private readonly ItemsClass items;
-
-        internal StandInItem(ItemsClass items, OlItemType itemType)
-        {
-            this.items = items;
-            ItemType = itemType;
-            MessageClass = MessageClasses.For(itemType);
+            this.folder = folder;
+            this.restriction = restriction ?? (item => true);
+            this.sortProperty = sortProperty;
+            this.sortDescending = sortDescending;
         }
 
-        public OlItemType ItemType { get; }
-        public string MessageClass { get; set; }
-        public string EntryID { get; private set; } = string.Empty;
-        public object Parent => items.Parent;
+        public int Count => Current().Count;
+        public object Parent => folder;
+        public object this[object Index] => Current()[Convert.ToInt32(Index) - 1];
 
-        public void Save()
+        /// <summary>Kept for the caller; the stand-in lists a recurring series once, by its master item, either way.</summary>
+        public bool IncludeRecurrences { get; set; }
+
+        public IEnumerator GetEnumerator() => Current().GetEnumerator();
+
+        /// <summary>Makes a new, unsaved item of the folder's type, or of the type (or message class) asked for.</summary>
+        public object Add(object Type = null) => StandInItem.Create(folder, ItemTypeOf(Type));
+
+        public object Find(string Filter)
         {
-            if (EntryID.Length == 0) { EntryID = StandInIds.New(); items.list.Add(this); }
+            var matches = ItemFilter.Parse(Filter);
+            found = Current().Where(matches).ToList();
+            foundPosition = 0;
+            return FindNext();
         }
 
-        public void Delete() => items.list.Remove(this);
-    }
-
-    /// <summary>A mail item: it keeps its subject, recipients, body and attached files.</summary>
-    internal class MailItemClass : StandInItem, MailItem
-    {
-        private readonly AttachmentsClass attachments = new AttachmentsClass();
-
-        internal MailItemClass(ItemsClass items) : base(items, OlItemType.olMailItem) { }
-
-        public Attachments Attachments => attachments;
-        public string Subject { get; set; } = string.Empty;
-        public string To { get; set; } = string.Empty;
-        public string Body { get; set; } = string.Empty;
-
-        /// <summary>Opens the item in an inspector; the stand-in shows no window, so Modal waits for nothing.</summary>
-        public void Display(object Modal = null) => ApplicationClass.inspectors.Open(this);
-
-        /// <summary>Closes the item's inspector; olSave saves the item first, otherwise an unsaved item stays out of its folder.</summary>
-        public void Close(OlInspectorClose SaveMode)
+        public object FindNext()
         {
-            if (SaveMode == OlInspectorClose.olSave) { Save(); }
-            ApplicationClass.inspectors.Close(this);
+            if (found == null || foundPosition >= found.Count) { return null; }
+            return found[foundPosition++];
         }
-    }
 
-    internal class AttachmentsClass : Attachments
-    {
-        internal readonly List<AttachmentClass> list = new List<AttachmentClass>();
-
-        /// <summary>Attaches a copy of the file at Source, read now as Outlook does; a missing file throws.</summary>
-        public Attachment Add(object Source, object Type = null, object Position = null, object DisplayName = null)
+        public object GetFirst()
         {
-            var path = (string)Source;
-            if (!File.Exists(path))
+            cursor = Current();
+            cursorPosition = 0;
+            return GetNext();
+        }
+
+        public object GetNext()
+        {
+            if (cursor == null || cursorPosition >= cursor.Count) { return null; }
+            return cursor[cursorPosition++];
+        }
+
+        public Items Restrict(string Filter)
+        {
+            var matches = ItemFilter.Parse(Filter);
+            return new ItemsClass(folder, item => restriction(item) && matches(item), sortProperty, sortDescending) { IncludeRecurrences = IncludeRecurrences };
+        }
+
+        public void Sort(string Property, object Descending = null)
+        {
+            sortProperty = ItemFilter.CheckedPropertyName(Property);
+            sortDescending = !StandInArgs.IsMissing(Descending) && Convert.ToBoolean(Descending);
+        }
+
+        private List<object> Current()
+        {
+            // A copy: reading an item's properties may reread the profile file, which can change the folder.
+            IEnumerable<object> items = folder.contents.ToList<object>().Where(restriction);
+            if (sortProperty != null)
             {
-                throw new System.Runtime.InteropServices.COMException("Cannot find this file. Verify the path and file name are correct.", -2147024894);
+                Func<object, object> key = item => ItemFilter.PropertyValue(item, sortProperty);
+                var comparer = new SortComparer();
+                items = sortDescending ? items.OrderByDescending(key, comparer) : items.OrderBy(key, comparer);
             }
-            var attachment = new AttachmentClass(Path.GetFileName(path.Replace('\\', Path.DirectorySeparatorChar)), File.ReadAllBytes(path));
-            list.Add(attachment);
-            return attachment;
+            return items.ToList();
         }
-    }
 
-    internal class AttachmentClass : Attachment
-    {
-        public AttachmentClass(string fileName, byte[] content)
+        private OlItemType ItemTypeOf(object type)
         {
-            FileName = fileName;
-            Content = content;
+            if (StandInArgs.IsMissing(type)) { return folder.DefaultItemType; }
+            if (type is string messageClass) { return MessageClasses.ItemTypeOf(messageClass); }
+            return (OlItemType)Convert.ToInt32(type);
         }
 
-        internal string FileName { get; }
-        internal byte[] Content { get; }
+        /// <summary>Orders values of one property; items without it come last.</summary>
+        private class SortComparer : IComparer<object>
+        {
+            public int Compare(object x, object y)
+            {
+                if (x == null || y == null) { return x == null ? (y == null ? 0 : 1) : -1; }
+                if (x is string a && y is string b) { return string.Compare(a, b, StringComparison.OrdinalIgnoreCase); }
+                return Comparer.Default.Compare(x, y);
+            }
+        }
     }
 
     /// <summary>The explorer windows: the stand-in Outlook runs with its main window open.</summary>
@@ -339,13 +406,13 @@ namespace Microsoft.Office.Interop.Outlook
     {
         /// <summary>The value a missing MAPI property reads as: MAPI_E_NOT_FOUND.</summary>
         private const int NotFound = unchecked((int)0x8004010F);
-        private readonly Dictionary<string, object> properties = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        internal readonly Dictionary<string, object> properties = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
         public object GetProperty(string SchemaName)
         {
             if (!properties.TryGetValue(SchemaName, out object value))
             {
-                throw new System.Runtime.InteropServices.COMException("The property is unknown or cannot be found.", NotFound);
+                throw new COMException("The property is unknown or cannot be found.", NotFound);
             }
             return value;
         }
@@ -353,7 +420,7 @@ namespace Microsoft.Office.Interop.Outlook
         public object GetProperties(object SchemaNames) =>
             ((IEnumerable)SchemaNames).Cast<string>().Select(n => properties.TryGetValue(n, out object v) ? v : NotFound).ToArray();
 
-        public void SetProperty(string SchemaName, object Value) => properties[SchemaName] = Value;
+        public void SetProperty(string SchemaName, object Value) => StandInProfile.Commit(() => properties[SchemaName] = Value);
     }
 
     internal static class MessageClasses
@@ -371,10 +438,32 @@ namespace Microsoft.Office.Interop.Outlook
                 default: return "IPM.Note";
             }
         }
+
+        /// <summary>The item type of a message class such as "IPM.Contact" or a custom "IPM.Contact.Friend".</summary>
+        public static OlItemType ItemTypeOf(string messageClass)
+        {
+            foreach (OlItemType itemType in new[] { OlItemType.olAppointmentItem, OlItemType.olContactItem, OlItemType.olTaskItem,
+                OlItemType.olJournalItem, OlItemType.olNoteItem, OlItemType.olDistributionListItem })
+            {
+                string known = For(itemType);
+                if (messageClass.Equals(known, StringComparison.OrdinalIgnoreCase)
+                    || messageClass.StartsWith(known + ".", StringComparison.OrdinalIgnoreCase))
+                {
+                    return itemType;
+                }
+            }
+            return OlItemType.olMailItem;
+        }
     }
 
     internal static class StandInIds
     {
         public static string New() => Guid.NewGuid().ToString("N").ToUpperInvariant();
+    }
+
+    internal static class StandInArgs
+    {
+        /// <summary>An optional COM argument left out: null, or Type.Missing as the compiler passes it.</summary>
+        public static bool IsMissing(object value) => value == null || value is Missing;
     }
 }

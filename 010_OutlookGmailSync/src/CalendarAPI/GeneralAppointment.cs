@@ -1,7 +1,6 @@
 using Google.GData.Calendar;
 using Google.GData.Extensions;
 using Microsoft.Office.Interop.Outlook;
-using Shared.Common;
 using Shared.Constants;
 using Shared.Core;
 using System;

@@ -2,7 +2,6 @@ using Google.GData.Calendar;
 using Microsoft.Office.Interop.Outlook;
 using OutlookGmailSync.Core;
 using OutlookGmailSync.Managers;
-using Shared.Common;
 using Shared.Constants;
 using Shared.Core;
 using System;

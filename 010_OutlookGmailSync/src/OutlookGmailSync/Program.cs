@@ -4,6 +4,8 @@ using OutlookGmailSync.Core;
 using OutlookGmailSync.Managers;
 using Shared.Managers;
 using System.Linq;
+using LogManager = OutlookGmailSync.Managers.LogManager;
+using FileManager = OutlookGmailSync.Managers.FileManager;
 
 namespace OutlookGmailSync
 {
@@ -15,6 +17,13 @@ namespace OutlookGmailSync
         [STAThread]
         static int Main(string[] args)
         {
+            // A command word from the add-in (SyncAgentLauncher) runs that one job; without one the
+            // agent starts its service as before.
+            if (args.Length > 0 && !args[0].StartsWith("/"))
+            {
+                return AgentCommand.Run(args);
+            }
+
             // Switches are lower-cased first, so /LOG and /log both turn on internal logging.
             var argsList = args.Select(x => x.ToLower());
 

@@ -1120,6 +1120,10 @@ namespace SqliteProcessing.DbObjects
 
                 SyncCalendars = isLicensed,
                 SyncCategories = isLicensed ? SyncCategories : false,
+                SourceType = SourceType,
+                ConflictType = ConflictType,
+                SyncPictures = SyncPictures,
+                CleanCategories = CleanCategories,
                 SyncReminders = SyncReminders,
                 ExcludeNotRespondedMeetings = ExcludeNotRespondedMeetings,
                 SyncContacts = SyncContacts,

@@ -21,6 +21,11 @@ namespace Shared.Core
 		public string SettingsFolderPath { get; set; }
 		public bool FilterContactsByEmail { get; set; }
 		public bool FilterContactsByPhone { get; set; }
+		public EnumContactsSourceTypes SourceType { get; set; }
+		public EnumConflictTypes ConflictType { get; set; }
+		public bool SyncPictures { get; set; }
+		public bool CleanCategories { get; set; }
+
 		public bool SyncCategories { get; set; }
 		public bool SyncReminders { get; set; }
 		public bool ExcludeNotRespondedMeetings { get; set; }

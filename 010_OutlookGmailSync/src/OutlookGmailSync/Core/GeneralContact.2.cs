@@ -14,9 +14,9 @@ using System.ComponentModel;
 using Shared.Managers;
 using Shared.Core;
 using System.Reflection;
-using OutlookGmailSync.Forms;
 using Shared;
 using Constants = OutlookGmailSync.Managers.Constants;
+using LogManager = OutlookGmailSync.Managers.LogManager;
 
 namespace OutlookGmailSync.Core
 {
@@ -1174,7 +1174,7 @@ namespace OutlookGmailSync.Core
         /// Each step writes its own fields, and none reads what another wrote. Nothing here saves
         /// the item.
         /// </summary>
-        public void UpdateContact(object contact, Func<string, string, string> getGroup)
+        public void UpdateContact(object contact, Func<string, string, string> getGroup = null)
         {
             UpdateName<object>(contact);
             UpdateEmail<object>(contact);

@@ -5,6 +5,7 @@ using System.ServiceModel;
 using Shared.Managers;
 using Ionic.Zip;
 using Shared.Communication;
+using Shared.Core;
 using OutlookGmailSync.Managers;
 using OutlookGmailSync.Dialogs;
 
@@ -301,11 +302,34 @@ namespace OutlookGmailSync.Core
             }
 
             /// <summary> Call back to update config options </summary>
-            /// <param name="showDeleteDialog"></param>
-            /// <param name="deleteDialogresult"></param>
-            public void UpdateConfigOptions(bool showDeleteDialog, bool deleteDialogresult)
+            /// <param name="info">Options changed by the host</param>
+            public void UpdateConfigOptions(ConfigChangesInfo info)
             {
                 // nothing to do now
+            }
+
+            public void ReturnResult(SyncCalendarsResult result)
+            {
+            }
+
+            public void ReturnCalendars(GetCalendarsResult result)
+            {
+            }
+
+            public void ReturnAccount(GmailAccount result)
+            {
+            }
+
+            public void ActionResult(object result)
+            {
+            }
+
+            public void WorkCompleted()
+            {
+            }
+
+            public void UpdateCurrentDate(string sOnlineCurDate)
+            {
             }
         }
     }

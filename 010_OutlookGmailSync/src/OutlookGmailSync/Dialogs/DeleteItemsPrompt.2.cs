@@ -13,15 +13,30 @@ namespace OutlookGmailSync.Dialogs
         /// unchecked, so deleting anything needs an explicit tick.
         /// </summary>
         public DeleteItemsPrompt(List<OutlookGmailSync.Core.GeneralContact> items)
+            : this(items.Select(item => new ListViewItem(new string[] { item.NameFull, "Remove from " + item.Type.ToString() }) { Tag = item }))
+        {
+        }
+
+        public DeleteItemsPrompt(List<CalendarAPI.GeneralAppointment> items)
+            : this(items.Select(item => new ListViewItem(new string[] { item.Subject, "Remove from " + item.Type.ToString() }) { Tag = item }))
+        {
+        }
+
+        /// <summary>
+        /// Google groups found empty or duplicated; each row says why.
+        /// </summary>
+        public DeleteItemsPrompt(Dictionary<string, OutlookGmailSync.Wrappers.GmailWrapper.GroupCandidate> groups)
+            : this(groups.Select(item => new ListViewItem(new string[] { item.Value.Title, item.Value.Reason }) { Tag = item }))
+        {
+        }
+
+        private DeleteItemsPrompt(IEnumerable<ListViewItem> rows)
         {
             InitializeComponent();
 
             Text = ProductInfo.DialogCaption + "Delete items";
             listViewItems.Items.Clear();
-            foreach (var item in items)
-            {
-                listViewItems.Items.Add(new ListViewItem(new string[] { item.NameFull, "Remove from " + item.Type.ToString() }) { Tag = item });
-            }
+            listViewItems.Items.AddRange(rows.ToArray());
             chbApplyToAll.Checked = false;
             chbDontShowAgain.Checked = false;
 
@@ -47,20 +62,20 @@ namespace OutlookGmailSync.Dialogs
         }
 
         /// <summary>
-        /// Returns checked rows in list order, skipping rows whose Tag is not a contact. If nothing
-        /// is checked, the list is empty.
+        /// Returns checked rows in list order, skipping rows whose Tag is not a T. If nothing is
+        /// checked, the list is empty.
         /// </summary>
-        public List<OutlookGmailSync.Core.GeneralContact> GetSelectedItems()
+        public List<T> GetSelectedItems<T>()
         {
-            var itemsToRemove = new List<OutlookGmailSync.Core.GeneralContact>();
+            var itemsToRemove = new List<T>();
             for (int i = 0; i < listViewItems.Items.Count; i++)
             {
-                if (listViewItems.Items[i].Checked)
+                if (listViewItems.Items[i].Checked && listViewItems.Items[i].Tag is T item)
                 {
-                    itemsToRemove.Add(listViewItems.Items[i].Tag as OutlookGmailSync.Core.GeneralContact);
+                    itemsToRemove.Add(item);
                 }
             }
-            return itemsToRemove.Where(x => x != null).ToList();
+            return itemsToRemove;
         }
 
         /// <summary>

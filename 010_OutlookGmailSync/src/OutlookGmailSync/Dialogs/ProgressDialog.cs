@@ -1,7 +1,6 @@
 using OutlookGmailSync.Managers;
 using Shared.Communication;
 using Shared.Core;
-using Shared.Dialogs;
 using Shared.Managers;
 using System;
 using System.ComponentModel;
@@ -43,9 +42,14 @@ namespace OutlookGmailSync.Dialogs
             InitializeComponent();
 
             var outlookInfo = new InstallHelpers.OutlookInfo();
-            var sysObject = new System.Management.ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem")
+            object sysObject = null;
+            try
+            {
+                sysObject = new System.Management.ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem")
                                 .Get().OfType<System.Management.ManagementObject>()
                                 .Select(x => x.GetPropertyValue("Caption")).FirstOrDefault();
+            }
+            catch (NotImplementedException) { /* Mono has no WMI: the OSVersion string below is used. */ }
 
             var osDetails = sysObject != null ?
                             string.Format("{0} ({1})", sysObject.ToString(), Environment.OSVersion.ToString().Replace("Microsoft Windows NT ", "")) :

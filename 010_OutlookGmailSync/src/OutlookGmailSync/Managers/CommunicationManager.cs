@@ -1,6 +1,7 @@
 #region Usings
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using Google.GData.Client;
 using OutlookGmailSync.Core;
@@ -12,7 +13,6 @@ using Microsoft.Win32;
 using Shared;
 using Shared.Core;
 using Shared.Managers;
-using CommunicationCore.Core;
 using Shared.Constants;
 #endregion
 
@@ -33,6 +33,16 @@ namespace OutlookGmailSync.Managers
         /// event, and RunActionWithProgressDialog clears it before each run.
         /// </summary>
         public static Func<bool> IsActionCanceled = () => SynchronizationProcessesManager.CheckIfEventSignaled(SynchronizationProcessesManager.SyncCanceledEventName);
+
+        /// <summary>
+        /// Where progress and results go when an operation runs from the command line (no WCF call).
+        /// </summary>
+        public static IStateCallback CommandLineCallbacks { get; set; }
+
+        private static IStateCallback CurrentCallbacks
+        {
+            get { return OperationContext.Current != null ? OperationContext.Current.GetCallbackChannel<IStateCallback>() : CommandLineCallbacks; }
+        }
 
         #endregion Private vars
 
@@ -92,7 +102,39 @@ namespace OutlookGmailSync.Managers
             return ret;
         }
 
+        /// <summary>
+        /// DoSafe for work that runs on another thread (the progress dialog's): the work gets the
+        /// caller's operation context for its callbacks, and onExceptionAction runs after a failure.
+        /// </summary>
+        public static ServiceReturnObject<T> DoSafe<T>(Action action, SyncSettings settings, OperationContext operationContext, Action onExceptionAction)
+        {
+            OperationContext.Current = operationContext;
+            var ret = DoSafe<T>(action, settings);
+            if (ret.HasError && onExceptionAction != null)
+            {
+                onExceptionAction();
+            }
+            return ret;
+        }
+
         #endregion DoSafe
+
+        /// <summary>
+        /// Work started by RunActionWithProgressDialog that has not finished yet.
+        /// </summary>
+        private static int nRunningActions;
+
+        /// <summary>
+        /// Blocks until the work that the progress dialogs run has finished (a command-line run
+        /// ends only then).
+        /// </summary>
+        public static void WaitForRunningActions()
+        {
+            while (System.Threading.Volatile.Read(ref nRunningActions) > 0)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+        }
 
         public ServiceReturnObject<bool> SyncContacts(List<GmailAccount> credentials, SyncSettings settings, bool silentSync, ref bool showDeleteDialog, ref bool deleteDialogresult)
         {
@@ -105,7 +147,7 @@ namespace OutlookGmailSync.Managers
             var result = DoSafe<bool>(
                 () =>
                 {
-                    var callbacks = OperationContext.Current.GetCallbackChannel<IStateCallback>();
+                    var callbacks = CurrentCallbacks;
 
                     var syncManager = new SyncContactsManager
                     {
@@ -132,12 +174,12 @@ namespace OutlookGmailSync.Managers
                     {
                         foreach (var gmailAccount in credentials)
                         {                          
-                            syncManager.SyncAll(gmailAccount, settings);
+                            syncManager.SyncAll(gmailAccount, settings, 1.0 / credentials.Count);
                         }
 
                         localShowDeleteDialog = syncManager.ShowDeleteDialog;
                         localDeleteDialogresult = syncManager.DeleteDialogResult;
-                        callbacks.UpdateConfigOptions(syncManager.ShowDeleteDialog, syncManager.DeleteDialogResult);
+                        callbacks.UpdateConfigOptions(new ConfigChangesInfo { ShowDeleteDialog = syncManager.ShowDeleteDialog, DeleteDialogResult = syncManager.DeleteDialogResult });
                     };
 
                     // The progress dialog calls this only when it is closed before the work has
@@ -188,7 +230,7 @@ namespace OutlookGmailSync.Managers
                 () =>
                 {
 
-                    var callbacks = OperationContext.Current.GetCallbackChannel<IStateCallback>();
+                    var callbacks = CurrentCallbacks;
 
                     var syncManager = new SyncContactsManager
                     {                        
@@ -226,7 +268,7 @@ namespace OutlookGmailSync.Managers
                 () =>
                 {
 
-                    var callbacks = OperationContext.Current.GetCallbackChannel<IStateCallback>();
+                    var callbacks = CurrentCallbacks;
 
                     var syncManager = new SyncContactsManager
                     {                        
@@ -252,13 +294,13 @@ namespace OutlookGmailSync.Managers
             return result;
         }
 
-        public ServiceReturnObject<bool> BackupContacts(string fileName, ContactsFolderInfo folder, SyncSettings settings)
+        public ServiceReturnObject<bool> BackupContacts(string fileName, OutlookFolderInfo folder, SyncSettings settings)
         {
             InternalLogger.Log("+ Client Channel: Host processing BackupContacts Command");
             var result = DoSafe<bool>(
                 () =>
                 {
-                    var callbacks = OperationContext.Current.GetCallbackChannel<IStateCallback>();
+                    var callbacks = CurrentCallbacks;
 
                     var brm = new BackupRestoreManager(new OutlookWrapper(settings, folder))
                     {                        
@@ -284,13 +326,13 @@ namespace OutlookGmailSync.Managers
             return result;
         }
 
-        public ServiceReturnObject<bool> RestoreContacts(string fileName, ContactsFolderInfo folder, SyncSettings settings)
+        public ServiceReturnObject<bool> RestoreContacts(string fileName, OutlookFolderInfo folder, SyncSettings settings)
         {
             InternalLogger.Log("+ Client Channel: Host processing RestoreContacts Command");
             var result = DoSafe<bool>(
                 () =>
                 {
-                    var callbacks = OperationContext.Current.GetCallbackChannel<IStateCallback>();
+                    var callbacks = CurrentCallbacks;
                     
                     var brm = new BackupRestoreManager(new OutlookWrapper(settings, folder))
                     {
@@ -334,6 +376,14 @@ namespace OutlookGmailSync.Managers
             // Must come before the dialog starts. A cancel left over from an earlier run would
             // otherwise stop this one immediately.
             SynchronizationProcessesManager.ResetEvent(SynchronizationProcessesManager.SyncCanceledEventName);
+
+            System.Threading.Interlocked.Increment(ref nRunningActions);
+            Action runningAction = dialogAction;
+            dialogAction = () =>
+            {
+                try { runningAction(); }
+                finally { System.Threading.Interlocked.Decrement(ref nRunningActions); }
+            };
 
             SynchronizationProcessesManager.StartThreadWithoutWait(
                 delegate
@@ -394,7 +444,7 @@ namespace OutlookGmailSync.Managers
         public ServiceReturnObject<bool> DeleteContactsById(List<string> contactsIds, List<GmailAccount> credentials, SyncSettings settings, ref bool showDeleteDialog, ref bool deleteDialogResult)
         {
             InternalLogger.Log("+ Client Channel: Host processing DeleteContactsById Command");
-            var callbacks = OperationContext.Current.GetCallbackChannel<IStateCallback>();
+            var callbacks = CurrentCallbacks;
 
             var syncManager = new SyncContactsManager
             {
@@ -414,13 +464,118 @@ namespace OutlookGmailSync.Managers
 
                     // Skipped when a delete throws. The flags below are still copied back from the
                     // manager.
-                    callbacks.UpdateConfigOptions(syncManager.ShowDeleteDialog, syncManager.DeleteDialogResult);
+                    callbacks.UpdateConfigOptions(new ConfigChangesInfo { ShowDeleteDialog = syncManager.ShowDeleteDialog, DeleteDialogResult = syncManager.DeleteDialogResult });
                 },
                 settings
                 );
             showDeleteDialog = syncManager.ShowDeleteDialog;
             deleteDialogResult = syncManager.DeleteDialogResult;
             return result;
+        }
+
+        /// <summary>
+        /// Progress goes to the caller unless the action was canceled, which is reported as -1.
+        /// </summary>
+        private static Action<int, string> SendProgress(IStateCallback callbacks)
+        {
+            return (percent, message) =>
+            {
+                if (IsActionCanceled())
+                {
+                    callbacks.UpdateState(-1, "Action canceled");
+                    return;
+                }
+
+                callbacks.UpdateState(percent, message);
+            };
+        }
+
+        public ServiceReturnObject<bool> GetGoogleCalendars(List<GmailAccount> credentials, SyncSettings settings, bool silentSync)
+        {
+            InternalLogger.Log("+ Client Channel: Host processing GetGoogleCalendars Command");
+            return DoSafe<bool>(
+                () =>
+                {
+                    var callbacks = CurrentCallbacks;
+                    var calendarsManager = new SyncCalendarsManager { SendCallbackAction = SendProgress(callbacks), ActionCanceled = IsActionCanceled };
+                    foreach (var gmailAccount in credentials)
+                    {
+                        callbacks.ReturnCalendars(new GetCalendarsResult
+                        {
+                            fVerifiedWithCalendars = true,
+                            CalendarFolders = calendarsManager.GetCalendars(gmailAccount, settings).ToList(),
+                            ErrorType = VerificationExceptions.Successfully
+                        });
+                    }
+                },
+                settings);
+        }
+
+        public ServiceReturnObject<bool> CreateGoogleCalendar(GmailAccount credentials, string calendarName, SyncSettings settings)
+        {
+            InternalLogger.Log("+ Client Channel: Host processing CreateGoogleCalendar Command");
+            return DoSafe<bool>(
+                () =>
+                {
+                    var callbacks = CurrentCallbacks;
+                    var calendarsManager = new SyncCalendarsManager { SendCallbackAction = SendProgress(callbacks), ActionCanceled = IsActionCanceled };
+                    callbacks.ActionResult(calendarsManager.CreateGoogleCalendar(credentials, calendarName, settings));
+                },
+                settings);
+        }
+
+        public ServiceReturnObject<bool> SyncCalendars(Dictionary<GmailAccount, List<CalendarSyncRelation>> syncRelations, SyncSettings settings, bool silentSync)
+        {
+            InternalLogger.Log("+ Client Channel: Host processing SyncCalendars Command");
+            return DoSafe<bool>(
+                () =>
+                {
+                    var callbacks = CurrentCallbacks;
+                    var calendarsManager = new SyncCalendarsManager
+                    {
+                        SendCallbackAction = SendProgress(callbacks),
+                        ActionCanceled = IsActionCanceled,
+                        ShowDeleteDialog = settings.ShowDeleteAppointments,
+                        DeleteDialogResult = settings.DeleteAppointmentsResult
+                    };
+                    Action sync = delegate
+                    {
+                        callbacks.ReturnResult(new SyncCalendarsResult { retrievedGoogleCalendars = calendarsManager.SyncCalendars(syncRelations, settings).ToList() });
+                        callbacks.UpdateConfigOptions(new ConfigChangesInfo { ShowDeleteAppointmentsDialog = calendarsManager.ShowDeleteDialog, DeleteAppointmentsDialogResult = calendarsManager.DeleteDialogResult });
+                    };
+                    RunActionWithProgressDialog(calendarsManager, sync, settings, "Synchronization state", null, silentSync);
+                },
+                settings);
+        }
+
+        public ServiceReturnObject<bool> GenerateContactsFileAsField(OutlookFolderInfo folder, SyncSettings settings)
+        {
+            return DoSafe<bool>(() => { throw new NotSupportedException("generate-file-as-field"); }, settings);
+        }
+
+        public ServiceReturnObject<bool> BackupAppointments(string fileName, OutlookFolderInfo folder, SyncSettings settings)
+        {
+            return DoSafe<bool>(() => { throw new NotSupportedException("backup-calendar"); }, settings);
+        }
+
+        public ServiceReturnObject<bool> RestoreAppointments(string fileName, OutlookFolderInfo folder, SyncSettings settings)
+        {
+            return DoSafe<bool>(() => { throw new NotSupportedException("restore-appointments"); }, settings);
+        }
+
+        public ServiceReturnObject<bool> FindSimilarAppointments(Dictionary<GmailAccount, List<CalendarSyncRelation>> syncRelations, SyncSettings settings)
+        {
+            return DoSafe<bool>(() => { throw new NotSupportedException("find-similar-appointments"); }, settings);
+        }
+
+        public ServiceReturnObject<bool> RequestTrialKey(string sMail, string sIssuedTo, string sCompany, SyncSettings settings)
+        {
+            return DoSafe<bool>(() => { throw new NotSupportedException("request-trial-key"); }, settings);
+        }
+
+        public ServiceReturnObject<bool> AddNewAccount(SyncSettings settings)
+        {
+            return DoSafe<bool>(() => { throw new NotSupportedException("add-update-account"); }, settings);
         }
 
         /// <summary>

@@ -10,9 +10,21 @@ namespace OutlookGmailSync.Managers
     {
         public static Shared.Constants.EnumContactsSourceTypes SourceType { get; set; }
         public static Shared.Constants.EnumConflictTypes ConflictResolutionType { get; set; }
+        public static bool SyncPictures { get; set; }
+        public static bool SyncCategories { get; set; }
+        public static bool SyncReminders { get; set; }
+
+        /// <summary>
+        /// A calendar relation's direction: its source side wins, and Both lets the newest change win.
+        /// </summary>
+        public static void InitializeByCalendarSyncSource(Shared.Constants.CalendarSyncSource mergeDirection)
+        {
+            SourceType = Shared.Constants.EnumExtensions.ToContactsSourceType(mergeDirection);
+            ConflictResolutionType = Shared.Constants.EnumConflictTypes.NewestAlwaysWins;
+        }
 
         /// <summary> Indicate that the GMail contact can be updated based on specified settings. </summary>
-        public static bool CanUpdateGmail
+        public static bool CanUpdateGoogle
         {
             get
             {

@@ -1,10 +1,8 @@
 using Shared.Core;
-using Shared.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using Shared.Entities;
 using Shared.Constants;
 
 namespace OutlookGmailSync.Managers
@@ -116,7 +114,7 @@ namespace OutlookGmailSync.Managers
             }
 
             // The source id and contact type together give one file per source and side.
-            var key = (sourceId + type.ToString()).CreateSHAHash();
+            var key = Utility.CreateSHAHash(sourceId + type.ToString());
 
             if (!mPicturesHashes.ContainsKey(key))
             {

@@ -10,7 +10,6 @@ using Google.GData.Client;
 using Google.GData.Contacts;
 
 using Shared;
-using Shared.Tray;
 using Shared.Core;
 using Shared.Constants;
 using Shared.Managers;

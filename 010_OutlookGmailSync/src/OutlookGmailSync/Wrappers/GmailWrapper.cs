@@ -85,7 +85,7 @@ namespace OutlookGmailSync.Wrappers
         public GmailWrapper(string username, string password, SyncSettings settings)
         {
             mSettings = settings;
-            PictureHashes = Managers.PicturesHashes.Get(settings.SettingsFolderPath, username, Constants.ContactType.Gmail);
+            PictureHashes = Managers.PicturesHashes.Get(settings.SettingsFolderPath, username, Shared.Constants.ContactType.Gmail);
 
             // Login is the part of the username before the first '@'. A username without '@' is
             // used whole.

@@ -13,6 +13,8 @@ using Shared.Constants;
 using Shared.Managers;
 using OutlookGmailSync.Managers;
 using OutlookGmailSync.Core;
+using LogManager = OutlookGmailSync.Managers.LogManager;
+using FileManager = OutlookGmailSync.Managers.FileManager;
 
 namespace OutlookGmailSync.Wrappers
 {
@@ -24,7 +26,7 @@ namespace OutlookGmailSync.Wrappers
 
         public PicturesHashes  PictureHashes { get; set; }
 
-        public OutlookWrapper(SyncSettings settings, ContactsFolderInfo folder = null)
+        public OutlookWrapper(SyncSettings settings, OutlookFolderInfo folder = null)
         {
             mSettings = settings;
             PictureHashes = PicturesHashes.Get(settings.SettingsFolderPath, "Outlook", ContactType.Outlook);
@@ -34,7 +36,7 @@ namespace OutlookGmailSync.Wrappers
 
             if (folder != null)
             {
-                mFolder = Outlook.Session.GetFolderFromID(folder.Id);
+                mFolder = Outlook.Session.GetFolderFromID(folder.FolderId);
             }
         }
         /// <summary>

@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using OutlookGmailSync.Managers;
+using Shared.Communication;
+using Shared.Constants;
+using Shared.Core;
+using SqliteProcessing.DbObjects;
+
+namespace OutlookGmailSync
+{
+    /// <summary>
+    /// The handler of each command word: it reads what the job needs from the settings database,
+    /// runs the agent's operation for it (CommunicationManager) and stores the result back.
+    /// </summary>
+    public static class AgentCommandHandlers
+    {
+        public static ServiceReturnObject<bool> Run(AgentCommand command)
+        {
+            var callback = new CommandLineCallback(command);
+            CommunicationManager.CommandLineCallbacks = callback;
+            Tray.Message.TrayMessageWindow.Silent = command.Silent;
+            var operations = new CommunicationManager();
+
+            ServiceReturnObject<bool> result;
+            switch (command.Word)
+            {
+                case "sync-contacts":
+                    result = SyncContacts(command, operations);
+                    break;
+                case "sync-calendars":
+                    result = operations.SyncCalendars(CalendarRelations(command), command.SyncSettings, command.Silent);
+                    break;
+                case "get-google-calendars":
+                    result = operations.GetGoogleCalendars(new List<GmailAccount> { Account(command, command.Get("--google-account")) }, command.SyncSettings, command.Silent);
+                    StoreCalendars(command, callback);
+                    break;
+                case "create-google-calendar":
+                    result = operations.CreateGoogleCalendar(Account(command, command.Get("-a")), command.Get("-n"), command.SyncSettings);
+                    if (callback.Result is GoogleCalendarInfo createdCalendar)
+                    {
+                        callback.Calendars.Add(createdCalendar);
+                        StoreCalendars(command, callback);
+                    }
+                    break;
+                case "backup-contacts":
+                    result = operations.BackupContacts(command.Get("-o"), Folder(command.Get("-e")), command.SyncSettings);
+                    break;
+                case "restore-contacts":
+                    result = operations.RestoreContacts(command.Get("-i"), Folder(command.Get("-e")), command.SyncSettings);
+                    break;
+                default:
+                    result = new ServiceReturnObject<bool>();
+                    result.AddError(string.Format("\"{0}\" has no handler in this agent.", command.Word));
+                    break;
+            }
+
+            CommunicationManager.WaitForRunningActions();
+            return result;
+        }
+
+        /// <summary>
+        /// Each enabled contacts relation is synced on its own, with its own merge direction and
+        /// conflict rule; the delete prompt's answers are kept in the settings.
+        /// </summary>
+        private static ServiceReturnObject<bool> SyncContacts(AgentCommand command, CommunicationManager operations)
+        {
+            var result = new ServiceReturnObject<bool>();
+            var relations = command.Database.GetObjects<GoogleOutlookContactRelation>(conditions: new Dictionary<string, object> { { "is_enabled", 1 } }, loadAssociations: true);
+            foreach (var relation in relations.Where(r => r.GoogleAccount != null && r.OutlookContactFolder != null))
+            {
+                SyncSettings settings = command.SyncSettings;
+                settings.SourceType = relation.MergeDirection.ToContactsSourceType();
+                settings.ConflictType = relation.ConflictResolutionType;
+                settings.SyncPictures = relation.IsPictureSync;
+                settings.CleanCategories = relation.IsGroupCleaning;
+                settings.FilterContactsByEmail = relation.IsEmailFilter;
+                settings.FilterContactsByPhone = relation.IsPhoneFilter;
+
+                var account = Account(command, relation.GoogleAccount.UserName);
+                account.Folder = new OutlookFolderInfo
+                {
+                    FolderId = relation.OutlookContactFolder.OutlookFolderId,
+                    FolderPath = relation.OutlookContactFolder.OutlookFolderPath,
+                    Name = relation.OutlookContactFolder.Name
+                };
+
+                bool fShowDeleteDialog = command.Settings.ShowDeleteContacts;
+                bool fDeleteDialogResult = command.Settings.DeleteContactsResult;
+                var relationResult = operations.SyncContacts(new List<GmailAccount> { account }, settings, command.Silent, ref fShowDeleteDialog, ref fDeleteDialogResult);
+                CommunicationManager.WaitForRunningActions();
+                command.Settings.ShowDeleteContacts = fShowDeleteDialog;
+                command.Settings.DeleteContactsResult = fDeleteDialogResult;
+                if (relationResult.HasError)
+                {
+                    result.AddError(relationResult.ErrorString, relationResult.StackTrace);
+                }
+            }
+            return result;
+        }
+
+        private static Dictionary<GmailAccount, List<CalendarSyncRelation>> CalendarRelations(AgentCommand command)
+        {
+            var relations = command.Database.GetObjects<GoogleOutlookCalendarRelation>(conditions: new Dictionary<string, object> { { "is_enabled", 1 } }, loadAssociations: true);
+            return relations.Where(r => r.GoogleAccount != null && r.GoogleCalendar != null && r.OutlookCalendar != null)
+                .GroupBy(r => r.GoogleAccount.UserName)
+                .ToDictionary(g => Account(command, g.Key), g => g.Select(r => new CalendarSyncRelation
+                {
+                    IsEnabled = true,
+                    MergeDirection = r.MergeDirection,
+                    GoogleCalendar = new GoogleCalendarInfo { Id = r.GoogleCalendar.GoogleCalendarIdString, Name = r.GoogleCalendar.Name, IsReadOnly = r.GoogleCalendar.IsReadOnly },
+                    OutlookCalendar = new OutlookCalendarInfo { Id = r.OutlookCalendar.OutlookCalendarIdString, Name = r.OutlookCalendar.Name, IsReadOnly = r.OutlookCalendar.IsReadOnly }
+                }).ToList());
+        }
+
+        /// <summary>
+        /// The account as the database holds it (with its refresh token); an account the database
+        /// doesn't hold is passed on by its name.
+        /// </summary>
+        private static GmailAccount Account(AgentCommand command, string sUserName)
+        {
+            var stored = command.Database.GetObjects<GoogleAccount>(conditions: new Dictionary<string, object> { { "username", sUserName } }).FirstOrDefault();
+            return new GmailAccount(sUserName, string.Empty, true) { RefreshToken = stored == null ? string.Empty : stored.RefreshToken };
+        }
+
+        private static OutlookFolderInfo Folder(string sFolderId)
+        {
+            return new OutlookFolderInfo { FolderId = sFolderId };
+        }
+
+        /// <summary>
+        /// The calendars that came back are stored for the account, as the add-in lists them.
+        /// </summary>
+        private static void StoreCalendars(AgentCommand command, CommandLineCallback callback)
+        {
+            var account = command.Database.GetObjects<GoogleAccount>(conditions: new Dictionary<string, object> { { "username", callback.Command.Get("--google-account") ?? callback.Command.Get("-a") } }).FirstOrDefault();
+            if (account == null)
+            {
+                return;
+            }
+            foreach (var calendar in callback.Calendars)
+            {
+                GoogleCalendar.GetOrCreate(command.Database, new SqliteProcessing.RestoreObjects.GoogleCalendarInfo { Id = calendar.Id, Name = calendar.Name, IsReadOnly = calendar.IsReadOnly }, account);
+            }
+        }
+
+        /// <summary>
+        /// Takes what the operations report: progress goes to the log the add-in shows (a log
+        /// session named by the word) and to standard output; results are kept for the handler.
+        /// </summary>
+        private class CommandLineCallback : IStateCallback
+        {
+            private LogSession mSession;
+
+            public CommandLineCallback(AgentCommand command)
+            {
+                Command = command;
+            }
+
+            public AgentCommand Command { get; private set; }
+
+            public List<GoogleCalendarInfo> Calendars { get; } = new List<GoogleCalendarInfo>();
+
+            public object Result { get; private set; }
+
+            public void UpdateState(int percent, string state)
+            {
+                Console.WriteLine("{0,3}% {1}", percent, state);
+                if (Command.Database == null)
+                {
+                    return;
+                }
+                if (mSession == null)
+                {
+                    mSession = DbObject.Add(Command.Database, new LogSession { ActionTimestamp = DateTime.Now, Action = Command.Word });
+                }
+                DbObject.Add(Command.Database, new LogEvent { LogSessionId = mSession.DbId, Message = state, Timestamp = DateTime.Now });
+            }
+
+            public void UpdateConfigOptions(ConfigChangesInfo info)
+            {
+                Command.Settings.ShowDeleteAppointments = info.ShowDeleteAppointmentsDialog ?? Command.Settings.ShowDeleteAppointments;
+                Command.Settings.DeleteAppointmentsResult = info.DeleteAppointmentsDialogResult ?? Command.Settings.DeleteAppointmentsResult;
+            }
+
+            public void ReturnResult(SyncCalendarsResult result)
+            {
+                Calendars.AddRange(result.retrievedGoogleCalendars);
+            }
+
+            public void ReturnCalendars(GetCalendarsResult result)
+            {
+                Calendars.AddRange(result.CalendarFolders);
+            }
+
+            public void ReturnAccount(GmailAccount result)
+            {
+                Result = result;
+            }
+
+            public void ActionResult(object result)
+            {
+                Result = result;
+            }
+
+            public void WorkCompleted()
+            {
+            }
+
+            public void UpdateCurrentDate(string sOnlineCurDate)
+            {
+            }
+        }
+    }
+}
