@@ -17,7 +17,7 @@ namespace OutlookGmailSync.Core
 
         public int Completeness { get; set; }
 
-        public Window Parent { get; set; }
+        public System.Windows.Threading.DispatcherObject Parent { get; set; }
 
         public Action<int, string> LogCurrentStateAction { get; set; }
 

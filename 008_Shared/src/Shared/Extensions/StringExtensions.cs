@@ -8,7 +8,23 @@ namespace Shared.Extensions
 {
     public static class StringExtensions
     {
+        /// <summary>
+        /// The translations are WPF resources; where WPF is absent (Mono) the text stays untranslated.
+        /// </summary>
+        private static readonly bool fTranslationsAvailable =
+            Type.GetType("System.Windows.ResourceDictionary, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35") != null;
+
         public static string Translate(this string key, string defaultValue = null)
+        {
+            if (!fTranslationsAvailable)
+            {
+                return string.IsNullOrEmpty(defaultValue) ? key : defaultValue;
+            }
+            return TranslateWithManager(key, defaultValue);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static string TranslateWithManager(string key, string defaultValue)
         {
             return TranslationManager.Instance.Translate(key, defaultValue);
         }
