@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using OutlookGmailSync.Managers;
 using Shared.Communication;
@@ -44,10 +45,25 @@ namespace OutlookGmailSync
                     }
                     break;
                 case "backup-contacts":
-                    result = operations.BackupContacts(command.Get("-o"), Folder(command.Get("-e")), command.SyncSettings);
+                    result = new ServiceReturnObject<bool>();
+                    foreach (var sFolderId in command.Get("-e").Split(','))
+                    {
+                        var folderResult = operations.BackupContacts(BackupFileName("contacts", sFolderId, command.Get("-o")), Folder(sFolderId), command.SyncSettings);
+                        CommunicationManager.WaitForRunningActions();
+                        result = folderResult.HasError ? folderResult : result;
+                    }
                     break;
                 case "restore-contacts":
                     result = operations.RestoreContacts(command.Get("-i"), Folder(command.Get("-e")), command.SyncSettings);
+                    break;
+                case "add-update-account":
+                    result = AddUpdateAccount(command);
+                    break;
+                case "get-google-groups":
+                    result = StoreGroups(command, command.Get("-a"), null);
+                    break;
+                case "create-google-contacts-group":
+                    result = StoreGroups(command, command.Get("-a"), command.Get("-n"));
                     break;
                 default:
                     result = new ServiceReturnObject<bool>();
@@ -121,6 +137,88 @@ namespace OutlookGmailSync
         {
             var stored = command.Database.GetObjects<GoogleAccount>(conditions: new Dictionary<string, object> { { "username", sUserName } }).FirstOrDefault();
             return new GmailAccount(sUserName, string.Empty, true) { RefreshToken = stored == null ? string.Empty : stored.RefreshToken };
+        }
+
+        /// <summary>
+        /// Signs the account in (Google's sign-in) and stores it with its token; an account the
+        /// database holds already gets a new token.
+        /// </summary>
+        private static ServiceReturnObject<bool> AddUpdateAccount(AgentCommand command)
+        {
+            var result = new ServiceReturnObject<bool>();
+            string sUserName = command.Get("--google-account");
+            if (string.IsNullOrEmpty(sUserName))
+            {
+                result.AddError("Adding an account needs --google-account: Google's sign-in page, where the account is chosen, is not available here.");
+                return result;
+            }
+            var service = new Google.GData.Contacts.ContactsService("google-ContactsClient");
+            service.setUserCredentials(sUserName, string.Empty);
+            string sToken = service.QueryClientLoginToken();
+
+            var stored = command.Database.GetObjects<GoogleAccount>(conditions: new Dictionary<string, object> { { "username", sUserName } }).FirstOrDefault();
+            if (stored == null)
+            {
+                DbObject.Add(command.Database, new GoogleAccount { UserName = sUserName, RefreshToken = sToken, IsVerified = true, IsNew = true });
+            }
+            else
+            {
+                stored.RefreshToken = sToken;
+                stored.IsVerified = true;
+            }
+            result.Initialize(true);
+            return result;
+        }
+
+        /// <summary>
+        /// Stores the account's Google groups (after making the named one, when a name is given):
+        /// the account's root, Google's system groups and the user's own groups.
+        /// </summary>
+        private static ServiceReturnObject<bool> StoreGroups(AgentCommand command, string sUserName, string sNewGroupName)
+        {
+            var result = new ServiceReturnObject<bool>();
+            var account = command.Database.GetObjects<GoogleAccount>(conditions: new Dictionary<string, object> { { "username", sUserName } }).FirstOrDefault();
+            if (account == null)
+            {
+                result.AddError(string.Format("The account \"{0}\" is not in the database.", sUserName));
+                return result;
+            }
+            var google = Wrappers.GmailWrapper.GetWrapper(sUserName, account.RefreshToken, command.SyncSettings);
+            if (!string.IsNullOrEmpty(sNewGroupName))
+            {
+                google.GetGroup(title: sNewGroupName);
+            }
+
+            var stored = command.Database.GetObjects<GoogleGroup>(conditions: new Dictionary<string, object> { { "google_account_id", account.DbId } });
+            Action<string, string, string, bool> store = (sName, sId, sSystemGroup, fRoot) =>
+            {
+                if (!stored.Any(g => g.IsRoot == fRoot && g.GoogleIdString == sId))
+                {
+                    DbObject.Add(command.Database, new GoogleGroup { GoogleAccountId = account.DbId, Name = sName, GoogleIdString = sId, SystemGroup = sSystemGroup, IsRoot = fRoot, IsReadOnly = !string.IsNullOrEmpty(sSystemGroup) });
+                }
+            };
+            var systemGroups = google.GetGroups(true);
+            store(sUserName, systemGroups.FirstOrDefault(g => g.Key == "My Contacts").Value ?? string.Empty, string.Empty, true);
+            foreach (var group in systemGroups)
+            {
+                store(group.Key, group.Value, group.Key, false);
+            }
+            foreach (var group in google.GetGroups(false))
+            {
+                store(group.Key, group.Value, string.Empty, false);
+            }
+            result.Initialize(true);
+            return result;
+        }
+
+        /// <summary>
+        /// A backup is written into the chosen directory as "contacts_backup_[folder]_[date].zip".
+        /// </summary>
+        private static string BackupFileName(string sKind, string sFolderId, string sDirectory)
+        {
+            var folder = new Microsoft.Office.Interop.Outlook.Application().Session.GetFolderFromID(sFolderId);
+            Directory.CreateDirectory(sDirectory);
+            return Path.Combine(sDirectory, string.Format("{0}_backup_{1}_{2:dd.MM.yyyy}.zip", sKind, OutlookFolders.GetFolderNameWithStorageName(null, folder), DateTime.Now));
         }
 
         private static OutlookFolderInfo Folder(string sFolderId)

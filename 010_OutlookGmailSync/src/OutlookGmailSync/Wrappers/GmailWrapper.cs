@@ -426,6 +426,17 @@ namespace OutlookGmailSync.Wrappers
         /// SystemGroups, then a server search by name. As a last resort a new group is created. If
         /// both arguments are empty, or only an unknown id is given, it returns an empty string.
         /// </summary>
+        /// <summary>
+        /// The groups loaded at sign-in, title to id: Google's system groups and the user's own.
+        /// </summary>
+        public Dictionary<string, string> GetGroups(bool fSystemGroups)
+        {
+            lock (GroupAccessLockObject)
+            {
+                return new Dictionary<string, string>(fSystemGroups ? SystemGroups : NoSystemGroups);
+            }
+        }
+
         public string GetGroup(string id = null, string title = null)
         {
             lock (GroupAccessLockObject)

@@ -1,0 +1,136 @@
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.Office.Interop.Outlook;
+using OutlookGmailSync.Managers;
+using Shared.Constants;
+using SqliteProcessing.DbObjects;
+using Xunit;
+
+namespace Tests
+{
+    public class AgentContactsTests
+    {
+        private static GoogleOutlookContactRelation Relate(AgentRun run, MAPIFolder folder, CalendarSyncSource direction,
+            EnumConflictTypes conflict = EnumConflictTypes.NewestAlwaysWins)
+        {
+            var stored = DbObject.Add(run.Database, new OutlookContactFolder { Name = folder.Name, OutlookFolderId = folder.EntryID, OutlookFolderPath = folder.FolderPath });
+            return DbObject.Add(run.Database, new GoogleOutlookContactRelation
+            {
+                GoogleAccountId = run.Account.DbId, OutlookFolderId = stored.DbId, IsEnabled = true, MergeDirection = direction, ConflictResolutionType = conflict
+            });
+        }
+
+        [Fact]
+        public void SyncContactsBringsBothSidesTogetherAndCarriesChangesAndDeletions()
+        {
+            using (var run = new AgentRun())
+            {
+                var folder = run.NewContactsFolder();
+                AgentRun.AddContact(folder, "Alice", "Outlook", "alice@example.com");
+                var bob = AgentRun.AddContact(folder, "Bob", "Outlook", "bob@example.com");
+                run.WriteGoogleContacts(("Carol", "Google", "carol@example.com"), ("Dave", "Google", "dave@example.com"));
+                Relate(run, folder, CalendarSyncSource.Both);
+                var settings = new Settings();
+                run.Database.LoadObject(settings);
+                settings.ShowDeleteContacts = false;
+                settings.DeleteContactsResult = true;
+
+                Assert.Equal(0, run.Run("sync-contacts", "-s", "True"));
+                Assert.Equal(new[] { "Alice", "Bob", "Carol", "Dave" }, run.GoogleNames);
+                Assert.Equal(new[] { "Alice", "Bob", "Carol", "Dave" }, AgentRun.OutlookNames(folder));
+
+                bob.FirstName = "Robert";
+                bob.Save();
+                Assert.Equal(0, run.Run("sync-contacts", "-s", "True"));
+                Assert.Equal(new[] { "Alice", "Carol", "Dave", "Robert" }, run.GoogleNames);
+
+                new Application().Session.GetFolderFromID(folder.EntryID).Items.Cast<ContactItem>().First(c => c.FirstName == "Alice").Delete();
+                Assert.Equal(0, run.Run("sync-contacts", "-s", "True"));
+                Assert.Equal(new[] { "Carol", "Dave", "Robert" }, run.GoogleNames);
+                Assert.NotEmpty(run.Database.GetObjects<LogEvent>());
+            }
+        }
+
+        [Fact]
+        public void AOneWayRelationWritesOnlyItsTargetAndMatchesTheSamePerson()
+        {
+            using (var run = new AgentRun())
+            {
+                var folder = run.NewContactsFolder();
+                AgentRun.AddContact(folder, "Erin", "Outlook", "erin@example.com");
+                AgentRun.AddContact(folder, "Frank", "Both", "frank@example.com");
+                run.WriteGoogleContacts(("Gina", "Google", "gina@example.com"), ("Frank", "Both", "frank@example.com"));
+                Relate(run, folder, CalendarSyncSource.Google);
+
+                Assert.Equal(0, run.Run("sync-contacts", "-s", "True"));
+
+                Assert.Equal(new[] { "Frank", "Gina" }, run.GoogleNames);
+                Assert.Equal(new[] { "Erin", "Frank", "Gina" }, AgentRun.OutlookNames(folder));
+            }
+        }
+
+        [Fact]
+        public void TheSourceSideOrTheNewestChangeWinsAConflict()
+        {
+            DateTime older = new DateTime(2024, 1, 1), newer = new DateTime(2024, 2, 1);
+            MergeRulesManager.SourceType = EnumContactsSourceTypes.Both;
+
+            MergeRulesManager.ConflictResolutionType = EnumConflictTypes.GoogleDataAlwaysWins;
+            Assert.Equal("google", MergeRulesManager.MergeObjects("google", older, "outlook", newer));
+            Assert.False(MergeRulesManager.CanUpdateGoogle);
+
+            MergeRulesManager.ConflictResolutionType = EnumConflictTypes.MyDataAlwaysWins;
+            Assert.Equal("outlook", MergeRulesManager.MergeObjects("google", newer, "outlook", older));
+            Assert.False(MergeRulesManager.CanUpdateOutlook);
+
+            MergeRulesManager.ConflictResolutionType = EnumConflictTypes.NewestAlwaysWins;
+            Assert.Equal("google", MergeRulesManager.MergeObjects("google", newer, "outlook", older));
+            Assert.Equal("outlook", MergeRulesManager.MergeObjects("google", older, "outlook", newer));
+            Assert.True(MergeRulesManager.CanUpdateGoogle && MergeRulesManager.CanUpdateOutlook);
+
+            MergeRulesManager.InitializeByCalendarSyncSource(CalendarSyncSource.Outlook);
+            Assert.True(MergeRulesManager.CanUpdateGoogle);
+            Assert.False(MergeRulesManager.CanUpdateOutlook);
+        }
+
+        [Fact]
+        public void BackupContactsThenRestoreContactsIntoAnEmptyFolderBringsThemBack()
+        {
+            using (var run = new AgentRun())
+            {
+                var folder = run.NewContactsFolder();
+                AgentRun.AddContact(folder, "Hank", "Outlook", "hank@example.com");
+                AgentRun.AddContact(folder, "Ivy", "Outlook", "ivy@example.com");
+                string backups = Path.Combine(run.Folder, "backups");
+
+                Assert.Equal(0, run.Run("backup-contacts", "-s", "True", "-o", backups, "-e", folder.EntryID));
+                string backup = Directory.GetFiles(backups, "contacts_backup_*.zip").Single();
+
+                var empty = run.NewContactsFolder();
+                Assert.Equal(0, run.Run("restore-contacts", "-s", "True", "-i", backup, "-e", empty.EntryID));
+                Assert.Equal(new[] { "Hank", "Ivy" }, AgentRun.OutlookNames(empty));
+            }
+        }
+
+        [Fact]
+        public void AccountAndGroupWordsStoreWhatTheyName()
+        {
+            using (var run = new AgentRun())
+            {
+                string added = "new-" + run.User;
+                Assert.Equal(0, run.Run("add-update-account", "--google-account", added));
+                Assert.Single(run.Database.GetObjects<GoogleAccount>(conditions: new System.Collections.Generic.Dictionary<string, object> { { "username", added } }));
+
+                run.WriteGoogleContacts();
+                Assert.Equal(0, run.Run("create-google-contacts-group", "-a", run.User, "-n", "Team"));
+                var groups = run.Database.GetObjects<GoogleGroup>();
+                Assert.Contains(groups, g => g.Name == "Team" && !g.IsReadOnly);
+                Assert.Contains(groups, g => g.IsRoot && g.Name == run.User);
+                Assert.Contains("Team", File.ReadAllText(run.GoogleFile));
+
+                Assert.Equal(1, run.Run("get-google-groups", "-a", "nobody@example.com"));
+            }
+        }
+    }
+}
