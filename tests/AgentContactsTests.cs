@@ -40,6 +40,8 @@ namespace Tests
                 Assert.Equal(new[] { "Alice", "Bob", "Carol", "Dave" }, run.GoogleNames);
                 Assert.Equal(new[] { "Alice", "Bob", "Carol", "Dave" }, AgentRun.OutlookNames(folder));
 
+                // Outlook keeps change times to the second: the change must come a second after the sync to be the newest.
+                System.Threading.Thread.Sleep(1100);
                 bob.FirstName = "Robert";
                 bob.Save();
                 Assert.Equal(0, run.Run("sync-contacts", "-s", "True"));

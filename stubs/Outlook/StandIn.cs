@@ -392,6 +392,15 @@ namespace Microsoft.Office.Interop.Outlook
     {
         private readonly List<object> list = new List<object>();
 
+        /// <summary>
+        /// An item still open when the process ends is kept, as Outlook's AutoSave keeps an open
+        /// message in Drafts.
+        /// </summary>
+        public InspectorsClass()
+        {
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => list.OfType<StandInItem>().ToList().ForEach(item => item.Save());
+        }
+
         public int Count => list.Count;
 
         internal void Open(object item)

@@ -108,12 +108,12 @@ namespace OutlookGmailSync
             command.Silent = new[] { "-s", "--silent" }.Any(k => command.Parameters.ContainsKey(k) &&
                 !"false".Equals(command.Parameters[k], StringComparison.OrdinalIgnoreCase));
 
-            var required = Words[command.Word].ToList();
-            if (command.Word != WordWithoutDatabase)
+            // A word's own parameters may be empty (the launcher passes what it has); the database may not.
+            string missing = Words[command.Word].FirstOrDefault(k => command.Get(k) == null);
+            if (missing == null && command.Word != WordWithoutDatabase && string.IsNullOrEmpty(command.DbPath))
             {
-                required.Add("--db-path");
+                missing = "--db-path";
             }
-            string missing = required.FirstOrDefault(k => string.IsNullOrEmpty(command.Get(k)));
             if (missing != null)
             {
                 throw new ArgumentException(string.Format("\"{0}\" needs the parameter {1}.", command.Word, missing));

@@ -14,7 +14,7 @@ namespace OutlookGmailSync
     /// The handler of each command word: it reads what the job needs from the settings database,
     /// runs the agent's operation for it (CommunicationManager) and stores the result back.
     /// </summary>
-    public static class AgentCommandHandlers
+    public static partial class AgentCommandHandlers
     {
         public static ServiceReturnObject<bool> Run(AgentCommand command)
         {
@@ -56,6 +56,18 @@ namespace OutlookGmailSync
                 case "restore-contacts":
                     result = operations.RestoreContacts(command.Get("-i"), Folder(command.Get("-e")), command.SyncSettings);
                     break;
+                case "delete-relation-info":
+                    result = DeleteRelationInfo(command);
+                    break;
+                case "check-public-update":
+                    result = CheckPublicUpdate(command);
+                    break;
+                case "request-trial-key":
+                    result = operations.RequestTrialKey(command.Get("-m"), command.Get("-i"), command.Get("-c"), command.SyncSettings);
+                    break;
+                case "send-feedback-mail":
+                    result = SendFeedbackMail(command);
+                    break;
                 case "add-update-account":
                     result = AddUpdateAccount(command);
                     break;
@@ -93,13 +105,7 @@ namespace OutlookGmailSync
                 settings.FilterContactsByEmail = relation.IsEmailFilter;
                 settings.FilterContactsByPhone = relation.IsPhoneFilter;
 
-                var account = Account(command, relation.GoogleAccount.UserName);
-                account.Folder = new OutlookFolderInfo
-                {
-                    FolderId = relation.OutlookContactFolder.OutlookFolderId,
-                    FolderPath = relation.OutlookContactFolder.OutlookFolderPath,
-                    Name = relation.OutlookContactFolder.Name
-                };
+                var account = ContactsAccount(command, relation);
 
                 bool fShowDeleteDialog = command.Settings.ShowDeleteContacts;
                 bool fDeleteDialogResult = command.Settings.DeleteContactsResult;
@@ -115,18 +121,38 @@ namespace OutlookGmailSync
             return result;
         }
 
+        /// <summary>
+        /// The relation's Google account, with the Outlook folder it is synced with.
+        /// </summary>
+        private static GmailAccount ContactsAccount(AgentCommand command, GoogleOutlookContactRelation relation)
+        {
+            var account = Account(command, relation.GoogleAccount.UserName);
+            account.Folder = new OutlookFolderInfo
+            {
+                FolderId = relation.OutlookContactFolder.OutlookFolderId,
+                FolderPath = relation.OutlookContactFolder.OutlookFolderPath,
+                Name = relation.OutlookContactFolder.Name
+            };
+            return account;
+        }
+
+        private static CalendarSyncRelation ToCalendarSyncRelation(GoogleOutlookCalendarRelation r)
+        {
+            return new CalendarSyncRelation
+            {
+                IsEnabled = true,
+                MergeDirection = r.MergeDirection,
+                GoogleCalendar = new GoogleCalendarInfo { Id = r.GoogleCalendar.GoogleCalendarIdString, Name = r.GoogleCalendar.Name, IsReadOnly = r.GoogleCalendar.IsReadOnly },
+                OutlookCalendar = new OutlookCalendarInfo { Id = r.OutlookCalendar.OutlookCalendarIdString, Name = r.OutlookCalendar.Name, IsReadOnly = r.OutlookCalendar.IsReadOnly }
+            };
+        }
+
         private static Dictionary<GmailAccount, List<CalendarSyncRelation>> CalendarRelations(AgentCommand command)
         {
             var relations = command.Database.GetObjects<GoogleOutlookCalendarRelation>(conditions: new Dictionary<string, object> { { "is_enabled", 1 } }, loadAssociations: true);
             return relations.Where(r => r.GoogleAccount != null && r.GoogleCalendar != null && r.OutlookCalendar != null)
                 .GroupBy(r => r.GoogleAccount.UserName)
-                .ToDictionary(g => Account(command, g.Key), g => g.Select(r => new CalendarSyncRelation
-                {
-                    IsEnabled = true,
-                    MergeDirection = r.MergeDirection,
-                    GoogleCalendar = new GoogleCalendarInfo { Id = r.GoogleCalendar.GoogleCalendarIdString, Name = r.GoogleCalendar.Name, IsReadOnly = r.GoogleCalendar.IsReadOnly },
-                    OutlookCalendar = new OutlookCalendarInfo { Id = r.OutlookCalendar.OutlookCalendarIdString, Name = r.OutlookCalendar.Name, IsReadOnly = r.OutlookCalendar.IsReadOnly }
-                }).ToList());
+                .ToDictionary(g => Account(command, g.Key), g => g.Select(ToCalendarSyncRelation).ToList());
         }
 
         /// <summary>

@@ -568,9 +568,31 @@ namespace OutlookGmailSync.Managers
             return DoSafe<bool>(() => { throw new NotSupportedException("find-similar-appointments"); }, settings);
         }
 
+        /// <summary>
+        /// Asks the licence server for a trial key; a key it gives is applied, a refusal is reported
+        /// to the caller and returned as the error.
+        /// </summary>
         public ServiceReturnObject<bool> RequestTrialKey(string sMail, string sIssuedTo, string sCompany, SyncSettings settings)
         {
-            return DoSafe<bool>(() => { throw new NotSupportedException("request-trial-key"); }, settings);
+            InternalLogger.Log("+ Client Channel: Host processing RequestTrialKey Command");
+            string sKey = null;
+            string sReason = null;
+            var result = DoSafe<bool>(
+                () =>
+                {
+                    bool fIssued = LicenseServer.TrialKeyService.RequestTrialKey(sMail, sIssuedTo, sCompany, out sKey, out sReason);
+                    CurrentCallbacks.UpdateState(100, fIssued ? "Trial key received" : sReason);
+                    if (fIssued)
+                    {
+                        Licensing.VerifyAndAccept(sKey, sMail, sIssuedTo, sCompany);
+                    }
+                },
+                settings);
+            if (sKey == null && !result.HasError)
+            {
+                result.AddError(sReason);
+            }
+            return result;
         }
 
         public ServiceReturnObject<bool> AddNewAccount(SyncSettings settings)
