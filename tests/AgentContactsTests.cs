@@ -116,6 +116,39 @@ namespace Tests
         }
 
         [Fact]
+        public void FixBirthdaysWritesGoogleBirthdaysInTheFormTheSyncReads()
+        {
+            using (var run = new AgentRun())
+            {
+                run.WriteGoogleContacts(("Jill", "Google", "jill@example.com"), ("Kurt", "Google", "kurt@example.com"));
+                var account = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(run.GoogleFile));
+                account["contacts"][0]["birthday"] = "12/24/1980";
+                account["contacts"][1]["birthday"] = "no date";
+                File.WriteAllText(run.GoogleFile, account.ToString());
+
+                Assert.Equal(0, run.Run("fix-birthdays", "-a", run.User));
+
+                Assert.Equal(new[] { "1980-12-24", "no date" }, run.GoogleContacts.Select(c => (string)c["birthday"]));
+            }
+        }
+
+        [Fact]
+        public void GenerateFileAsFieldFilesContactsByLastThenFirstName()
+        {
+            using (var run = new AgentRun())
+            {
+                var folder = run.NewContactsFolder();
+                AgentRun.AddContact(folder, "Liam", "Outlook", "liam@example.com");
+                AgentRun.AddContact(folder, null, null, "nameless@example.com");
+
+                Assert.Equal(0, run.Run("generate-file-as-field", "-e", folder.EntryID));
+
+                var fileAs = new Application().Session.GetFolderFromID(folder.EntryID).Items.Cast<ContactItem>().Select(c => c.FileAs).OrderBy(f => f);
+                Assert.Equal(new[] { "nameless@example.com", "Outlook, Liam" }, fileAs);
+            }
+        }
+
+        [Fact]
         public void AccountAndGroupWordsStoreWhatTheyName()
         {
             using (var run = new AgentRun())

@@ -133,6 +133,7 @@ namespace Microsoft.Office.Interop.Outlook
         string FullName { get; }
         string NickName { get; set; }
         string CompanyName { get; set; }
+        string FileAs { get; set; }
         string JobTitle { get; set; }
         string Email1Address { get; set; }
         string Email2Address { get; set; }

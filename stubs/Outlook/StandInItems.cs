@@ -158,6 +158,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         public string NickName { get => Text(); set => Set(value); }
         public string CompanyName { get => Text(); set => Set(value); }
+        public string FileAs { get => Text(); set => Set(value); }
         public string JobTitle { get => Text(); set => Set(value); }
         public string Email1Address { get => Text(); set => Set(value); }
         public string Email2Address { get => Text(); set => Set(value); }

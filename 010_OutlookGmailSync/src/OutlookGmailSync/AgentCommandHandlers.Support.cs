@@ -100,6 +100,58 @@ namespace OutlookGmailSync
         }
 
         /// <summary>
+        /// Rewrites the birthdays of the account's Google contacts in the form the sync reads and
+        /// writes (Constants.ShortDateFormat), so that they reach Outlook; a birthday that is no
+        /// date is left as it is.
+        /// </summary>
+        private static ServiceReturnObject<bool> FixBirthdays(AgentCommand command)
+        {
+            var result = new ServiceReturnObject<bool>();
+            var account = command.Database.GetObjects<GoogleAccount>(conditions: new Dictionary<string, object> { { "username", command.Get("-a") } }).FirstOrDefault();
+            if (account == null)
+            {
+                result.AddError(string.Format("The account \"{0}\" is not in the database.", command.Get("-a")));
+                return result;
+            }
+            var google = Wrappers.GmailWrapper.GetWrapper(account.UserName, account.RefreshToken, command.SyncSettings);
+            google.ActionCanceled = CommunicationManager.IsActionCanceled;
+            var changed = new List<GeneralContact>();
+            foreach (var contact in google.GetAllContacts().Where(c => !string.IsNullOrEmpty(c.Birthday)))
+            {
+                DateTime birthday;
+                if (DateTime.TryParse(contact.Birthday, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out birthday)
+                    && contact.Birthday != birthday.ToString(Managers.Constants.ShortDateFormat))
+                {
+                    contact.Birthday = birthday.ToString(Managers.Constants.ShortDateFormat);
+                    changed.Add(contact);
+                }
+            }
+            google.BatchUpdateContacts(changed);
+            CommunicationManager.CommandLineCallbacks.UpdateState(100, string.Format("{0} birthdays set", changed.Count));
+            result.Initialize(true);
+            return result;
+        }
+
+        /// <summary>
+        /// Sets the File As field of the folder's contacts as Outlook makes it: "Last, First", else
+        /// the company, else the e-mail address.
+        /// </summary>
+        private static ServiceReturnObject<bool> GenerateFileAsField(AgentCommand command)
+        {
+            var outlook = new Wrappers.OutlookWrapper(command.SyncSettings, new Shared.Core.OutlookFolderInfo { FolderId = command.Get("-e") });
+            outlook.ActionCanceled = CommunicationManager.IsActionCanceled;
+            outlook.DoActionForAllContacts((contact, index, count) =>
+            {
+                string sFileAs = string.Join(", ", new[] { contact.LastName, contact.FirstName }.Where(s => !string.IsNullOrEmpty(s)));
+                contact.FileAs = sFileAs.Length > 0 ? sFileAs : (!string.IsNullOrEmpty(contact.CompanyName) ? contact.CompanyName : contact.Email1Address);
+                contact.Save();
+            });
+            var result = new ServiceReturnObject<bool>();
+            result.Initialize(true);
+            return result;
+        }
+
+        /// <summary>
         /// Makes the support mail, with the logs attached, in Outlook (OutlookFactory.GenerateSupportMail).
         /// </summary>
         private static ServiceReturnObject<bool> SendFeedbackMail(AgentCommand command)

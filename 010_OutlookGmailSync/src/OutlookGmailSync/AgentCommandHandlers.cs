@@ -68,6 +68,12 @@ namespace OutlookGmailSync
                 case "send-feedback-mail":
                     result = SendFeedbackMail(command);
                     break;
+                case "fix-birthdays":
+                    result = FixBirthdays(command);
+                    break;
+                case "generate-file-as-field":
+                    result = GenerateFileAsField(command);
+                    break;
                 case "add-update-account":
                     result = AddUpdateAccount(command);
                     break;
