@@ -68,6 +68,56 @@ namespace Tests
             File.WriteAllText(GoogleFile, account.ToString());
         }
 
+        /// <summary>A new Outlook tasks folder under the default one.</summary>
+        public MAPIFolder NewTasksFolder()
+        {
+            var tasks = (MAPIFolder)new Application().Session.GetDefaultFolder(OlDefaultFolders.olFolderTasks);
+            return tasks.Folders.Add("Tasks " + Guid.NewGuid().ToString("N"), OlDefaultFolders.olFolderTasks);
+        }
+
+        public static TaskItem AddTask(MAPIFolder folder, string subject, DateTime? due = null)
+        {
+            var task = (TaskItem)folder.Items.Add(OlItemType.olTaskItem);
+            task.Subject = subject;
+            task.DueDate = due ?? new DateTime(4501, 1, 1);
+            task.Save();
+            return task;
+        }
+
+        public static TaskItem[] OutlookTasks(MAPIFolder folder) =>
+            new Application().Session.GetFolderFromID(folder.EntryID).Items.Cast<TaskItem>().OrderBy(t => t.Subject).ToArray();
+
+        /// <summary>
+        /// Writes the account's Google task list "list" with the tasks given, as the store reads them, and stores it
+        /// with an enabled tasks relation between it and the Outlook folder.
+        /// </summary>
+        public void RelateTasks(MAPIFolder folder, Shared.Constants.CalendarSyncSource direction, params JObject[] googleTasks)
+        {
+            WriteGoogleContacts();
+            var account = JObject.Parse(File.ReadAllText(GoogleFile));
+            account["taskLists"] = new JArray(new JObject { ["id"] = "list", ["title"] = "Google", ["tasks"] = new JArray(googleTasks) });
+            File.WriteAllText(GoogleFile, account.ToString());
+            var list = DbObject.Add(Database, new GoogleTasksList { GoogleAccountId = Account.DbId, Name = "Google", GoogleTasksListIdString = "list", IsReadOnly = false });
+            var tasksFolder = DbObject.Add(Database, new OutlookTasksFolder { Name = folder.Name, OutlookFolderId = folder.EntryID });
+            DbObject.Add(Database, new GoogleOutlookTasksRelation
+            {
+                GoogleAccountId = Account.DbId, GoogleTasksListId = list.DbId, OutlookTasksFolderId = tasksFolder.DbId, IsEnabled = true, MergeDirection = direction
+            });
+        }
+
+        /// <summary>The tasks of the account's first Google task list.</summary>
+        public JArray GoogleTasks => (JArray)JObject.Parse(File.ReadAllText(GoogleFile))["taskLists"][0]["tasks"] ?? new JArray();
+
+        /// <summary>Changes the account's Google tasks by hand, as the store reads them.</summary>
+        public void ChangeGoogleTasks(Action<JArray> change)
+        {
+            var account = JObject.Parse(File.ReadAllText(GoogleFile));
+            var tasks = (JArray)account["taskLists"][0]["tasks"] ?? new JArray();
+            change(tasks);
+            account["taskLists"][0]["tasks"] = tasks;
+            File.WriteAllText(GoogleFile, account.ToString());
+        }
+
         public JArray GoogleContacts => (JArray)JObject.Parse(File.ReadAllText(GoogleFile))["contacts"];
 
         public string[] GoogleNames => GoogleContacts.Where(c => c["deleted"] == null).Select(c => (string)c["name"]["givenName"]).OrderBy(n => n).ToArray();

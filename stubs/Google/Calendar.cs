@@ -49,6 +49,8 @@ namespace Google.GData.Calendar
         public Recurrence Recurrence { get; set; }
         /// <summary>For a changed instance of a series, that series; null otherwise.</summary>
         public OriginalEvent OriginalEvent { get; internal set; }
+        /// <summary>Who may see the event: "default" (the calendar's sharing), "public", "private" or "confidential".</summary>
+        public string Visibility { get; set; } = "default";
     }
 
     public class CalendarService : Service
@@ -171,6 +173,7 @@ namespace Google.GData.Calendar
                 Id = new AtomId(Feeds + GoogleStore.Escape(calendar.Id) + "/private/full/" + stored.Id),
                 Recurrence = stored.Recurrence == null ? null : new Recurrence { Value = stored.Recurrence },
                 OriginalEvent = stored.OriginalEvent == null ? null : new OriginalEvent { IdOriginal = stored.OriginalEvent },
+                Visibility = stored.Visibility ?? "default",
                 Updated = stored.Updated.ToLocalTime(),
                 Service = this,
             };
@@ -192,6 +195,7 @@ namespace Google.GData.Calendar
             stored.Reminders = GoogleStore.CloneAll(entry.Reminders);
             stored.Recurrence = entry.Recurrence?.Value;
             stored.OriginalEvent = entry.OriginalEvent?.IdOriginal;
+            stored.Visibility = entry.Visibility == "default" ? null : entry.Visibility;
         }
     }
 }

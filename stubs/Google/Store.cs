@@ -1,7 +1,7 @@
 // Stand-in for Google's GData .NET client (see the README); not the real library. This file is the one
 // Google stand-in store behind it: a folder named by the environment variable GOOGLE_STANDIN_DIR (or
 // <application data>/GoogleStandIn) holding one readable JSON file per account, <user>.json, with its
-// contacts, groups, calendars and events, and the contacts' photos in <user>.photos/. A request reads
+// contacts, groups, calendars and events, task lists and tasks, and the contacts' photos in <user>.photos/. A request reads
 // the file, and a request that changes something writes it back only when it succeeds as a whole.
 using System;
 using System.Collections.Generic;
@@ -22,6 +22,15 @@ namespace Google.GData.Client
         public List<StoredContact> Contacts { get; set; } = new List<StoredContact>();
         public List<StoredGroup> Groups { get; set; } = new List<StoredGroup>();
         public List<StoredCalendar> Calendars { get; set; } = new List<StoredCalendar>();
+        public List<StoredTaskList> TaskLists { get; set; } = new List<StoredTaskList>();
+    }
+
+    internal class StoredTaskList
+    {
+        public string Id { get; set; }
+        public DateTime Updated { get; set; }
+        public string Title { get; set; }
+        public List<Google.Apis.Tasks.v1.Data.Task> Tasks { get; set; } = new List<Google.Apis.Tasks.v1.Data.Task>();
     }
 
     /// <summary>A contact; a deleted one stays as a tombstone (Deleted, Updated and Id only).</summary>
@@ -82,6 +91,8 @@ namespace Google.GData.Client
         public string Recurrence { get; set; }
         /// <summary>For a changed instance of a series: the series' event id.</summary>
         public string OriginalEvent { get; set; }
+        /// <summary>Who may see the event: "default" (the calendar's sharing), "public", "private" or "confidential"; null reads as "default".</summary>
+        public string Visibility { get; set; }
     }
 
     /// <summary>Camel-case names, and empty lists left out, so that the files stay short to read and write.</summary>
@@ -246,6 +257,12 @@ namespace Google.GData.Client
             {
                 Fill(() => calendar.Id, v => calendar.Id = v + "@group.calendar.google.com", () => calendar.Updated, v => calendar.Updated = v);
                 calendar.Events.ForEach(e => Fill(() => e.Id, v => e.Id = v, () => e.Updated, v => e.Updated = v));
+            }
+            foreach (var list in account.TaskLists)
+            {
+                Fill(() => list.Id, v => list.Id = v, () => list.Updated, v => list.Updated = v);
+                // A task written without a status or update time is stamped as the service stamps a saved one.
+                list.Tasks.ForEach(t => Fill(() => t.Id, v => t.Id = v, () => t.Status == null ? default(DateTime) : t.Updated, v => Google.Apis.Tasks.v1.TasksService.Stamp(t)));
             }
             return changed;
         }

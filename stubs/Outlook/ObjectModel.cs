@@ -34,6 +34,7 @@ namespace Microsoft.Office.Interop.Outlook
         /// VARIANT results, so that <c>MailItem item = application.CreateItem(...)</c> binds.
         /// </summary>
         dynamic CreateItem(OlItemType ItemType);
+        object CreateItemFromTemplate(string TemplatePath, object InFolder = null);
         OlObjectClass Class { get; }
     }
 

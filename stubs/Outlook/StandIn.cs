@@ -35,6 +35,15 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>A new, unsaved item of the default store, in the folder that items of its type are saved to.</summary>
         public dynamic CreateItem(OlItemType ItemType) =>
             StandInItem.Create(((NameSpaceClass)Session).stores[0].FolderForNewItems(ItemType), ItemType);
+
+        /// <summary>A new, unsaved item read from a file that SaveAs wrote, to be saved in the folder given or its type's default folder.</summary>
+        public object CreateItemFromTemplate(string TemplatePath, object InFolder = null)
+        {
+            StandInProfile.Refresh();
+            StandInItem item = StandInFiles.Open((NameSpaceClass)Session, TemplatePath);
+            if (InFolder is FolderClass folder) { item.folder = folder; }
+            return item;
+        }
     }
 
     internal class NameSpaceClass : NameSpace

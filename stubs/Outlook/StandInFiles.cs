@@ -2,7 +2,8 @@
 // NameSpace.OpenSharedItem (not Outlook; see the README). A contact is written as a vCard 3.0 (olVCard,
 // .vcf), an appointment as an iCalendar VEVENT (olICal/olVCal, .ics/.vcs), and any item in the stand-in's
 // own saved-item format (olMSG, olMSGUnicode, olTemplate; .msg/.oft), the item element of the profile
-// file (StandInProfile.cs). OpenSharedItem reads all three back, by their content, into a new unsaved item.
+// file (StandInProfile.cs). OpenSharedItem and Application.CreateItemFromTemplate read all three back, by their
+// content, into a new unsaved item.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -287,7 +287,7 @@ namespace Microsoft.Office.Interop.Outlook
             }
         }
 
-        /// <summary>Completing a task dates it today when it has no completion date.</summary>
+        /// <summary>Completing a task dates it today when it has no completion date; reopening it clears the date.</summary>
         public OlTaskStatus Status
         {
             get => Get(OlTaskStatus.olTaskNotStarted);
@@ -295,6 +295,7 @@ namespace Microsoft.Office.Interop.Outlook
             {
                 Set(value);
                 if (value == OlTaskStatus.olTaskComplete && DateCompleted >= NoDate) { Set(DateTime.Today, nameof(DateCompleted)); }
+                if (value != OlTaskStatus.olTaskComplete) { Set(NoDate, nameof(DateCompleted)); }
             }
         }
 

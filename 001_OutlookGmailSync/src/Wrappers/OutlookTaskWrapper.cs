@@ -1,12 +1,10 @@
 namespace OutlookGmailSync.Wrappers
 {
     using OutlookGmailSync.Core;
-    using OutlookGmailSync.Core.Calendar;
     using OutlookGmailSync.Core.Tasks;
     using OutlookGmailSync.Managers;
     using Shared.Constants;
     using Shared.Core;
-    using Shared.Core.ExceptionAgregator;
     using Shared.ExtMAPI;
     using Shared.Extensions;
     using Shared.Managers;
@@ -21,6 +19,9 @@ namespace OutlookGmailSync.Wrappers
 
     public class OutlookTaskWrapper : BaseOutlookWrapper<Outlook.TaskItem, GeneralTask, TaskStruct>
     {
+        private const string DaslTaskDateCompletedName = "\"http://schemas.microsoft.com/mapi/id/{00062003-0000-0000-C000-000000000046}/810F0040\"";
+        private const string DaslTaskCompleteName = "\"http://schemas.microsoft.com/mapi/id/{00062003-0000-0000-C000-000000000046}/811C000B\"";
+
         protected override string LoadingFromCollectionTitle => "obtain-outlook-task-items-using".Translate();
 
         protected override string ParsingOutlookItemsTitle01 => "parsing-outlook-tasks-0-1".Translate();
@@ -30,6 +31,16 @@ namespace OutlookGmailSync.Wrappers
         /// into {0}.
         /// </summary>
         protected override string ParsingOutlookItemsTitle00 => ParsingOutlookItemsTitle01.Translate().Replace("{1}", "{0}");
+
+        /// <summary>
+        /// When true, will check item's CreationTime, ModificationTime, and LastModificationTime
+        /// when loading items from collection
+        /// </summary>
+        public bool FilterItemsByDate
+        {
+            get;
+            set;
+        }
 
         public OutlookTaskWrapper(SyncSettings settings, bool? filterItemsByDate = null)
         {
@@ -86,7 +97,6 @@ namespace OutlookGmailSync.Wrappers
                         LogCurrentState("failed-to-obtain-outlook-tasks".Translate());
                         Utility.WriteExceptionLogFile(Settings.SettingsFolderPath, ex);
                         googleTasksList = null;
-                        CommunicationManager.CheckOutlookAccessExceptions(ex);
                     }
                     else
                     {
@@ -282,7 +292,6 @@ namespace OutlookGmailSync.Wrappers
                     }
                     catch (Exception ex)
                     {
-                        CommunicationManager.CheckOutlookAccessExceptions(ex);
                         ExceptionAgregator.AddException(new ExceptionAgregator.GeneralException(new SystemException(task.GenerateAdditionalInfo(), ex), nTaskNumber));
 
                         // When the aggregator isn't initialized, the exception is written to the
@@ -364,8 +373,7 @@ namespace OutlookGmailSync.Wrappers
                 {
                     // A COM failure from an unknown or unreachable EntryID is logged and gives
                     // null instead of throwing.
-                    CommunicationManager.CheckOutlookAccessExceptions(ex);
-                    Utility.WriteExceptionLogFile(ex);
+                    Utility.WriteExceptionLogFile(Settings.SettingsFolderPath, ex);
                     outlookTask = null;
                 }
             }
@@ -404,7 +412,6 @@ namespace OutlookGmailSync.Wrappers
                     {
                         // A failed save is logged and shown in the tray rather than rethrown, so
                         // one bad task does not stop the others.
-                        CommunicationManager.CheckOutlookAccessExceptions(ex);
                         var e = new Exception("Updating appointment's properties failed", ex);
                         Utility.WriteExceptionLogFile(Settings.SettingsFolderPath, e);
                         TrayMessageWindow.Instance.AddContactMessage(

@@ -268,6 +268,15 @@ namespace CalendarAPI
             return base.GetHashCode();
         }
 
+        /// <summary>
+        /// Similar appointments have the same subject and the same start; a restore updates the
+        /// similar one already there, and find-similar-appointments offers the later ones for deletion.
+        /// </summary>
+        public bool IsSimilarTo(GeneralAppointment appointment)
+        {
+            return appointment != null && Subject == appointment.Subject && StartUTC == appointment.StartUTC;
+        }
+
         #region Update
 
         /// <summary>

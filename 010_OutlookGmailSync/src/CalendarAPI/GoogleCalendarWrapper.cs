@@ -380,6 +380,28 @@ namespace CalendarAPI
             }
         }
 
+        /// <summary>
+        /// Sets every public event of the calendar (a series' changed instances too) back to the
+        /// calendar's default visibility; returns how many were changed.
+        /// </summary>
+        public int ResetPublicEventsToDefault(string calendarId)
+        {
+            var query = new EventQuery(GetCalendarFeedUrl(calendarId));
+            // As in LoadEvents: the first query learns the count, the second asks for all events.
+            query.NumberToRetrieve = 0;
+            var feed = CalendarService.Query(query);
+            query.NumberToRetrieve = Math.Max(feed.TotalResults, feed.Entries.Count);
+            feed = CalendarService.Query(query);
+
+            var publicEvents = feed.Entries.OfType<EventEntry>().Where(x => x.Visibility == "public").ToList();
+            foreach (var publicEvent in publicEvents)
+            {
+                publicEvent.Visibility = "default";
+                publicEvent.Update();
+            }
+            return publicEvents.Count;
+        }
+
         public void DeleteCalendarAppointments(IEnumerable<GeneralAppointment> appointments)
         {
             var errorCounter = 0;

@@ -232,6 +232,31 @@ namespace CalendarAPI
             return appointment;
         }
 
+        /// <summary>
+        /// Runs the action for every appointment of the folder (a series once, as its master), with
+        /// its 1-based index and the count.
+        /// </summary>
+        public void DoActionForAllItems(Action<AppointmentItem, int, int> action, string folderId)
+        {
+            var items = Outlook.Session.GetFolderFromID(folderId).Items;
+            items.IncludeRecurrences = false;
+            var appointments = items.OfType<AppointmentItem>().ToList();
+            for (int i = 0; i < appointments.Count; i++)
+            {
+                action(appointments[i], i + 1, appointments.Count);
+                ReleaseComObject(appointments[i]);
+            }
+            ReleaseComObject(items);
+        }
+
+        /// <summary>
+        /// An appointment read from a file (.ics), not saved anywhere; null when the file holds none.
+        /// </summary>
+        public AppointmentItem GetAppointment(string fileName)
+        {
+            return Outlook.Session.OpenSharedItem(fileName) as AppointmentItem;
+        }
+
         public void DeleteCalendarAppointments(IEnumerable<GeneralAppointment> appointments)
         {
             foreach (var appointment in appointments)

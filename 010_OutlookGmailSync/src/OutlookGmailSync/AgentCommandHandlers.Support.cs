@@ -53,7 +53,13 @@ namespace OutlookGmailSync
                     relation = calendarRelation;
                     break;
                 case "task":
-                    relation = command.Database.GetObjectById<GoogleOutlookTasksRelation>(id);
+                    var taskRelation = command.Database.GetObjectById<GoogleOutlookTasksRelation>(id);
+                    if (fDeleteData && taskRelation != null && taskRelation.GoogleAccount != null && taskRelation.OutlookTasksFolder != null && taskRelation.GoogleTasksList != null)
+                    {
+                        var tasks = TaskRelations.Get(sFolder, taskRelation);
+                        tasks.RemoveRelationsByOutlookId(tasks.OutlookToGoogle.Keys.ToList());
+                    }
+                    relation = taskRelation;
                     break;
             }
 

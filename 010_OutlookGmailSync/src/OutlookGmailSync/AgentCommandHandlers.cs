@@ -83,6 +83,28 @@ namespace OutlookGmailSync
                 case "create-google-contacts-group":
                     result = StoreGroups(command, command.Get("-a"), command.Get("-n"));
                     break;
+                case "backup-calendar":
+                    result = BackupCalendar(command, operations);
+                    break;
+                case "restore-appointments":
+                    result = RestoreAppointments(command, operations);
+                    break;
+                case "find-similar-appointments":
+                    result = FindSimilarAppointments(command, operations);
+                    break;
+                case "check-duplicates-outlook-calendar":
+                    result = CheckDuplicatesOutlookCalendar(command, operations);
+                    break;
+                case "reset-public-events-to-default":
+                    result = ResetPublicEventsToDefault(command);
+                    break;
+                case "sync-tasks":
+                case "get-google-task-lists":
+                case "create-google-task-list":
+                case "backup-tasks":
+                case "restore-tasks":
+                    result = RunTaskWord(command);
+                    break;
                 default:
                     result = new ServiceReturnObject<bool>();
                     result.AddError(string.Format("\"{0}\" has no handler in this agent.", command.Word));

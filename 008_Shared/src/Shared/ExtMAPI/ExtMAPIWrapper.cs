@@ -2,11 +2,33 @@
 // library and is not on this machine, so no profile connects and every MAPI read reports "unknown";
 // the callers then fall back to the Outlook object model, as they do when MAPI fails on Windows.
 using System;
+using System.Collections.Generic;
 
 namespace Shared.ExtMAPI
 {
     public static class ExtMAPIWrapper
     {
+        /// <summary>A task's MAPI data, read faster than through the object model.</summary>
+        public struct TaskStruct
+        {
+            public string Body;
+        }
+
+        /// <summary>Whether a MAPI session is open on the profile; never here.</summary>
+        public static bool ConnectedWithProfile => false;
+
+        /// <summary>The MAPI data of the folder's tasks by entry ID; none without a MAPI session.</summary>
+        public static Dictionary<string, TaskStruct> GetTaskInFolder(Microsoft.Office.Interop.Outlook.MAPIFolder folder, string sProfileName)
+        {
+            return new Dictionary<string, TaskStruct>();
+        }
+
+        /// <summary>The MAPI data of one task; null without a MAPI session.</summary>
+        public static TaskStruct? GetTaskDataByID(Microsoft.Office.Interop.Outlook.TaskItem task, string sProfileName)
+        {
+            return null;
+        }
+
         /// <summary>
         /// The reply that callers read as "no Store (Centennial) version found".
         /// </summary>

@@ -639,6 +639,11 @@ namespace OutlookGmailSync.Core
             return base.GetHashCode();
         }
 
+        string YearlyInterval()
+        {
+            return (OlInfo.MajorVersion >= 14 ? Interval / 12 : Interval).ToString();
+        }
+
         /// <summary>
         /// Writes the stored rule into an Outlook appointment or a Google event. Any other item
         /// type is left untouched.
@@ -754,8 +759,9 @@ namespace OutlookGmailSync.Core
                             rule["BYMONTH"] = Month.ToString();
                             rule["BYMONTHDAY"] = DayOfMonth.ToString();
                             // The reverse of the month conversion on read: an Interval of 24
-                            // becomes INTERVAL=2. The division is integer division.
-                            rule["INTERVAL"] = (Interval / 12).ToString();
+                            // becomes INTERVAL=2. The division is integer division. Before
+                            // version 14 the interval is kept in years, as on read.
+                            rule["INTERVAL"] = YearlyInterval();
                         } break;
 
                     case Outlook.OlRecurrenceType.olRecursYearNth:
@@ -763,7 +769,7 @@ namespace OutlookGmailSync.Core
                             rule["FREQ"] = "YEARLY";
                             rule["BYDAY"] = string.Format("{0}{1}", Instance == 5 ? -1 : Instance, GetDaysOfWeekString(DayOfWeekMask));
                             rule["BYMONTH"] = Month.ToString();
-                            rule["INTERVAL"] = (Interval / 12).ToString();
+                            rule["INTERVAL"] = YearlyInterval();
 
                         } break;
                 }

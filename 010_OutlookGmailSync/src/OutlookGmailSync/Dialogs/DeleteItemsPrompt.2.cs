@@ -22,6 +22,11 @@ namespace OutlookGmailSync.Dialogs
         {
         }
 
+        public DeleteItemsPrompt(List<OutlookGmailSync.Core.Tasks.GeneralTask> items)
+            : this(items.Select(item => new ListViewItem(new string[] { item.Subject, "Remove from " + (item.Type == ItemSourceType.Outlook ? "Outlook" : "Google") }) { Tag = item }))
+        {
+        }
+
         /// <summary>
         /// Google groups found empty or duplicated; each row says why.
         /// </summary>

@@ -12,7 +12,7 @@ namespace OutlookGmailSync.Managers
     /// Imports contacts from a zip of vCard files into Outlook and exports Outlook contacts into
     /// such a zip, reporting progress as it goes.
     /// </summary>
-    public class BackupRestoreManager : Logger
+    public partial class BackupRestoreManager : Logger
     {
         OutlookWrapper mOutlookWrapper;
 

@@ -555,17 +555,82 @@ namespace OutlookGmailSync.Managers
 
         public ServiceReturnObject<bool> BackupAppointments(string fileName, OutlookFolderInfo folder, SyncSettings settings)
         {
-            return DoSafe<bool>(() => { throw new NotSupportedException("backup-calendar"); }, settings);
+            InternalLogger.Log("+ Client Channel: Host processing BackupAppointments Command");
+            return DoSafe<bool>(
+                () =>
+                {
+                    var brm = new BackupRestoreManager(new CalendarAPI.OutlookCalendarWrapper(settings), settings) { SendCallbackAction = SendProgress(CurrentCallbacks), ActionCanceled = IsActionCanceled };
+                    RunActionWithProgressDialog(brm, () => brm.ExportAppointments(fileName, folder.FolderId), settings, "Export state");
+                },
+                settings);
         }
 
         public ServiceReturnObject<bool> RestoreAppointments(string fileName, OutlookFolderInfo folder, SyncSettings settings)
         {
-            return DoSafe<bool>(() => { throw new NotSupportedException("restore-appointments"); }, settings);
+            InternalLogger.Log("+ Client Channel: Host processing RestoreAppointments Command");
+            return DoSafe<bool>(
+                () =>
+                {
+                    var brm = new BackupRestoreManager(new CalendarAPI.OutlookCalendarWrapper(settings), settings) { SendCallbackAction = SendProgress(CurrentCallbacks), ActionCanceled = IsActionCanceled };
+                    RunActionWithProgressDialog(brm, () => brm.ImportAppointments(fileName, folder.FolderId), settings, "Import state");
+                },
+                settings);
         }
 
         public ServiceReturnObject<bool> FindSimilarAppointments(Dictionary<GmailAccount, List<CalendarSyncRelation>> syncRelations, SyncSettings settings)
         {
-            return DoSafe<bool>(() => { throw new NotSupportedException("find-similar-appointments"); }, settings);
+            return FindSimilarAppointments(syncRelations, settings, false);
+        }
+
+        /// <summary>
+        /// Offers for deletion the appointments of the relations' Outlook calendars that are similar
+        /// (same subject and start) to an earlier one of the same calendar.
+        /// </summary>
+        public ServiceReturnObject<bool> FindSimilarAppointments(Dictionary<GmailAccount, List<CalendarSyncRelation>> syncRelations, SyncSettings settings, bool silentSync)
+        {
+            InternalLogger.Log("+ Client Channel: Host processing FindSimilarAppointments Command");
+            var calendarIds = syncRelations.Values.SelectMany(x => x).Select(x => x.OutlookCalendar.Id).ToList();
+            return DeleteMatchingAppointments(calendarIds, settings, silentSync, (kept, appointment) => kept.IsSimilarTo(appointment), "similar to an earlier one", "Similar appointments");
+        }
+
+        /// <summary>
+        /// Offers for deletion the duplicates in the Outlook calendars: appointments equal to an
+        /// earlier one of the same calendar, the first being kept (as the sync's duplicate check does).
+        /// </summary>
+        public ServiceReturnObject<bool> CheckDuplicatesInOutlookCalendars(List<string> calendarIds, SyncSettings settings, bool silentSync)
+        {
+            InternalLogger.Log("+ Client Channel: Host processing CheckDuplicatesInOutlookCalendars Command");
+            return DeleteMatchingAppointments(calendarIds, settings, silentSync, (kept, appointment) => kept.Equals(appointment), "duplicating an earlier one", "Duplicate appointments");
+        }
+
+        /// <summary>
+        /// A silent run shows no delete prompt: it follows the last stored answer and leaves it as it is.
+        /// </summary>
+        private ServiceReturnObject<bool> DeleteMatchingAppointments(List<string> calendarIds, SyncSettings settings, bool silentSync,
+            Func<CalendarAPI.GeneralAppointment, CalendarAPI.GeneralAppointment, bool> isMatch, string matchMessage, string title)
+        {
+            return DoSafe<bool>(
+                () =>
+                {
+                    var callbacks = CurrentCallbacks;
+                    var calendarsManager = new SyncCalendarsManager
+                    {
+                        SendCallbackAction = SendProgress(callbacks),
+                        ActionCanceled = IsActionCanceled,
+                        ShowDeleteDialog = settings.ShowDeleteAppointments && !silentSync,
+                        DeleteDialogResult = settings.DeleteAppointmentsResult
+                    };
+                    Action find = delegate
+                    {
+                        calendarsManager.DeleteMatchingAppointments(calendarIds, settings, isMatch, matchMessage);
+                        if (!silentSync)
+                        {
+                            callbacks.UpdateConfigOptions(new ConfigChangesInfo { ShowDeleteAppointmentsDialog = calendarsManager.ShowDeleteDialog, DeleteAppointmentsDialogResult = calendarsManager.DeleteDialogResult });
+                        }
+                    };
+                    RunActionWithProgressDialog(calendarsManager, find, settings, title, null, silentSync);
+                },
+                settings);
         }
 
         /// <summary>

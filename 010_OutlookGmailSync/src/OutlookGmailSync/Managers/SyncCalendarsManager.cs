@@ -210,7 +210,7 @@ namespace OutlookGmailSync.Managers
                         SendCallback("retrieved from Outlook", outlookCalendar.Appointments.Count);
                         CalendarRelations storedRelations = CalendarRelations.Get(settings.SettingsFolderPath, account, calendarSyncRelation);
                         SplitAppointmentsResult splittedAppointments = SplitAppointments(storedRelations,
-                            googleCalendar.Appointments.ToList(), outlookCalendar.Appointments.ToList());
+                            googleCalendar.Appointments.Where(x => IsFresh(x, settings)).ToList(), outlookCalendar.Appointments.Where(x => IsFresh(x, settings)).ToList());
                         // Runs after splitting so that items tied to a stored pair whose other
                         // side failed to parse are neither added again nor deleted.
                         splittedAppointments = FilterFailedEvents(storedRelations, splittedAppointments, outlookCalendar.FailedToParse, googleCalendar.FailedToParse);
@@ -290,27 +290,89 @@ namespace OutlookGmailSync.Managers
         private void DeleteAppointments(OutlookCalendarWrapper outlookWrapper, GoogleCalendarWrapper googleWrapper,
             List<GeneralAppointment> deleteAppointmentsList, CalendarRelations storedRelations)
         {
-            if (deleteAppointmentsList.Count > 0)
+            if (deleteAppointmentsList.Count > 0 && ChooseAppointmentsToDelete(ref deleteAppointmentsList))
             {
-                // When the prompt is hidden, every item in the list is deleted, provided the last
-                // stored answer was OK.
-                List<GeneralAppointment> excludeList = deleteAppointmentsList;
-                if (ShowDeleteDialog)
-                {
-                    var DeleteItemsPrompt = new DeleteItemsPrompt(deleteAppointmentsList);
-                    DeleteItemsPrompt.ShowDialog();
-                    // Once the user turns the prompt off, the answer given here is reused for
-                    // every later pair handled by this instance.
-                    ShowDeleteDialog = DeleteItemsPrompt.ShowAgain;
-                    DeleteDialogResult = DeleteItemsPrompt.DialogResult == DialogResult.OK;
-                    // Only the items the user selected are deleted.
-                    excludeList = DeleteItemsPrompt.GetSelectedItems<GeneralAppointment>();
-                }
-                if (DeleteDialogResult)
-                {
-                    DeleteAppointments(excludeList, outlookWrapper, googleWrapper, storedRelations);
-                }
+                DeleteAppointments(deleteAppointmentsList, outlookWrapper, googleWrapper, storedRelations);
             }
+        }
+
+        /// <summary>
+        /// Offers the appointments for deletion: the prompt keeps those the user selects; when the
+        /// prompt is hidden, every one is kept, provided the last stored answer was OK. Returns
+        /// whether they are to be deleted.
+        /// </summary>
+        private bool ChooseAppointmentsToDelete(ref List<GeneralAppointment> appointments)
+        {
+            if (ShowDeleteDialog)
+            {
+                var DeleteItemsPrompt = new DeleteItemsPrompt(appointments);
+                DeleteItemsPrompt.ShowDialog();
+                // Once the user turns the prompt off, the answer given here is reused for
+                // every later pair handled by this instance.
+                ShowDeleteDialog = DeleteItemsPrompt.ShowAgain;
+                DeleteDialogResult = DeleteItemsPrompt.DialogResult == DialogResult.OK;
+                // Only the items the user selected are deleted.
+                appointments = DeleteItemsPrompt.GetSelectedItems<GeneralAppointment>();
+            }
+            return DeleteDialogResult;
+        }
+
+        /// <summary>
+        /// With FilterEventsByDate, a single appointment that starts before the freshness date
+        /// (EventFreshnessValue days before the sync's day) is left out of the sync; series always take part.
+        /// </summary>
+        public static bool IsFresh(GeneralAppointment appointment, SyncSettings settings)
+        {
+            return !settings.FilterEventsByDate || appointment.Recurrence != null || appointment.StartUTC >= settings.CalendarsFilterUtcDate;
+        }
+
+        /// <summary>
+        /// Finds, in each Outlook calendar, the appointments that match an earlier one of the same
+        /// calendar (the first of each kind is kept, as the calendars are read from first to last)
+        /// and offers them for deletion. Only Outlook changes: the next sync carries the deletions
+        /// to Google as it carries any other, by the relation's direction.
+        /// </summary>
+        public void DeleteMatchingAppointments(IEnumerable<string> outlookCalendarIds, SyncSettings settings,
+            Func<GeneralAppointment, GeneralAppointment, bool> isMatch, string matchMessage)
+        {
+            TimeZoneUtility.Instance.SettingsFolderPath = settings.SettingsFolderPath;
+            SyncCalendarsManager.SettingsFolderPath = settings.SettingsFolderPath;
+            MergeRulesManager.SyncReminders = settings.SyncReminders;
+            Profiler profiler = new Profiler();
+            var outlookWrapper = new OutlookCalendarWrapper(settings);
+            var found = new List<GeneralAppointment>();
+            foreach (var calendarId in outlookCalendarIds.Distinct())
+            {
+                if (ActionCanceled())
+                {
+                    return;
+                }
+                var calendar = outlookWrapper.GetCalendarById(calendarId);
+                if (calendar == null)
+                {
+                    SendCallback(string.Format("Outlook calendar folder \"{0}\" was not found.", calendarId));
+                    continue;
+                }
+                LogCurrentState(string.Format("Looking in \"{0}\"", calendar.Title.PrepareCut(12)));
+                var kept = new List<GeneralAppointment>();
+                var calendarFound = new List<GeneralAppointment>();
+                foreach (var appointment in calendar.Appointments)
+                {
+                    (kept.Any(x => isMatch(x, appointment)) ? calendarFound : kept).Add(appointment);
+                }
+                SendCallback(string.Format("{0} in \"{1}\"", matchMessage, calendar.Title), calendarFound.Count);
+                found.AddRange(calendarFound);
+            }
+
+            if (found.Count > 0 && ChooseAppointmentsToDelete(ref found))
+            {
+                outlookWrapper.DeleteCalendarAppointments(found);
+                SendCallback("deleted from Outlook", found.Count);
+            }
+            profiler.Stop();
+            SetCompletness(100);
+            SendCallback(string.Format("Total time {0:D2}:{1:D2}.{2:D3}", profiler.GetElapsed().Minutes,
+                profiler.GetElapsed().Seconds, profiler.GetElapsed().Milliseconds));
         }
 
         private void DeleteAppointments(List<GeneralAppointment> items, OutlookCalendarWrapper outlookWrapper, GoogleCalendarWrapper googleWrapper, CalendarRelations storedRelations)

@@ -225,10 +225,31 @@ namespace OutlookGmailSync.Managers
                     }
                 }
 
+                LastSafeCreateException = e;
                 if (logFolderPath != null)
                     WriteExceptionLogFile(logFolderPath, e);
             }
             return o;
+        }
+
+        /// <summary>
+        /// The error of the last SafeCreate that failed; the caller that reads it clears it.
+        /// </summary>
+        public static Exception LastSafeCreateException { get; set; }
+
+        /// <summary>
+        /// Any exception from getFunc yields defaultValue.
+        /// </summary>
+        public static object SafeGetValue(Func<object> getFunc, object defaultValue = null)
+        {
+            try
+            {
+                return getFunc();
+            }
+            catch (Exception)
+            {
+                return defaultValue;
+            }
         }
 
         /// <summary>

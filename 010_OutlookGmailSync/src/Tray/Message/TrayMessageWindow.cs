@@ -32,6 +32,11 @@ namespace Tray.Message
             AddMessage("Calendar", message);
         }
 
+        public void AddTaskMessage(string message)
+        {
+            AddMessage("Tasks", message);
+        }
+
         private void AddMessage(string title, string message)
         {
             if (Silent)
