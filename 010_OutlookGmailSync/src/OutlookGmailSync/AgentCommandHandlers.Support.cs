@@ -139,25 +139,6 @@ namespace OutlookGmailSync
         }
 
         /// <summary>
-        /// Sets the File As field of the folder's contacts as Outlook makes it: "Last, First", else
-        /// the company, else the e-mail address.
-        /// </summary>
-        private static ServiceReturnObject<bool> GenerateFileAsField(AgentCommand command)
-        {
-            var outlook = new Wrappers.OutlookWrapper(command.SyncSettings, new Shared.Core.OutlookFolderInfo { FolderId = command.Get("-e") });
-            outlook.ActionCanceled = CommunicationManager.IsActionCanceled;
-            outlook.DoActionForAllContacts((contact, index, count) =>
-            {
-                string sFileAs = string.Join(", ", new[] { contact.LastName, contact.FirstName }.Where(s => !string.IsNullOrEmpty(s)));
-                contact.FileAs = sFileAs.Length > 0 ? sFileAs : (!string.IsNullOrEmpty(contact.CompanyName) ? contact.CompanyName : contact.Email1Address);
-                contact.Save();
-            });
-            var result = new ServiceReturnObject<bool>();
-            result.Initialize(true);
-            return result;
-        }
-
-        /// <summary>
         /// Makes the support mail, with the logs attached, in Outlook (OutlookFactory.GenerateSupportMail).
         /// </summary>
         private static ServiceReturnObject<bool> SendFeedbackMail(AgentCommand command)

@@ -72,7 +72,7 @@ namespace OutlookGmailSync
                     result = FixBirthdays(command);
                     break;
                 case "generate-file-as-field":
-                    result = GenerateFileAsField(command);
+                    result = operations.GenerateContactsFileAsField(Folder(command.Get("-e")), command.SyncSettings);
                     break;
                 case "add-update-account":
                     result = AddUpdateAccount(command);

@@ -548,9 +548,25 @@ namespace OutlookGmailSync.Managers
                 settings);
         }
 
+        /// <summary>
+        /// Sets the File As field of the folder's contacts as Outlook makes it: "Last, First", else
+        /// the company, else the e-mail address.
+        /// </summary>
         public ServiceReturnObject<bool> GenerateContactsFileAsField(OutlookFolderInfo folder, SyncSettings settings)
         {
-            return DoSafe<bool>(() => { throw new NotSupportedException("generate-file-as-field"); }, settings);
+            InternalLogger.Log("+ Client Channel: Host processing GenerateContactsFileAsField Command");
+            return DoSafe<bool>(
+                () =>
+                {
+                    var outlook = new OutlookWrapper(settings, folder) { ActionCanceled = IsActionCanceled };
+                    outlook.DoActionForAllContacts((contact, index, count) =>
+                    {
+                        string sFileAs = string.Join(", ", new[] { contact.LastName, contact.FirstName }.Where(s => !string.IsNullOrEmpty(s)));
+                        contact.FileAs = sFileAs.Length > 0 ? sFileAs : (!string.IsNullOrEmpty(contact.CompanyName) ? contact.CompanyName : contact.Email1Address);
+                        contact.Save();
+                    });
+                },
+                settings);
         }
 
         public ServiceReturnObject<bool> BackupAppointments(string fileName, OutlookFolderInfo folder, SyncSettings settings)
@@ -662,7 +678,8 @@ namespace OutlookGmailSync.Managers
 
         public ServiceReturnObject<bool> AddNewAccount(SyncSettings settings)
         {
-            return DoSafe<bool>(() => { throw new NotSupportedException("add-update-account"); }, settings);
+            // The account would be chosen on Google's sign-in page, which is not available here.
+            return DoSafe<bool>(() => { throw new NotSupportedException("Adding an account needs Google's sign-in page, which is not available here."); }, settings);
         }
 
         /// <summary>
