@@ -30,6 +30,7 @@ namespace OutlookGmailSync
                     result = SyncContacts(command, operations);
                     break;
                 case "sync-calendars":
+                    command.SyncSettings.ShowDeleteAppointments &= !command.Silent;
                     result = operations.SyncCalendars(CalendarRelations(command), command.SyncSettings, command.Silent);
                     break;
                 case "get-google-calendars":
@@ -135,12 +136,16 @@ namespace OutlookGmailSync
 
                 var account = ContactsAccount(command, relation);
 
-                bool fShowDeleteDialog = command.Settings.ShowDeleteContacts;
+                // A silent run shows no delete prompt: it follows the answer stored last time.
+                bool fShowDeleteDialog = command.Settings.ShowDeleteContacts && !command.Silent;
                 bool fDeleteDialogResult = command.Settings.DeleteContactsResult;
                 var relationResult = operations.SyncContacts(new List<GmailAccount> { account }, settings, command.Silent, ref fShowDeleteDialog, ref fDeleteDialogResult);
                 CommunicationManager.WaitForRunningActions();
-                command.Settings.ShowDeleteContacts = fShowDeleteDialog;
-                command.Settings.DeleteContactsResult = fDeleteDialogResult;
+                if (!command.Silent)
+                {
+                    command.Settings.ShowDeleteContacts = fShowDeleteDialog;
+                    command.Settings.DeleteContactsResult = fDeleteDialogResult;
+                }
                 if (relationResult.HasError)
                 {
                     result.AddError(relationResult.ErrorString, relationResult.StackTrace);
@@ -331,6 +336,11 @@ namespace OutlookGmailSync
 
             public void UpdateConfigOptions(ConfigChangesInfo info)
             {
+                // A silent run shows no prompt, so it changes none of the prompts' stored answers.
+                if (Command.Silent)
+                {
+                    return;
+                }
                 Command.Settings.ShowDeleteAppointments = info.ShowDeleteAppointmentsDialog ?? Command.Settings.ShowDeleteAppointments;
                 Command.Settings.DeleteAppointmentsResult = info.DeleteAppointmentsDialogResult ?? Command.Settings.DeleteAppointmentsResult;
             }
