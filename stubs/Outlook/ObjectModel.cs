@@ -27,6 +27,7 @@ namespace Microsoft.Office.Interop.Outlook
         NameSpace Session { get; }
         Explorers Explorers { get; }
         Inspectors Inspectors { get; }
+        Explorer ActiveExplorer();
         NameSpace GetNamespace(string Type);
 
         /// <summary>
@@ -60,6 +61,20 @@ namespace Microsoft.Office.Interop.Outlook
     public interface Explorers
     {
         int Count { get; }
+    }
+
+    public delegate void ExplorerEvents_10_CloseEventHandler();
+
+    /// <summary>An explorer's events; Close is raised when its window closes.</summary>
+    public interface ExplorerEvents_10_Event
+    {
+        event ExplorerEvents_10_CloseEventHandler Close;
+    }
+
+    /// <summary>An explorer window with its menu bar and toolbars (the Office command-bar stand-in).</summary>
+    public interface Explorer : ExplorerEvents_10_Event
+    {
+        Microsoft.Office.Core.CommandBars CommandBars { get; }
     }
 
     public interface Inspectors

@@ -29,6 +29,7 @@ namespace Microsoft.Office.Interop.Outlook
         public OlObjectClass Class => OlObjectClass.olApplication;
         public NameSpace Session => StandInProfile.Session;
         public Explorers Explorers => explorers;
+        public Explorer ActiveExplorer() => explorers.Active;
         public Inspectors Inspectors => inspectors;
         public NameSpace GetNamespace(string Type) => Session;
 
@@ -394,6 +395,15 @@ namespace Microsoft.Office.Interop.Outlook
     internal class ExplorersClass : Explorers
     {
         public int Count => 1;
+        internal ExplorerClass Active { get; } = new ExplorerClass();
+    }
+
+    /// <summary>The main window: its command bars, and Close, which a host raises when the window closes.</summary>
+    public class ExplorerClass : Explorer
+    {
+        public Microsoft.Office.Core.CommandBars CommandBars { get; } = new Microsoft.Office.Core.CommandBars();
+        public event ExplorerEvents_10_CloseEventHandler Close;
+        public void RaiseClose() => Close?.Invoke();
     }
 
     /// <summary>The items open in inspector windows.</summary>

@@ -5,13 +5,13 @@ using System.Linq;
 using System.Windows;
 using Addin.Common.Configuration;
 using Addin.Common.Core;
-using Addin.Common.Core.Entities;
 using InstallHelpers;
 using RalneLia.Factories.Outlook;
 using Shared;
 using Shared.Extensions;
 using Shared.InstallHelpers;
 using WPFControls.Dialogs;
+using OutlookInfo = Shared.InstallHelpers.OutlookInfo;
 
 namespace Addin.Common.Communication
 {
@@ -162,7 +162,7 @@ namespace Addin.Common.Communication
 					{
 						string applicationVersion = OutlookFactory.Application.Version;
 						var outlookVersion = OutlookInfo.UpdateOutlookInfoFromSystem();
-						var currentStatus = OutlookInfo.IsInLocalCache;
+						var currentStatus = (OutlookInfo.AddinLocalCacheStates)OutlookInfo.IsInLocalCache;
 						string localcache = "Undefined";
 						switch (currentStatus)
 						{

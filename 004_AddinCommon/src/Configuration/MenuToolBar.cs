@@ -1,12 +1,9 @@
-using Addin.Common.Components;
 using Addin.Common.Core;
-using Addin.Common.InstallHelpers;
 using Addin.Common.Managers;
 using Addin.Common.Properties;
 using Microsoft.Office.Core;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using RalneLia.Communication;
-using RalneLia.Sync;
 using Shared;
 using Shared.Constants;
 using Shared.Extensions;
@@ -19,6 +16,8 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using RalneLia.Factories.Outlook;
+using InstallHelpers;
+using Constants = Shared.Constants;
 
 namespace Addin.Common.Configuration
 {

@@ -25,6 +25,7 @@ using WPFControls.Dialogs;
 using System.Linq;
 using DBWrapper.Interfaces;
 using Microsoft.Win32;
+using OutlookInfo = Shared.InstallHelpers.OutlookInfo;
 
 namespace Addin.Common.Configuration
 {

@@ -1,12 +1,8 @@
 using System.Windows;
 using Addin.Common.Communication;
 using Addin.Common.Core;
-using Addin.Common.Core.Entities;
-using Addin.Common.Core.Entities.Settings;
-using Addin.Common.Helpers;
 using Addin.Common.Managers;
 using Addin.Common.ViewModels;
-using DbWrapper;
 using Shared.Extensions;
 using RalneLia.Factories.Outlook;
 

@@ -2,7 +2,6 @@ using Addin.Common.ViewModels;
 using WPFControls.Templates;
 using Shared.Constants;
 using Shared.Extensions;
-using Shared.Helpers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;

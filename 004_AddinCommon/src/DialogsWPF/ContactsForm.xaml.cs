@@ -1,7 +1,7 @@
 using System.Windows;
 
-using Addin.Shared;
-using Addin.Shared.Extensions;
+using Shared;
+using Shared.Extensions;
 using Addin.Common.Configuration;
 using System.Windows.Controls;
 using Addin.Common.Managers;

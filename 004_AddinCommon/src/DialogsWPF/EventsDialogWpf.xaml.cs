@@ -5,7 +5,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Addin.Shared.Extensions;
+using Shared.Extensions;
 
 namespace Addin.Common.DialogsWPF {
 	public class LogItemDisplay {

@@ -40,7 +40,7 @@ namespace Addin.Common.DialogsWPF
 
             // Verify fills the four fields from the stored licence. Its result and the Licensing
             // state are read again by the translation action and the text-change handler.
-            vLicensed = Licensing.Verify(out vMail, out vIssuedTo, out vCompany, out vKey);
+            vLicensed = Licensing.Verify(ref vMail, ref vIssuedTo, ref vCompany, ref vKey);
             
             if (vMail.Contains(" #"))
             {
@@ -221,7 +221,7 @@ namespace Addin.Common.DialogsWPF
 
                     // Verification uses the key only. Its out values replace the local copies, and
                     // the result alone decides whether Activate is enabled.
-                    _tmpVerifyAndAccept = buttonActivate.IsEnabled = Licensing.Verify(tpkey, out tmail, out tname, out tcompany);
+                    _tmpVerifyAndAccept = buttonActivate.IsEnabled = Licensing.Verify(tpkey, ref tmail, ref tname, ref tcompany);
                     vE = _tmpVerifyAndAccept;
 
                     // LastError reflects the Verify call just above.
@@ -273,7 +273,7 @@ namespace Addin.Common.DialogsWPF
                         textBoxCompany.Foreground = (System.Windows.Media.SolidColorBrush)new System.Windows.Media.BrushConverter().ConvertFrom("Black");
                         textBoxProductKey.Foreground = (System.Windows.Media.SolidColorBrush)new System.Windows.Media.BrushConverter().ConvertFrom("Black");
 
-                        _tmpVerifyAndAccept = buttonActivate.IsEnabled = Licensing.Verify(tpkey, out tmail, out tname, out tcompany);
+                        _tmpVerifyAndAccept = buttonActivate.IsEnabled = Licensing.Verify(tpkey, ref tmail, ref tname, ref tcompany);
                         vE = _tmpVerifyAndAccept;
 
                         if (!vE && vIssuedTo.Equals(textBoxName.Text.Trim()))

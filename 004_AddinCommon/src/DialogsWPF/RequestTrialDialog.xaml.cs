@@ -5,7 +5,7 @@ using System.Windows.Documents;
 using System.Diagnostics;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Addin.Shared.Extensions;
+using Shared.Extensions;
 
 namespace Addin.Common.DialogsWPF {
 	public partial class RequestTrialDialog : WPFControls.Templates.MultiLangCustomWindow {

@@ -31,7 +31,7 @@ namespace Addin.Common.DialogsWPF
             var selChanged = new Action<object>(o => relation.ConflictResolutionType = (EnumConflictTypes)AddinActionsManager.Instance.GetComboBoxValue(o));
 			// The combo box starts at the relation's current value and writes each change straight
 			// to the relation, so the setting applies before the dialog closes.
-			AddinActionsManager.Instance.SetupComboBox(comboBoxConflicts, selChanged, typeof(EnumConflictTypes), (int)relation.ConflictResolutionType);
+			AddinActionsManager.Instance.SetupComboBox(comboBoxConflicts, selChanged, typeof(EnumConflictTypes), (int)relation.ConflictResolutionType, null);
         }
     }
 }

@@ -8,6 +8,7 @@ using Addin.Common.ViewModels;
 using Microsoft.Win32;
 using Shared;
 using Shared.Core;
+using Constants = Shared.Constants;
 
 namespace Addin.Common.DialogsWPF {
   /// <summary>
@@ -39,7 +40,7 @@ namespace Addin.Common.DialogsWPF {
 
     private void SetupControls() {
 
-      AddinActionsManager.Instance.SetupTaskFreshnessCombo(this.comboBoxTaskFreshness);
+      AddinActionsManager.Instance.SetupTaskFreshnessCombo(this.comboBoxTaskFreshness, null);
       AddinActionsManager.Instance.SetupFilterTasksByDateCheckBox(this.chkBoxFilterTasksByDate, this.comboBoxTaskFreshness);
 
       AddinActionsManager.Instance.SetupDeleteContactsResultCheckBox(this.chkAllowToDeleteContacts);
@@ -50,17 +51,17 @@ namespace Addin.Common.DialogsWPF {
       AddinActionsManager.Instance.SetupSyncOnStartCheckBox(this.checkBoxSyncOnStart);
       // The schedule checkbox is wired to the schedule combo before the combo itself is filled.
       AddinActionsManager.Instance.SetupSyncOnScheduleCheckBox(this.checkBoxSyncOnSchedule, this.comboboxSyncSchedule);
-      AddinActionsManager.Instance.SetupScheduleCombo(this.comboboxSyncSchedule);
-      AddinActionsManager.Instance.SetupEventFreshnessCombo(this.comboBoxEventFreshness);
+      AddinActionsManager.Instance.SetupScheduleCombo(this.comboboxSyncSchedule, null);
+      AddinActionsManager.Instance.SetupEventFreshnessCombo(this.comboBoxEventFreshness, null);
       AddinActionsManager.Instance.SetupFilterEventsByDateCheckBox(this.chkBoxFilterEventsByDate, this.comboBoxEventFreshness);
       AddinActionsManager.Instance.SetupShowBackgroundNotifications(this.checkBoxShowBackgroundNotifications);
-      AddinActionsManager.Instance.SetupLanguagesCombo(this.comboBoxLanguages);
+      AddinActionsManager.Instance.SetupLanguagesCombo(this.comboBoxLanguages, null);
       AddinActionsManager.Instance.SetupSyncEventReminderCheckBox(this.chckSyncReminders);
       AddinActionsManager.Instance.SetupBackupBeforeSyncCheckBox(this.chkBoxShowBackupMessage);
 
-      AddinActionsManager.Instance.SetupContactsEnableCheckBox(this.checkBoxSyncContacts);
-      AddinActionsManager.Instance.SetupCalendarsEnableCheckBox(this.checkBoxSyncCalendars);
-      AddinActionsManager.Instance.SetupTasksEnableCheckBox(this.checkBoxSyncTasks);
+      AddinActionsManager.Instance.SetupContactsEnableCheckBox(this.checkBoxSyncContacts, null);
+      AddinActionsManager.Instance.SetupCalendarsEnableCheckBox(this.checkBoxSyncCalendars, null);
+      AddinActionsManager.Instance.SetupTasksEnableCheckBox(this.checkBoxSyncTasks, null);
       
       // Each of these controls raises the update callback at once, so the caller can react before
       // the window closes.

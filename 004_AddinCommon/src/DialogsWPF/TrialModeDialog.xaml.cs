@@ -53,7 +53,7 @@ namespace Addin.Common.DialogsWPF {
         this.labelVersionType.Text = "product-is-limited-to-use-free-features".Translate();
         if (vLicensed) {
           if (Licensing.LicenseType == Licensing.eType.etTRIAL) {
-            this.labelVersionType.Text = "The product in trial mode".Translate().FormatString(Licensing.ValidTill);
+            this.labelVersionType.Text = "The product in trial mode".Translate().Apply(Licensing.ValidTill);
           }
         }
         else {

@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using System.Windows;
-using Addin.Shared;
-using Addin.Shared.Extensions;
+using Shared;
+using Shared.Extensions;
 
 namespace Addin.Common.DialogsWPF {
 

@@ -10,7 +10,7 @@ using Addin.Common.Properties;
 
 namespace Addin.Common.DialogsWPF {
 	public partial class YesNoDialog : WPFControls.Templates.MultiLangCustomWindow {
-		private string _checkBoxText = Addin.Shared.Extensions.StringExtensions.Translate("dont-show-this-message-again");
+		private string _checkBoxText = Shared.Extensions.StringExtensions.Translate("dont-show-this-message-again");
 
 		public bool CheckBoxValue {
 			get { return dontShowCheckbox.IsChecked.GetValueOrDefault(); }
@@ -24,7 +24,7 @@ namespace Addin.Common.DialogsWPF {
 			InitializeComponent();
 			DataContext = this;
 
-			Title = Addin.Shared.Constants.ProductInfo.GenerateDialogCaption(title);
+			Title = Shared.Constants.ProductInfo.GenerateDialogCaption(title);
 			if (!string.IsNullOrEmpty(additionalInfo)) {
 				msgInfo.Text = additionalInfo;
 				// In XAML msgInfo starts collapsed with height 0, and NaN restores automatic

@@ -1,4 +1,3 @@
-using Factory.Outlook.Core;
 using System;
 using Microsoft.Office.Tools.Ribbon;
 using DBWrapper;
@@ -21,6 +20,8 @@ using Addin.Common.Managers;
 using WPFControls.Templates.CustomizedWindow;
 using RalneLia.Communication;
 using SqliteProcessing.DbObjects;
+using Settings = Addin.Common.Configuration.Settings;
+using RibbonButton = Microsoft.Office.Tools.Ribbon.RibbonButton;
 
 namespace Addin.Common.Managers
 {
@@ -494,7 +495,7 @@ namespace Addin.Common.Managers
 			}
 			else
 			{
-				SetupButton(button, () => SyncManager.Instance.AddRefreshGoogleAccount());
+				SetupButton(button, () => SyncManager.Instance.AddRefreshGoogleAccount(null, null));
 			}
 		}
 

@@ -1,4 +1,3 @@
-using Addin.Common.Dialogues;
 
 namespace Addin.Common.Managers
 {

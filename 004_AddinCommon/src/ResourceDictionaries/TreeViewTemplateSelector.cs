@@ -5,7 +5,6 @@ using Shared.Core;
 using Addin.Common.ViewModels.ChooseFolder;
 using Microsoft.Office.Interop.Outlook;
 using SqliteProcessing.DbObjects;
-using Shared.Core.Utils;
 
 namespace Addin.Common.ResourceDictionaries
 {

@@ -16,6 +16,7 @@ using Shared.Core;
 using Shared.Extensions;
 using SqliteProcessing.DbObjects;
 using Addin.Common.Communication;
+using Settings = Addin.Common.Configuration.Settings;
 
 namespace Addin.Common.ViewModels
 {

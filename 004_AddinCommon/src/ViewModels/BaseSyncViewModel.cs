@@ -41,7 +41,7 @@ namespace Addin.Common.ViewModels
         {
             // Closing the hint raises Closed, which detaches it from the button.
             if (_initialToolTip != null) _initialToolTip.IsOpen = false;
-            SyncManager.Instance.AddRefreshGoogleAccount(callBack: UpdateAccountsList);
+            SyncManager.Instance.AddRefreshGoogleAccount(null, UpdateAccountsList);
         }
 
         protected abstract void UpdateAccountsList();

@@ -7,16 +7,11 @@ using Addin.Common.Managers;
 using System.Windows.Input;
 using System.Runtime.ExceptionServices;
 using Shared.Constants;
-using Addin.Common.Resources;
-using Addin.Common.Resources.Properties;
 using SqliteProcessing.DbObjects;
 using System.Windows;
 using DBWrapper.Interfaces;
 using Shared.Extensions;
-using Addin.Common.Configuration.SyncFilters;
 using DBWrapper;
-using DBWrapper.SqliteProcessing;
-using Shared.Logger;
 using System.Windows.Threading;
 using Addin.Common;
 
@@ -37,7 +32,7 @@ namespace Addin.Common.ViewModels
 			// Relations are grouped by account user name so each account group below can pick up
 			// its own mappings with one lookup; accounts with no mappings are still listed, with
 			// an empty item list.
-			var relationsList = Addin.Common.Configuration.Settings.Instance.GetGoogleOutlookCalendarsRelations(returnAllUsersSyncData: true).GroupBy(x =>
+			var relationsList = Addin.Common.Configuration.Settings.Instance.GetGoogleOutlookCalendarsRelations(loadBrokenRules: true).GroupBy(x =>
 			 {
 				 return x.GoogleAccount.UserName;
 			 }).ToDictionary(group => group.Key, group => group.ToList());

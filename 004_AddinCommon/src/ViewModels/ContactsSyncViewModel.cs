@@ -8,6 +8,7 @@ using Addin.Common.Core;
 using Addin.Common.Managers;
 using Shared.Extensions;
 using System.Windows;
+using Settings = Addin.Common.Configuration.Settings;
 
 namespace Addin.Common.ViewModels
 {

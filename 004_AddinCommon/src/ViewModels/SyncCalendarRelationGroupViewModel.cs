@@ -35,7 +35,7 @@ namespace Addin.Common.ViewModels
 
 				// The list is rebuilt from settings rather than patched, keeping only this
 				// account's relations by user name; each new item is wired back to this method.
-				foreach (var googleRelation in Addin.Common.Configuration.Settings.Instance.GetGoogleOutlookCalendarsRelations(returnAllUsersSyncData: true).Where(x => x.GoogleAccount.UserName == _googleAccount.UserName).ToList())
+				foreach (var googleRelation in Addin.Common.Configuration.Settings.Instance.GetGoogleOutlookCalendarsRelations(loadBrokenRules: true).Where(x => x.GoogleAccount.UserName == _googleAccount.UserName).ToList())
 				{
 					var item = new SyncCalendarRelationItemViewModel(googleRelation, this,
 						modifiedAction: _modifiedAction, googleAccountId: _googleAccount.DbId);

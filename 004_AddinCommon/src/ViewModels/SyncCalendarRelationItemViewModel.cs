@@ -4,7 +4,6 @@ using Addin.Common.ViewModels.ChooseFolder;
 using DBWrapper.Interfaces;
 using Shared.Constants;
 using Shared.Extensions;
-using Shared.Logger;
 using System;
 using Addin.Common;
 using SqliteProcessing.DbObjects;
@@ -53,7 +52,7 @@ namespace Addin.Common.ViewModels
 
 		public override void ChangeGoogleItem()
 		{
-			ChangeGoogleItemByType(enumItemType: EnumItemType.GoogleCalendar);
+			ChangeGoogleItemByType(itemType: EnumItemType.GoogleCalendar);
 		}
 
 

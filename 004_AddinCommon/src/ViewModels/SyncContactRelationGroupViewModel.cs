@@ -10,10 +10,10 @@ using System.Windows;
 using Addin.Common.DialogsWPF;
 using Addin.Common.ViewModels.DialogWizards;
 using Shared.Core;
-using Shared.Contracts;
 using Addin.Common.ViewModels.ChooseFolder;
 using Shared.Constants;
 using SqliteProcessing;
+using Settings = Addin.Common.Configuration.Settings;
 
 
 namespace Addin.Common.ViewModels
@@ -22,6 +22,7 @@ namespace Addin.Common.ViewModels
     {
         #region Properties
         private GoogleAccount _googleAccount;
+        private OutlookFolderInfo _folderToAdd;
         public Int64 Id { get; set; }
         public String Title { get; set; }
         public ObservableCollection<SyncRelationItemViewModel> AccountItems { get; set; }

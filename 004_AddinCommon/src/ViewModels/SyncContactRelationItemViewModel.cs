@@ -85,7 +85,7 @@ namespace Addin.Common.ViewModels
 						try
 						{
 							result = Addin.Common.Configuration.Settings.Instance.UpdateGoogleOutlookContactRelation((GoogleOutlookContactRelation)_relation, googleGroup,
-								chkGroupSyncOnlyGoogleGroupsItem, googleAccountId: _googleAccountId, errorMessage: out errorMessage);
+								chkGroupSyncOnlyGoogleGroupsItem, googleAccountId: _googleAccountId, errorMesssage: out errorMessage);
 						}
 						catch
 						{

@@ -6,10 +6,13 @@ using DBWrapper.Interfaces;
 using RalneLia.Communication;
 using Shared;
 using Shared.Extensions;
+using Constants = Shared.Constants;
 using SqliteProcessing.DbObjects;
 using System;
 using System.Linq;
 using WPFControls.Dialogs;
+using Settings = Addin.Common.Configuration.Settings;
+using YesNoDialog = Addin.Common.DialogsWPF.YesNoDialog;
 
 namespace Addin.Common.ViewModels
 {

@@ -3,18 +3,13 @@ using Addin.Common.Configuration;
 using Addin.Common.Managers;
 using System.Runtime.ExceptionServices;
 using Shared.Constants;
-using Addin.Common.Resources;
-using Addin.Common.Resources.Properties;
 using SqliteProcessing.DbObjects;
 using System.Windows;
 using DBWrapper.Interfaces;
 using Shared.Extensions;
-using Addin.Common.Configuration.SyncFilters;
 using DBWrapper;
-using DBWrapper.SqliteProcessing;
 using System.Windows.Threading;
 using Addin.Common;
-using Addin.Common.Configuration.SyncFilters.Calendar;
 
 namespace Addin.Common.ViewModels
 {
@@ -195,8 +190,8 @@ namespace Addin.Common.ViewModels
 				{
 					var dlg = new Addin.Common.DialogsWPF.YesNoDialog(
 						"confirmation".Translate(),
-						"bypass-phone-type-confirmation".Translate(), details: "",
-						detailsUrl: ProductInfo.uriHelpFAQ_BypassPhone, detailsDescription: "more-details-faq".Translate());
+						"bypass-phone-type-confirmation".Translate(), additionalInfo: "",
+						hyperlink: ProductInfo.uriHelpFAQ_BypassPhone, hyperlinkText: "more-details-faq".Translate());
 					dlg.ShowDontShowAgainCheckbox(false);
 
 					var result = dlg.ShowDialog();

@@ -5,6 +5,7 @@ using Addin.Common.Configuration;
 using Addin.Common.Managers;
 using Shared.Extensions;
 using EnumItemType = Shared.Constants.EnumItemType;
+using Settings = Addin.Common.Configuration.Settings;
 
 namespace Addin.Common.ViewModels
 {

@@ -8,6 +8,7 @@ using DBWrapper.Interfaces;
 using SqliteProcessing.DbObjects;
 using Addin.Common.Configuration;
 using Shared.Constants;
+using Settings = Addin.Common.Configuration.Settings;
 
 namespace Addin.Common.ViewModels
 {

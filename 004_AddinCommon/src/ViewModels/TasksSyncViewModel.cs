@@ -5,10 +5,9 @@ using System.Windows;
 using SqliteProcessing.DbObjects;
 using Addin.Common.Configuration;
 using Addin.Common.Managers;
-using Factory.Outlook.Interfaces.Items;
-using Factory.Outlook.Interfaces.Metadata;
 using Shared.Constants;
 using Resources = Shared.Constants.Constants.Resources;
+using Settings = Addin.Common.Configuration.Settings;
 namespace Addin.Common.ViewModels
 {
     public class TasksSyncViewModel : BaseSyncViewModel

@@ -30,6 +30,7 @@ using ApplicationSettings = Addin.Common.Configuration.Settings;
 using OlItemType = Microsoft.Office.Interop.Outlook.OlItemType;
 using Task = System.Threading.Tasks.Task;
 using Timer = System.Windows.Forms.Timer;
+using OutlookInfo = Shared.InstallHelpers.OutlookInfo;
 
 namespace RalneLia.Communication
 {
@@ -764,7 +765,7 @@ namespace RalneLia.Communication
 
                 List<OutlookFolderInfo> chosenFolder;
 
-                var outlookFolderDialog = new ChooseOutlookFolderDialogWpf(multiSelect: false, autoSelectFirstEligibleFolder: true, allOutlookFolders: true, itemType: outlookItemType);
+                var outlookFolderDialog = new ChooseOutlookFolderDialogWpf(allowCreateNewFolder: false, isMultiSelect: false, showReadOnly: true, outlookItemType: outlookItemType);
                 outlookFolderDialog.ShowDialog();
                 if (outlookFolderDialog.DialogResult == true)
                 {
@@ -912,7 +913,7 @@ namespace RalneLia.Communication
             {
                 var result = new ServiceReturnObject<bool>();
 
-                var outlookFolderDialog = new ChooseOutlookFolderDialogWpf(multiSelect: false, autoSelectFirstEligibleFolder: false, allOutlookFolders: false, itemType: OlItemType.olContactItem);
+                var outlookFolderDialog = new ChooseOutlookFolderDialogWpf(allowCreateNewFolder: false, isMultiSelect: false, showReadOnly: false, outlookItemType: OlItemType.olContactItem);
                 outlookFolderDialog.ShowDialog();
 
                 OutlookFolderInfo chosenFolder;
@@ -937,7 +938,7 @@ namespace RalneLia.Communication
                 var result = new ServiceReturnObject<bool>();
 
                 OutlookFolderInfo chosenFolder;
-                var outlookFolderDialog = new ChooseOutlookFolderDialogWpf(multiSelect: false, autoSelectFirstEligibleFolder: false, allOutlookFolders: false, itemType: OlItemType.olContactItem);
+                var outlookFolderDialog = new ChooseOutlookFolderDialogWpf(allowCreateNewFolder: false, isMultiSelect: false, showReadOnly: false, outlookItemType: OlItemType.olContactItem);
                 outlookFolderDialog.ShowDialog();
                 if (outlookFolderDialog.DialogResult == true)
                 {
@@ -971,7 +972,7 @@ namespace RalneLia.Communication
                 var result = new ServiceReturnObject<bool>();
 
                 OutlookFolderInfo chosenFolder;
-                var outlookFolderDialog = new ChooseOutlookFolderDialogWpf(multiSelect: false, autoSelectFirstEligibleFolder: false, allOutlookFolders: false, itemType: OlItemType.olAppointmentItem);
+                var outlookFolderDialog = new ChooseOutlookFolderDialogWpf(allowCreateNewFolder: false, isMultiSelect: false, showReadOnly: false, outlookItemType: OlItemType.olAppointmentItem);
                 outlookFolderDialog.ShowDialog();
                 if (outlookFolderDialog.DialogResult == true)
                 {
@@ -1005,7 +1006,7 @@ namespace RalneLia.Communication
                 var result = new ServiceReturnObject<bool>();
 
                 OutlookFolderInfo chosenFolder;
-                var outlookFolderDialog = new ChooseOutlookFolderDialogWpf(multiSelect: false, autoSelectFirstEligibleFolder: false, allOutlookFolders: false, itemType: OlItemType.olTaskItem);
+                var outlookFolderDialog = new ChooseOutlookFolderDialogWpf(allowCreateNewFolder: false, isMultiSelect: false, showReadOnly: false, outlookItemType: OlItemType.olTaskItem);
                 outlookFolderDialog.ShowDialog();
                 if (outlookFolderDialog.DialogResult == true)
                 {
@@ -1068,7 +1069,7 @@ namespace RalneLia.Communication
                 var result = new ServiceReturnObject<bool>();
 
                 List<OutlookFolderInfo> chosenFolder;
-                var outlookFolderDialog = new ChooseOutlookFolderDialogWpf(multiSelect: false, autoSelectFirstEligibleFolder: false, allOutlookFolders: false, itemType: OlItemType.olAppointmentItem);
+                var outlookFolderDialog = new ChooseOutlookFolderDialogWpf(allowCreateNewFolder: false, isMultiSelect: false, showReadOnly: false, outlookItemType: OlItemType.olAppointmentItem);
                 outlookFolderDialog.ShowDialog();
                 if (outlookFolderDialog.DialogResult == true)
                 {
@@ -1134,7 +1135,7 @@ namespace RalneLia.Communication
                         if (RefreshUserInterfaceAction != null)
                         {
                             ApplicationSettings.Instance.UpdateLicenseInfo(
-                                showMessageOnStatusChange: true, showUpdateMessageIfNewVersion: true);
+                                fUpdateUI: true, fCheckRequest: true);
                         }
                     });
                 });
@@ -1156,7 +1157,7 @@ namespace RalneLia.Communication
                     {
                         CallUiAction(() =>
                         {
-                            ApplicationSettings.Instance.UpdateLicenseInfo(showMessageOnStatusChange: true, showUpdateMessageIfNewVersion: false);
+                            ApplicationSettings.Instance.UpdateLicenseInfo(fUpdateUI: true, fCheckRequest: false);
 
                             // License info is refreshed on every completion. The update prompt
                             // itself appears only when update checks are enabled or the user

@@ -6,10 +6,7 @@ using Addin.Common.DialogsWPF;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using System.Windows;
 using System.Windows.Input;
-using Addin.Common.Helpers;
-using Addin.Common.Interfaces;
 using SqliteProcessing.DbObjects;
-using SqliteProcessing.Enums;
 using Shared.Core;
 using Microsoft.Office.Interop.Outlook;
 using RalneLia;
@@ -256,7 +253,7 @@ namespace Addin.Common.ViewModels.ChooseFolder {
             }
         }
 
-        public object FolderObject { get; private set; }
+        public dynamic FolderObject { get; private set; }
 
 
         private ObservableCollection<FolderViewModel> _subFolders;

@@ -5,13 +5,10 @@ using System.Windows;
 using System.Windows.Controls;
 using Addin.Common.Configuration;
 using Addin.Common.DialogsWPF;
-using Factory.Outlook.MAPI;
 using Microsoft.Office.Interop.Outlook;
 using RalneLia.Factories.Outlook;
 using Shared.Core;
-using Shared.Core.Tasks;
 using Shared.Extensions;
-using Shared.Wizard;
 using Shared.Constants;
 
 namespace Addin.Common.ViewModels.ChooseFolder

@@ -6,6 +6,7 @@ using Addin.Common.DialogsWPF;
 using Addin.Common.ViewModels.DialogWizards;
 using Shared.Extensions;
 using SqliteProcessing.DbObjects;
+using Settings = Addin.Common.Configuration.Settings;
 
 
 namespace Addin.Common.ViewModels.ChooseFolder

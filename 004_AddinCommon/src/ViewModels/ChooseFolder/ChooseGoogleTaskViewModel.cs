@@ -8,6 +8,7 @@ using Addin.Common.ViewModels.DialogWizards;
 using RalneLia.Communication;
 using Shared.Extensions;
 using SqliteProcessing.DbObjects;
+using Settings = Addin.Common.Configuration.Settings;
 
 namespace Addin.Common.ViewModels.ChooseFolder
 {

@@ -10,6 +10,7 @@ using Shared.Extensions;
 using System.Linq;
 using SqliteProcessing.DbObjects;
 using OlItemType = Microsoft.Office.Interop.Outlook.OlItemType;
+using Settings = Addin.Common.Configuration.Settings;
 
 namespace Addin.Common.ViewModels.DialogWizards
 {
@@ -143,7 +144,7 @@ namespace Addin.Common.ViewModels.DialogWizards
             // row is selected instead.
             if (_currentAccount.Name.ToLower().Equals(newContactsGroupNameLower))
             {
-                ErrorDialog.ShowError("label-account".Translate("It is not possible to create a label named as account name."), popupWindowVisibleForced: true);
+                ErrorDialog.ShowError("label-account".Translate("It is not possible to create a label named as account name."), fErrorinCaption: true);
 
                 existingLabelAccount = ListViewItemsStep2.FirstOrDefault(folder =>
                     {
@@ -159,7 +160,7 @@ namespace Addin.Common.ViewModels.DialogWizards
             existingLabel = ListViewItemsStep2.AllItemsAsList.FirstOrDefault(group => group.FolderObject.Name.ToLower().Equals(newContactsGroupName.ToLower()));
             if (existingLabel != null)
             {
-                ErrorDialog.ShowError("label-exists".Translate("Label name already exists."), popupWindowVisibleForced: true);
+                ErrorDialog.ShowError("label-exists".Translate("Label name already exists."), fErrorinCaption: true);
                 existingLabel.BringIntoViewAndSelect = true;
                 return;
             }

@@ -11,8 +11,8 @@ using Shared;
 using Shared.Constants;
 using Shared.Core;
 using Shared.Extensions;
-using Shared.Helpers;
 using SqliteProcessing.DbObjects;
+using Settings = Addin.Common.Configuration.Settings;
 
 namespace Addin.Common.ViewModels.DialogWizards
 {

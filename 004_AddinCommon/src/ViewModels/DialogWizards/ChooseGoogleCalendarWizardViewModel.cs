@@ -9,6 +9,7 @@ using SqliteProcessing.DbObjects;
 using Addin.Common.Configuration;
 using RalneLia.Communication;
 using Shared.Extensions;
+using Settings = Addin.Common.Configuration.Settings;
 
 namespace Addin.Common.ViewModels.DialogWizards
 {
@@ -119,7 +120,7 @@ namespace Addin.Common.ViewModels.DialogWizards
             // The step-2 list is built from the step-1 selection.
             _secondCollectionDependsFromFirst = true;
             _refreshedInDbAccounts = new Dictionary<long, bool>();
-            Init(refreshAutomatically: false, showServersFolders: false);
+            Init(allowCreateNewFolder: true, isMultiSelect: false, showReadOnly: false);
 
             _newItemButtonVisibility = Visibility.Hidden;
 

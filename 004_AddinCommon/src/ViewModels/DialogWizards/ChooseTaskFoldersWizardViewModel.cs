@@ -11,6 +11,7 @@ using Addin.Common.DialogsWPF;
 using Addin.Common.ViewModels.ChooseFolder;
 using Shared.Extensions;
 using Shared.Core;
+using Settings = Addin.Common.Configuration.Settings;
 
 
 

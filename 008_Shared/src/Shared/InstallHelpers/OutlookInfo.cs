@@ -395,6 +395,19 @@ namespace Shared.InstallHelpers
         }
 
         /// <summary>
+        /// The values of IsInLocalCache by name (the add-in's SyncAgentLauncher logs them): 0 the probe
+        /// failed, 2 redirected (the Roaming and LocalCache folders both show the file), 3 not redirected
+        /// (only the Roaming folder), 4 the file could not be seen.
+        /// </summary>
+        public enum AddinLocalCacheStates
+        {
+            NoWorkingFolderFound = 0,
+            BothWorkingFoldersFound = 2,
+            DefaultWorkingFolderFound = 3,
+            CentennialWorkingFolderFound = 4
+        }
+
+        /// <summary>
         /// Detects file-system redirection: it creates a temporary file under the Roaming add-in
         /// folder and checks whether it also shows up under the Store package's LocalCache folder.
         /// Results: 2 means redirected, 3 means not redirected, 4 means the file could not be seen,
