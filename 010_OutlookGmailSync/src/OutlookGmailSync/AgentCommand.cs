@@ -45,7 +45,7 @@ namespace OutlookGmailSync
             { "get-google-calendars", new[] { "--google-account" } },
             { "get-google-groups", new[] { "-a" } },
             { "get-google-task-lists", new[] { "-a" } },
-            { "send-feedback-mail", new[] { "-l" } },
+            { "send-feedback-mail", new string[0] },
             { "delete-relation-info", new[] { "--id", "--type", "--delete-data" } },
         };
 
