@@ -21,7 +21,7 @@ namespace Microsoft.Office.Interop.Outlook
 
     /// <summary>Outlook's Application; <c>new Application()</c> makes the stand-in Outlook.</summary>
     [ComImport, Guid("00063001-0000-0000-C000-000000000046"), CoClass(typeof(ApplicationClass))]
-    public interface Application
+    public interface Application : ApplicationEvents_11_Event
     {
         string Version { get; }
         NameSpace Session { get; }
@@ -37,6 +37,24 @@ namespace Microsoft.Office.Interop.Outlook
         dynamic CreateItem(OlItemType ItemType);
         object CreateItemFromTemplate(string TemplatePath, object InFolder = null);
         OlObjectClass Class { get; }
+    }
+
+    /// <summary>
+    /// Outlook's application events that the add-in handles: OptionsPagesAdd, raised when the Options dialog
+    /// opens, so that an add-in can add its page (the project's 006 Outlook.cs declares the delegate and the
+    /// page collection, <see cref="PropertyPages"/>).
+    /// </summary>
+    public interface ApplicationEvents_11_Event
+    {
+        event ApplicationEvents_11_OptionsPagesAddEventHandler OptionsPagesAdd;
+    }
+
+    /// <summary>A page of Outlook's Options dialog, as an add-in gives it to <see cref="PropertyPages.Add"/>.</summary>
+    public interface PropertyPage
+    {
+        bool Dirty { get; }
+        void Apply();
+        void GetPageInfo(ref string HelpFile, ref int HelpContext);
     }
 
     /// <summary>The session; the project's <see cref="_NameSpace"/> declares its lookups.</summary>

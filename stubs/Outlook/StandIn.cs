@@ -33,6 +33,17 @@ namespace Microsoft.Office.Interop.Outlook
         public Inspectors Inspectors => inspectors;
         public NameSpace GetNamespace(string Type) => Session;
 
+        /// <summary>Raised by <see cref="RaiseOptionsPagesAdd"/>, as Outlook raises it when its Options dialog opens.</summary>
+        public event ApplicationEvents_11_OptionsPagesAddEventHandler OptionsPagesAdd;
+
+        /// <summary>Opens the Options dialog as far as the add-ins see it: a new page collection, handed to each handler.</summary>
+        public PropertyPagesClass RaiseOptionsPagesAdd()
+        {
+            var pages = new PropertyPagesClass();
+            OptionsPagesAdd?.Invoke(pages);
+            return pages;
+        }
+
         /// <summary>A new, unsaved item of the default store, in the folder that items of its type are saved to.</summary>
         public dynamic CreateItem(OlItemType ItemType) =>
             StandInItem.Create(((NameSpaceClass)Session).stores[0].FolderForNewItems(ItemType), ItemType);
@@ -45,6 +56,28 @@ namespace Microsoft.Office.Interop.Outlook
             if (InFolder is FolderClass folder) { item.folder = folder; }
             return item;
         }
+    }
+
+    /// <summary>The pages that add-ins added to the Options dialog, with their titles.</summary>
+    public class PropertyPagesClass : PropertyPages
+    {
+        private readonly List<KeyValuePair<string, object>> pages = new List<KeyValuePair<string, object>>();
+
+        public int Count => pages.Count;
+
+        /// <summary>The pages with their titles, in the order they were added.</summary>
+        public IList<KeyValuePair<string, object>> Pages => pages.AsReadOnly();
+
+        public void Add(object Page, string Title = null) => pages.Add(new KeyValuePair<string, object>(Title ?? string.Empty, Page));
+
+        /// <summary>A 1-based position or a title.</summary>
+        public void Remove(object Index)
+        {
+            int i = Index is string title ? pages.FindIndex(p => p.Key == title) : Convert.ToInt32(Index) - 1;
+            if (i >= 0 && i < pages.Count) { pages.RemoveAt(i); }
+        }
+
+        public IEnumerator GetEnumerator() => pages.Select(p => p.Value).ToList().GetEnumerator();
     }
 
     internal class NameSpaceClass : NameSpace

@@ -5,11 +5,11 @@ using RalneLia.Factories.Outlook;
 
 using Microsoft.Office.Interop.Outlook;
 using System.Threading;
-using Addin.Common.Data.Logging;
 
 using Extensibility;
 using RalneLia.Communication;
-using Addin.Common.Security;
+using InstallHelpers;
+using Shared.Managers;
 
 namespace RalneLia.Connect
 {
@@ -20,7 +20,16 @@ namespace RalneLia.Connect
     public partial class ol4gm : IDTExtensibility2
     {
 
+        /// <summary>
+        /// Guards UnloadAddin, which OnBeginShutdown and OnDisconnection both call.
+        /// </summary>
         private static object mSyncAccessLockObject = new object();
+
+        /// <summary>
+        /// The add-in's own Tools menu group, menu and toolbar on Outlook 2003; null until the active
+        /// explorer's CommandBars exist, and on other versions.
+        /// </summary>
+        Addin.Common.Configuration.MenuToolBar mMenuAndToolbarItems = null;
 
         /// <summary>
         /// Holds a reference to the PropertyPages collection for the current session.
@@ -115,6 +124,40 @@ namespace RalneLia.Connect
         #region Implementation of Extensibility.IDTExtensibility2
 
         /// <summary>
+        /// Implements the Extensibility.IDTExtensibility2 method: Outlook hands over its Application.
+        /// The Application is kept here and in OutlookFactory (set once per process), the Outlook
+        /// version is recorded for the shared helpers, the options page is offered whenever the
+        /// Options dialog opens, and the menu and toolbar are built (Outlook 2003 only).
+        /// </summary>
+        public void OnConnection(object Application, ext_ConnectMode ConnectMode, object AddInInst, ref Array custom)
+        {
+            InstallLogger.LogExtended(string.Format("ol4gm.OnConnection: connecting ({0}) ...", ConnectMode));
+            try
+            {
+                m_olApplication = Application as Microsoft.Office.Interop.Outlook.Application;
+                if (m_olApplication == null)
+                {
+                    InstallLogger.Log("ol4gm.OnConnection: the host gave no Outlook Application; the add-in stays idle.", true);
+                    return;
+                }
+
+                OutlookFactory.Application = m_olApplication;
+                Shared.InstallHelpers.OutlookInfo.SetOutlookInfo(m_olApplication.Version);
+
+                m_olApplication.OptionsPagesAdd += new ApplicationEvents_11_OptionsPagesAddEventHandler(this.AddOwnPropertyPage);
+
+                AddMenuItem();
+                InstallLogger.LogExtended("ol4gm.OnConnection: connected.");
+            }
+            catch (Exception exConnect)
+            {
+                InstallLogger.Log(string.Format("ol4gm.OnConnection failed:{2}{0}{2}{1}",
+                    exConnect.Message, exConnect.StackTrace, System.Environment.NewLine), true);
+                throw;
+            }
+        }
+
+        /// <summary>
         /// Implements the Extensibility.IDTExtensibility2 method.
         /// </summary>
         /// 
@@ -153,6 +196,50 @@ namespace RalneLia.Connect
             if (this.m_olPropertyPages != null)
             {
                 this.m_olPropertyPages.Add(new AddinPropertyPage(), "RalneLia");
+            }
+        }
+
+        /// <summary>
+        /// Undoes OnConnection. OnBeginShutdown and OnDisconnection both call it, so a second call
+        /// finds everything already released and does nothing. The schedulers that AddMenuItem
+        /// started have no stop method and end with Outlook's process.
+        /// </summary>
+        void UnloadAddin()
+        {
+            lock (mSyncAccessLockObject)
+            {
+                if (this.timerActiveExplorerCommandBars != null)
+                {
+                    this.timerActiveExplorerCommandBars.Stop();
+                    this.timerActiveExplorerCommandBars.Tick -= new System.EventHandler(this.CheckActiveExplorerCommandBars);
+                    this.timerActiveExplorerCommandBars.Dispose();
+                    this.timerActiveExplorerCommandBars = null;
+                }
+
+                if (mMenuAndToolbarItems != null)
+                {
+                    mMenuAndToolbarItems.RemoveOwnMenuAndToolbar("UnloadAddin");
+                    mMenuAndToolbarItems = null;
+                }
+                // The set-once hook would keep calling this instance; a later connection sets its own.
+                OutlookFactory.m_GlobalsToolbarUpdateControls -= new OutlookFactory.ToolbarUpdateControlsDelegate(this.ToolbarUpdateControls);
+
+                if (m_olApplication != null)
+                {
+                    try
+                    {
+                        m_olApplication.OptionsPagesAdd -= new ApplicationEvents_11_OptionsPagesAddEventHandler(this.AddOwnPropertyPage);
+                    }
+                    catch (Exception exEvents)
+                    {
+                        InstallLogger.Log(string.Format("ol4gm.UnloadAddin: removing the OptionsPagesAdd handler failed:{2}{0}{2}{1}",
+                            exEvents.Message, exEvents.StackTrace, System.Environment.NewLine), true);
+                    }
+                }
+
+                InteropMarshal.ReleaseComObject(ref m_olPropertyPages);
+                InteropMarshal.ReleaseComObject(ref m_olApplication);
+                OutlookFactory.ResetApplication();
             }
         }
 
