@@ -52,7 +52,7 @@ namespace Tests
             string withoutDatabase = (string)prepare.Invoke(null, new object[] { "send-feedback-mail", null, null, true, false });
 
             Assert.StartsWith("create-google-calendar -s \"True\" -a \"user@example.com\" -n \"Work\" --db-path \"", withSilent);
-            Assert.Contains("Settings.db\" --outlookVersion \"11", withSilent);
+            Assert.Contains("Settings.db\" --outlookVersion \"" + RalneLia.Factories.Outlook.OutlookFactory.OutlookVersion + "\"", withSilent);
             Assert.EndsWith("--profile \"Outlook\"", withSilent);
             Assert.StartsWith("create-google-calendar -a \"user@example.com\" -n \"Work\" --db-path", withoutSilent);
             Assert.DoesNotContain("--db-path", withoutDatabase);
