@@ -15,12 +15,13 @@ namespace OutlookGmailSync.Managers
     public partial class BackupRestoreManager
     {
         private OutlookCalendarWrapper mOutlookCalendarWrapper;
-        private SyncSettings mCalendarSettings;
+        /// <summary>The settings of the job, for the calendar and the task backups.</summary>
+        private SyncSettings mSettings;
 
         internal BackupRestoreManager(OutlookCalendarWrapper wrapper, SyncSettings settings)
         {
             mOutlookCalendarWrapper = wrapper;
-            mCalendarSettings = settings;
+            mSettings = settings;
             ActionCanceled = () => { return false; };
         }
 
@@ -76,7 +77,7 @@ namespace OutlookGmailSync.Managers
             {
                 // The appointment is only read from its file, never saved as it is.
                 var item = mOutlookCalendarWrapper.GetAppointment(files[i]);
-                var appointment = item == null ? null : Utility.SafeCreate<GeneralAppointment>(new object[] { item }, mCalendarSettings.SettingsFolderPath);
+                var appointment = item == null ? null : Utility.SafeCreate<GeneralAppointment>(new object[] { item }, mSettings.SettingsFolderPath);
                 if (appointment != null)
                 {
                     imported.Add(appointment);
@@ -100,7 +101,7 @@ namespace OutlookGmailSync.Managers
 
             // The backup takes the source side of the merge, so its values win.
             MergeRulesManager.InitializeByCalendarSyncSource(CalendarSyncSource.GoogleToOutlook);
-            MergeRulesManager.SyncReminders = mCalendarSettings.SyncReminders;
+            MergeRulesManager.SyncReminders = mSettings.SyncReminders;
             var updated = new List<GeneralAppointment>();
             foreach (var current in calendar.Appointments)
             {

@@ -19,12 +19,11 @@ namespace OutlookGmailSync.Managers
     public partial class BackupRestoreManager
     {
         private OutlookTaskWrapper mOutlookTaskWrapper;
-        private SyncSettings mTaskSettings;
 
         public BackupRestoreManager(OutlookTaskWrapper wrapper, SyncSettings settings)
         {
             mOutlookTaskWrapper = wrapper;
-            mTaskSettings = settings;
+            mSettings = settings;
             ActionCanceled = () => { return false; };
         }
 
@@ -69,7 +68,7 @@ namespace OutlookGmailSync.Managers
                     catch (Exception ex)
                     {
                         // A task that can't be saved is logged and left out (001 asks whether to go on).
-                        Utility.WriteExceptionLogFile(mTaskSettings.SettingsFolderPath, ex);
+                        Utility.WriteExceptionLogFile(mSettings.SettingsFolderPath, ex);
                         AddErrorDetail(string.Format("failed-to-export-task".Translate() + ": {0}", task.Subject), ex.StackTrace);
                     }
                     LogCurrentState(90 * currentIdx / totalCount, string.Format("{2} Outlook {3} {0}/{1}", currentIdx, totalCount, "Exporting".Translate(), "tasks".Translate()));
