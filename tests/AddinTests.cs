@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Addin.Common.Core;
-using Microsoft.Win32;
 using Shared.Constants;
 using Xunit;
 using AddinSettings = Addin.Common.Configuration.Settings;
@@ -37,12 +36,6 @@ namespace Tests
         [Fact]
         public void TheLauncherWritesTheWordItsParametersTheDatabaseAndTheProfile()
         {
-            // The profile the add-in reads from Outlook's profile list, as Mono's registry holds it.
-            using (var profiles = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\Windows Messaging Subsystem\Profiles"))
-            {
-                profiles.SetValue("DefaultProfile", "Outlook");
-                profiles.CreateSubKey("Outlook").Dispose();
-            }
             RalneLia.Factories.Outlook.OutlookFactory.Application = new Microsoft.Office.Interop.Outlook.Application();
             var prepare = typeof(Addin.Common.Communication.SyncAgentLauncher).GetMethod("PrepareArguments", BindingFlags.NonPublic | BindingFlags.Static);
             var parameters = new System.Collections.Generic.Dictionary<string, string> { { "-s", "True" }, { "-a", "user@example.com" }, { "-n", "Work" } };

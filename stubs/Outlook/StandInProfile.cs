@@ -5,7 +5,8 @@
 // Save/Delete, a folder added or renamed, a folder's MAPI property set) rereads it under profile.lock,
 // applies the change and writes it back whole, and every lookup first rereads it when another process
 // has written it since. So the add-in's host and the agent process see the same stores, folders and
-// items, under the same entry IDs.
+// items, under the same entry IDs. As Outlook does, it keeps its profile in the registry's profile list
+// (HKCU\Software\Microsoft\Windows NT\CurrentVersion\Windows Messaging Subsystem\Profiles).
 //
 // profile.xml:  <profile name="Outlook" generation="...">
 //                 <store id="..." name="Personal Folders">
@@ -26,6 +27,7 @@ using System.Linq;
 using System.Threading;
 using System.Xml;
 using System.Xml.Linq;
+using Microsoft.Win32;
 
 namespace Microsoft.Office.Interop.Outlook
 {
@@ -56,6 +58,7 @@ namespace Microsoft.Office.Interop.Outlook
             {
                 if (session != null) { Refresh(); return; }
                 var opened = new NameSpaceClass(application);
+                RegisterProfile(opened.CurrentProfileName);
                 string folder = Environment.GetEnvironmentVariable(DirectoryVariable);
                 if (string.IsNullOrEmpty(folder))
                 {
@@ -121,6 +124,16 @@ namespace Microsoft.Office.Interop.Outlook
                 }
                 catch (IOException) { }
                 catch (XmlException) { }
+            }
+        }
+
+        /// <summary>Keeps the profile in Outlook's profile list in the registry, where Outlook keeps its profiles.</summary>
+        private static void RegisterProfile(string name)
+        {
+            using (var profiles = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\Windows Messaging Subsystem\Profiles"))
+            {
+                profiles.SetValue("DefaultProfile", name);
+                profiles.CreateSubKey(name).Dispose();
             }
         }
 

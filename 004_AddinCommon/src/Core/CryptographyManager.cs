@@ -8,7 +8,7 @@ namespace Addin.Common.Core
     /// Protects secrets that the settings keep, such as the proxy password
     /// (SyncSettingsFormViewModel.PasswordChanged). Written from its caller: the text is protected with
     /// the Windows data protection API for the current user and stored as base64, so only the same user
-    /// on the same machine can read it back with Decrypt.
+    /// on the same machine can read it back.
     /// </summary>
     public static class CryptographyManager
     {
@@ -26,30 +26,6 @@ namespace Addin.Common.Core
 
             byte[] protectedBytes = ProtectedData.Protect(Encoding.UTF8.GetBytes(sPlainText), Entropy, DataProtectionScope.CurrentUser);
             return Convert.ToBase64String(protectedBytes);
-        }
-
-        /// <summary>
-        /// Returns the text that Encrypt protected. An empty text, or one that is not a protected blob
-        /// of this user, gives an empty string.
-        /// </summary>
-        public static string Decrypt(string sCipherText)
-        {
-            if (string.IsNullOrEmpty(sCipherText))
-                return string.Empty;
-
-            try
-            {
-                byte[] plainBytes = ProtectedData.Unprotect(Convert.FromBase64String(sCipherText), Entropy, DataProtectionScope.CurrentUser);
-                return Encoding.UTF8.GetString(plainBytes);
-            }
-            catch (FormatException)
-            {
-                return string.Empty;
-            }
-            catch (CryptographicException)
-            {
-                return string.Empty;
-            }
         }
     }
 }
