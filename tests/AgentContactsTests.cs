@@ -73,6 +73,28 @@ namespace Tests
         }
 
         [Fact]
+        public void TheAddinsSourceChoiceSetsEveryContactsRuleThatTheSyncFollows()
+        {
+            using (var run = new AgentRun())
+            {
+                var folder = run.NewContactsFolder();
+                AgentRun.AddContact(folder, "Hank", "Outlook", "hank@example.com");
+                run.WriteGoogleContacts(("Iris", "Google", "iris@example.com"));
+                Relate(run, folder, CalendarSyncSource.Both);
+                var settings = new Settings();
+                run.Database.LoadObject(settings);
+
+                settings.SourceType = EnumContactsSourceTypes.GmailOnly;
+                settings.ConflictType = EnumConflictTypes.ReplaceOutlook;
+                Assert.Equal(0, run.Run("sync-contacts", "-s", "True"));
+
+                Assert.Equal(new[] { "Iris" }, run.GoogleNames);
+                Assert.Equal(new[] { "Hank", "Iris" }, AgentRun.OutlookNames(folder));
+                Assert.Equal(EnumConflictTypes.GoogleDataAlwaysWins, run.Database.GetObjects<GoogleOutlookContactRelation>().Single().ConflictResolutionType);
+            }
+        }
+
+        [Fact]
         public void TheSourceSideOrTheNewestChangeWinsAConflict()
         {
             DateTime older = new DateTime(2024, 1, 1), newer = new DateTime(2024, 2, 1);

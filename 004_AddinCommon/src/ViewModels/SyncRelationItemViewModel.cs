@@ -279,11 +279,11 @@ namespace Addin.Common.ViewModels
         public void ChangeOutlookFolder()
         {
             if (_relation is GoogleOutlookContactRelation)
-                ChangeContactOutlookFolder(_relation as GoogleOutlookContactRelation, Constants.EnumItemType.Contact);
+                ChangeContactOutlookFolder(_relation as GoogleOutlookContactRelation, Constants.EnumItemType.ChangeContactFolderDialog);
             else if (_relation is GoogleOutlookCalendarRelation)
                 ChangeCalendarOutlookFolder(_relation as GoogleOutlookCalendarRelation, Constants.EnumItemType.Event);
             else if (_relation is GoogleOutlookTasksRelation)
-                ChangeOutlookTaskFolder(_relation as GoogleOutlookTasksRelation, Constants.EnumItemType.Task);
+                ChangeOutlookTaskFolder(_relation as GoogleOutlookTasksRelation, Constants.EnumItemType.ChangeTaskFolderDialog);
         }
 
         public void ChangeContactOutlookFolder(

@@ -165,6 +165,8 @@ namespace SqliteProcessing.DbObjects
             }
             set
             {
+                if (conflictType != (long)value)
+                    ForEachContactsRule(r => r.ConflictResolutionType = value);
                 SetProperty<long>(ref conflictType, (long)value, "conflictType");
             }
         }
@@ -193,8 +195,18 @@ namespace SqliteProcessing.DbObjects
             }
             set
             {
+                // The contacts rules are the fuller form of this choice: a new choice sets every rule's
+                // direction, as a rule's own direction does (merge direction n + 1 is source type n).
+                if (sourceType != (long)value)
+                    ForEachContactsRule(r => r.MergeDirection = (CalendarSyncSource)((int)value + 1));
                 SetProperty<long>(ref sourceType, (long)value, "sourceType");
             }
+        }
+
+        private void ForEachContactsRule(Action<GoogleOutlookContactRelation> change)
+        {
+            if (dbWrapper != null && DbId > 0)
+                dbWrapper.GetObjects<GoogleOutlookContactRelation>().ForEach(change);
         }
         
         [SQLiteColumnName("sync_pictures")]
