@@ -29,5 +29,27 @@ namespace Addin.Common.Controls
 
             base.OnInitialized(e);
         }
+
+        private void OnAddAccountClick(object sender, RoutedEventArgs e)
+        {
+            ((GmailAccountsViewModel)DataContext).AddGoogleAccount();
+        }
+
+        /// <summary>
+        /// Signs the row's account in again: GoogleAccountViewModel.Refresh calls
+        /// GmailAccountsViewModel.AddUpdateGoogleAccount with the account's user name.
+        /// </summary>
+        private void OnRefreshClick(object sender, RoutedEventArgs e)
+        {
+            ((GoogleAccountViewModel)((FrameworkElement)sender).DataContext).Refresh();
+        }
+
+        /// <summary>
+        /// GoogleAccountViewModel.Delete asks for confirmation, then calls GmailAccountsViewModel.Delete.
+        /// </summary>
+        private void OnDeleteClick(object sender, RoutedEventArgs e)
+        {
+            ((GoogleAccountViewModel)((FrameworkElement)sender).DataContext).Delete();
+        }
     }
 }

@@ -20,5 +20,22 @@ namespace Addin.Common.DialogsWPF
             // The view model receives this window and the optional callback, which may be null.
             this.DataContext = new AddCalendarsRelationViewModel(this, currentAccount, callBackAction);
 		}
+
+        private AddCalendarsRelationViewModel ViewModel => (AddCalendarsRelationViewModel)DataContext;
+
+        private void OnRefreshClick(object sender, RoutedEventArgs e)
+        {
+            ViewModel.RefreshCalendars();
+        }
+
+        private void OnAddClick(object sender, RoutedEventArgs e)
+        {
+            ViewModel.AddRelationAndClose();
+        }
+
+        private void OnCancelClick(object sender, RoutedEventArgs e)
+        {
+            ViewModel.Close();
+        }
     }
 }

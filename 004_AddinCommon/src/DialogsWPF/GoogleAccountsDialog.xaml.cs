@@ -53,6 +53,11 @@ namespace Addin.Common.DialogsWPF
 				AddinActionsManager.Instance.ShowFreeVersionWarningCue();
         }
 
+        private void OnCloseClick(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
         /// <summary>
         /// The flag is static, so one open instance makes TryShow a no-op for every other instance.
         /// </summary>

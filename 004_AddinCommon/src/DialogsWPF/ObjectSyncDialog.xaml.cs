@@ -47,5 +47,62 @@ namespace Addin.Common.DialogsWPF
             }
 		}
 	    #endregion
+
+	    #region Event handlers
+		/// <summary>
+		/// Runs the view model's Loaded step: the post-update callback on close and the hint on the
+		/// add-account button while no account exists.
+		/// </summary>
+		private void OnLoaded(object sender, RoutedEventArgs e)
+		{
+			(DataContext as BaseSyncViewModel)?.Loaded();
+		}
+
+		private void OnAddAccountClick(object sender, RoutedEventArgs e)
+		{
+			(DataContext as BaseSyncViewModel)?.AddGoogleAccount();
+		}
+
+		private void OnCloseClick(object sender, RoutedEventArgs e)
+		{
+			Close();
+		}
+
+		/// <summary>
+		/// The account group whose "add rule" button was clicked.
+		/// </summary>
+		private void OnAddRelationClick(object sender, RoutedEventArgs e)
+		{
+			((ISyncRelationGroupViewModel)((FrameworkElement)sender).DataContext).AddRelation();
+		}
+
+		/// <summary>
+		/// The rule (relation item) whose row holds the clicked button.
+		/// </summary>
+		private static SyncRelationItemViewModel RelationOf(object sender)
+		{
+			return (SyncRelationItemViewModel)((FrameworkElement)sender).DataContext;
+		}
+
+		private void OnChangeGoogleItemClick(object sender, RoutedEventArgs e)
+		{
+			RelationOf(sender).ChangeGoogleItem();
+		}
+
+		private void OnChangeOutlookFolderClick(object sender, RoutedEventArgs e)
+		{
+			RelationOf(sender).ChangeOutlookFolder();
+		}
+
+		private void OnShowRelationSettingsClick(object sender, RoutedEventArgs e)
+		{
+			RelationOf(sender).ShowRelationSettings();
+		}
+
+		private void OnDeleteClick(object sender, RoutedEventArgs e)
+		{
+			RelationOf(sender).Delete(sender, e);
+		}
+	    #endregion
     }
 }
