@@ -54,6 +54,7 @@ namespace InstallFinalize
                     // Exit code -1 reports to the caller that Outlook 12 is present without .NET
                     // Framework 2.0; every other path exits with 0 unless the license prompt asks
                     // to quit.
+                    OutlookInfo.UpdateOutlookInfoFromSystem();
                     if (!(new InstallHelpers.DotNetInfo().IsFrameworkInstalled("v2.0")) && OutlookInfo.MajorVersion == 12)
                     {
                         Environment.Exit(-1);
@@ -158,6 +159,7 @@ namespace InstallFinalize
                     {
                         InstallHelpers.PluginActions.Install(processedArgs.Contains("/registry32"));
 
+                        OutlookInfo.UpdateOutlookInfoFromSystem();
                         InstallHelpers.PluginActions.RemovePluginFromDisabledItems("DisabledItems");
                         InstallHelpers.PluginActions.RemovePluginFromDisabledItems("CrashingAddinList");
                         InstallHelpers.PluginActions.AddPluginToTrustedAddinList("DoNotDisableAddinList");

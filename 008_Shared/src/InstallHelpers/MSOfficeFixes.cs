@@ -88,7 +88,7 @@ namespace InstallHelpers
                     using (RegistryKey typeLib = source?.OpenSubKey("TypeLib"))
                     using (RegistryKey existing = Registry.ClassesRoot.OpenSubKey(@"Interface\" + sInterface))
                     {
-                        if (existing != null || !OutlookTypeLibKey.EndsWith(string.Format("{0}", typeLib?.GetValue(string.Empty)), StringComparison.OrdinalIgnoreCase))
+                        if (existing != null || !OutlookTypeLibKey.Equals(string.Format(@"TypeLib\{0}", typeLib?.GetValue(string.Empty)), StringComparison.OrdinalIgnoreCase))
                         {
                             continue;
                         }

@@ -137,8 +137,8 @@ namespace InstallHelpers
                     loggingKey.SetValue("VSTO_LOGALERTS", "0", RegistryValueKind.String);
 
                     // Notify the OS that the VSTO log settings has changed
-                    // Mono has no user32 to broadcast through; the value is written all the same.
-                    try { SendNotifyMessage((IntPtr)HWND_BROADCAST, WM_SETTINGCHANGE, (UIntPtr)0, "Environment"); } catch (DllNotFoundException) { }
+                    // Mono has no user32 SendNotifyMessage to broadcast through; the value is written all the same.
+                    try { SendNotifyMessage((IntPtr)HWND_BROADCAST, WM_SETTINGCHANGE, (UIntPtr)0, "Environment"); } catch (DllNotFoundException) { } catch (EntryPointNotFoundException) { }
                 }
             }
         }
