@@ -18,7 +18,9 @@ namespace Addin.Common.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // The incoming bool is ignored; the parameter's proxy type is always returned.
+            // Only the checked button writes its proxy type back; the one it unchecks writes nothing.
+            if (!(bool)value)
+                return Binding.DoNothing;
             return (EnumProxyType)Enum.Parse(typeof(EnumProxyType), parameter.ToString());
         }
     }

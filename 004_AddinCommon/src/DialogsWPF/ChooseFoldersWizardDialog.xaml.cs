@@ -76,6 +76,34 @@ namespace Addin.Common.DialogsWPF
 			treeViewFolders.Tag = e.OriginalSource;
 		}
 
+		private void TreeViewSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+		{
+			ChooseFoldersWizardBaseViewModel.SelectedItemChanged(sender, e);
+		}
+
+		/// <summary>
+		/// OK/Next and a double-click in the tree: the view model moves to the next step, or sets the
+		/// result and closes the dialog.
+		/// </summary>
+		private void OkBtnClick(object sender, RoutedEventArgs e)
+		{
+			ChooseFoldersWizardBaseViewModel.TreeViewDoubleClick(sender, e);
+		}
+
+		/// <summary>
+		/// AddWizardNewItem and RefreshWizardLists are declared by each view model type, not by their
+		/// common base, so they are called late-bound.
+		/// </summary>
+		private void AddWizardNewItemClick(object sender, RoutedEventArgs e)
+		{
+			((dynamic)ChooseFoldersWizardBaseViewModel).AddWizardNewItem();
+		}
+
+		private void RefreshWizardListsClick(object sender, RoutedEventArgs e)
+		{
+			((dynamic)ChooseFoldersWizardBaseViewModel).RefreshWizardLists();
+		}
+
 		private void WizardBackClick(object sender, RoutedEventArgs e)
 		{
 			// Back acts only for the four wizard types. Clicks for the other types do nothing.

@@ -29,6 +29,30 @@ namespace Addin.Common.DialogsWPF
 			treeViewFolders.Tag = e.OriginalSource;
 		}
 
+		private void TreeViewSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+		{
+			ChooseOutlookFolderViewModel.SelectedItemChanged(sender, e);
+		}
+
+		/// <summary>
+		/// OK and a double-click in the tree: the view model closes the dialog with true once a folder
+		/// of the item type is selected.
+		/// </summary>
+		private void OkBtnClick(object sender, RoutedEventArgs e)
+		{
+			ChooseOutlookFolderViewModel.TreeViewDoubleClick(sender, e);
+		}
+
+		private void CancelClick(object sender, RoutedEventArgs e)
+		{
+			ChooseOutlookFolderViewModel.Close(sender, e);
+		}
+
+		private void NewFolderClick(object sender, RoutedEventArgs e)
+		{
+			ChooseOutlookFolderViewModel.AddNewFolder();
+		}
+
 		/// <summary>
 		/// The item type defaults to contacts when the caller omits it.
 		/// </summary>

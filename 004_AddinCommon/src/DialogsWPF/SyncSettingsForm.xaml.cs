@@ -81,6 +81,27 @@ namespace Addin.Common.DialogsWPF {
       this.VerifyLicence();
     }
 
+    // The proxy and advanced controls hand their events to the view model (the DataContext).
+    private SyncSettingsFormViewModel ViewModel {
+      get { return (SyncSettingsFormViewModel)this.DataContext; }
+    }
+
+    private void ProxyAddressChanged(object sender, RoutedEventArgs e) {
+      this.ViewModel.AddressChanged(sender, e);
+    }
+
+    private void ProxyPortChanged(object sender, RoutedEventArgs e) {
+      this.ViewModel.PortChanged(sender, e);
+    }
+
+    private void ProxyPasswordChanged(object sender, RoutedEventArgs e) {
+      this.ViewModel.PasswordChanged(sender, e);
+    }
+
+    private void ToggleAdvancedSettingsClick(object sender, RoutedEventArgs e) {
+      this.ViewModel.ToggleAdvancedSettings();
+    }
+
     private void OptionsChanged() {
       if (this.actnSettingsUpdate != null)
         this.actnSettingsUpdate();

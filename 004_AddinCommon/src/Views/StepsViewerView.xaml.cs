@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
+using Addin.Common.ViewModels.DialogWizards;
 
 namespace Addin.Common.Views {
   /// <summary>
@@ -7,11 +9,15 @@ namespace Addin.Common.Views {
   /// </summary>
   public partial class StepsViewerView : UserControl {
 
-    /// <summary>
-    /// Generated InitializeComponent loads the XAML markup, which declares no child elements.
-    /// </summary>
     public StepsViewerView() {
       InitializeComponent();
+    }
+
+    /// <summary>
+    /// A click on a step hands it to the step's view model, whose viewer asks the wizard to move there.
+    /// </summary>
+    private void StepMouseUp(object sender, MouseButtonEventArgs e) {
+      ((StepsViewerStepViewModel)((FrameworkElement)sender).DataContext).OnMouseUp();
     }
   }
 
