@@ -189,5 +189,16 @@ namespace Tests
                 Assert.Equal(1, run.Run("get-google-groups", "-a", "nobody@example.com"));
             }
         }
+
+        [Fact]
+        public void AddingAnAccountWithoutWpfFailsWithTheReasonLogged()
+        {
+            using (var run = new AgentRun())
+            {
+                Assert.Equal(1, run.Run("add-update-account"));
+                Assert.Contains(run.Database.GetObjects<LogEvent>(), e => e.Message.Contains("No Google account was added") && e.Message.Contains("PresentationFramework"));
+                Assert.Single(run.Database.GetObjects<GoogleAccount>());
+            }
+        }
     }
 }

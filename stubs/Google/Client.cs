@@ -2,7 +2,7 @@
 // services and their ClientLogin sign-in, Atom entries and feeds, queries, request settings, typed feeds,
 // batch data and the exceptions, as far as the agent calls them. Sign-in is a plain stand-in: any user
 // name and password are accepted, and the user's account is made in the stand-in store (Store.cs) when
-// absent; no network is used.
+// absent; the token it gives signs in as that account (SetAuthenticationToken); no network is used.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -64,22 +64,26 @@ namespace Google.GData.Client
         public GDataCredentials Credentials { get; private set; }
         public GDataRequestFactory RequestFactory { get; } = new GDataRequestFactory();
 
+        private string token;
+
         public void setUserCredentials(string username, string password) => Credentials = new GDataCredentials(username);
 
-        /// <summary>Signs in: makes the user's account in the store when absent and returns a new token.</summary>
+        /// <summary>Signs in with a token that QueryClientLoginToken gave, as the account it was given to.</summary>
+        public void SetAuthenticationToken(string token) => this.token = token;
+
+        /// <summary>Signs in: makes the user's account in the store when absent and returns a new token, kept with the account.</summary>
         public string QueryClientLoginToken()
         {
-            GoogleStore.Read(User, account => account.User);
-            return Guid.NewGuid().ToString("N");
+            return GoogleStore.Change(User, account => account.Token = Guid.NewGuid().ToString("N"));
         }
 
-        /// <summary>The signed-in user; a missing user name is refused as invalid credentials.</summary>
+        /// <summary>The signed-in user; a missing user name (or unknown token) is refused as invalid credentials.</summary>
         internal string User
         {
             get
             {
-                var user = Credentials?.Username;
-                if (string.IsNullOrWhiteSpace(user)) { throw new InvalidCredentialsException("No user name was given to sign in with.", null); }
+                var user = Credentials?.Username ?? (token == null ? null : GoogleStore.UserOf(token));
+                if (string.IsNullOrWhiteSpace(user)) { throw new InvalidCredentialsException("No user name or known token was given to sign in with.", null); }
                 return user;
             }
         }
@@ -126,6 +130,7 @@ namespace Google.GData.Client
 
     public class AtomFeed
     {
+        public AtomId Id { get; internal set; }
         public int TotalResults { get; internal set; }
         public int ItemsPerPage { get; set; }
         public List<AtomEntry> Entries { get; } = new List<AtomEntry>();

@@ -1,9 +1,10 @@
 // Stand-in for Google's GData .NET client (see the README); not the real library. Contacts: the service
-// (photos), the contacts query, the contact's own Atom entry and values (Google.GData.Contacts), and the
-// typed Contact, Group and ContactsRequest (Google.Contacts) that query, insert, update, delete, batch
-// and set photos in the stand-in store (Store.cs). Ids are Google-style URLs ending in the store's id:
-// http://www.google.com/m8/feeds/contacts/<user>/base/<id>, .../groups/<user>/base/<id>, and photos at
-// https://www.google.com/m8/feeds/photos/media/<user>/<id>; "/full/" in place of "/base/" names the same.
+// (photos, and the contacts feed whose id is its user), the contacts query, the contact's own Atom entry
+// and values (Google.GData.Contacts), and the typed Contact, Group and ContactsRequest (Google.Contacts)
+// that query, insert, update, delete, batch and set photos in the stand-in store (Store.cs). Ids are
+// Google-style URLs ending in the store's id: http://www.google.com/m8/feeds/contacts/<user>/base/<id>,
+// .../groups/<user>/base/<id>, and photos at https://www.google.com/m8/feeds/photos/media/<user>/<id>;
+// "/full/" in place of "/base/" names the same.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,6 +29,18 @@ namespace Google.GData.Contacts
                 return GoogleStore.ReadPhoto(contact);
             }));
         }
+
+        /// <summary>The signed-in user's contacts that the query gives, in a feed whose id is the user's address.</summary>
+        public ContactsFeed Query(ContactsQuery query)
+        {
+            var feed = new ContactsFeed { Id = new AtomId(GoogleStore.Read(User, account => account.User)) };
+            feed.Fill(new ContactsRequest(new RequestSettings(string.Empty, feed.Id.AbsoluteUri, null)).Get<Contact>(query).Entries.Select(c => c.AtomEntry), query.NumberToRetrieve);
+            return feed;
+        }
+    }
+
+    public class ContactsFeed : AtomFeed
+    {
     }
 
     public class ContactsQuery : FeedQuery

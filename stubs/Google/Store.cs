@@ -1,7 +1,7 @@
 // Stand-in for Google's GData .NET client (see the README); not the real library. This file is the one
 // Google stand-in store behind it: a folder named by the environment variable GOOGLE_STANDIN_DIR (or
 // <application data>/GoogleStandIn) holding one readable JSON file per account, <user>.json, with its
-// contacts, groups, calendars and events, task lists and tasks, and the contacts' photos in <user>.photos/. A request reads
+// last sign-in token, contacts, groups, calendars and events, task lists and tasks, and the contacts' photos in <user>.photos/. A request reads
 // the file, and a request that changes something writes it back only when it succeeds as a whole.
 using System;
 using System.Collections.Generic;
@@ -19,6 +19,8 @@ namespace Google.GData.Client
     internal class StoredAccount
     {
         public string User { get; set; }
+        /// <summary>The token of the account's last sign-in.</summary>
+        public string Token { get; set; }
         public List<StoredContact> Contacts { get; set; } = new List<StoredContact>();
         public List<StoredGroup> Groups { get; set; } = new List<StoredGroup>();
         public List<StoredCalendar> Calendars { get; set; } = new List<StoredCalendar>();
@@ -145,6 +147,17 @@ namespace Google.GData.Client
         internal static T Read<T>(string user, Func<StoredAccount, T> read)
         {
             lock (gate) { return read(Load(user)); }
+        }
+
+        /// <summary>The user whose last sign-in gave the token; null when no account holds it.</summary>
+        internal static string UserOf(string token)
+        {
+            lock (gate)
+            {
+                return Directory.Exists(Folder)
+                    ? Directory.GetFiles(Folder, "*.json").Select(f => JsonConvert.DeserializeObject<StoredAccount>(File.ReadAllText(f), json)).FirstOrDefault(a => a.Token == token)?.User
+                    : null;
+            }
         }
 
         /// <summary>Changes the account and saves it; when the change throws, nothing is saved.</summary>

@@ -76,7 +76,7 @@ namespace OutlookGmailSync
                     result = operations.GenerateContactsFileAsField(Folder(command.Get("-e")), command.SyncSettings);
                     break;
                 case "add-update-account":
-                    result = AddUpdateAccount(command);
+                    result = AddUpdateAccount(command, operations, callback);
                     break;
                 case "get-google-groups":
                     result = StoreGroups(command, command.Get("-a"), null);
@@ -199,22 +199,32 @@ namespace OutlookGmailSync
         }
 
         /// <summary>
-        /// Signs the account in (Google's sign-in) and stores it with its token; an account the
-        /// database holds already gets a new token.
+        /// Signs the account in (Google's sign-in) and stores it with its token. Without
+        /// --google-account the account is chosen on Google's sign-in page (CommunicationManager.AddNewAccount).
         /// </summary>
-        private static ServiceReturnObject<bool> AddUpdateAccount(AgentCommand command)
+        private static ServiceReturnObject<bool> AddUpdateAccount(AgentCommand command, CommunicationManager operations, CommandLineCallback callback)
         {
-            var result = new ServiceReturnObject<bool>();
             string sUserName = command.Get("--google-account");
             if (string.IsNullOrEmpty(sUserName))
             {
-                result.AddError("Adding an account needs --google-account: Google's sign-in page, where the account is chosen, is not available here.");
-                return result;
+                var added = operations.AddNewAccount(command.SyncSettings);
+                if (callback.Result is GmailAccount account)
+                {
+                    StoreAccount(command, account.Username, account.RefreshToken);
+                }
+                return added;
             }
             var service = new Google.GData.Contacts.ContactsService("google-ContactsClient");
             service.setUserCredentials(sUserName, string.Empty);
-            string sToken = service.QueryClientLoginToken();
+            return StoreAccount(command, sUserName, service.QueryClientLoginToken());
+        }
 
+        /// <summary>
+        /// Stores the account with its token; an account the database holds already gets the new token.
+        /// </summary>
+        private static ServiceReturnObject<bool> StoreAccount(AgentCommand command, string sUserName, string sToken)
+        {
+            var result = new ServiceReturnObject<bool>();
             var stored = command.Database.GetObjects<GoogleAccount>(conditions: new Dictionary<string, object> { { "username", sUserName } }).FirstOrDefault();
             if (stored == null)
             {

@@ -676,10 +676,40 @@ namespace OutlookGmailSync.Managers
             return result;
         }
 
+        /// <summary>
+        /// Shows Google's sign-in (GoogleAuthDialog) on an STA thread and waits until it closes; the
+        /// account it signed in goes back with its refresh token through ReturnAccount. A dialog that
+        /// closed without an account, or one that could not be shown, is reported and returned as the error.
+        /// </summary>
         public ServiceReturnObject<bool> AddNewAccount(SyncSettings settings)
         {
-            // The account would be chosen on Google's sign-in page, which is not available here.
-            return DoSafe<bool>(() => { throw new NotSupportedException("Adding an account needs Google's sign-in page, which is not available here."); }, settings);
+            InternalLogger.Log("+ Client Channel: Host processing AddNewAccount Command");
+            var callbacks = CurrentCallbacks;
+            ServiceReturnObject<bool> result = null;
+            var thread = new System.Threading.Thread(() => result = DoSafe<bool>(() => SignInGoogleAccount(settings, callbacks), settings));
+            thread.SetApartmentState(System.Threading.ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+            if (result.HasError)
+            {
+                callbacks.UpdateState(100, "No Google account was added: " + result.ErrorString);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Kept apart from AddNewAccount: where WPF is absent the dialog's type fails to load when
+        /// this method is compiled, and that failure is caught by the DoSafe that calls it.
+        /// </summary>
+        private static void SignInGoogleAccount(SyncSettings settings, IStateCallback callbacks)
+        {
+            var dialog = new Addin.Common.DialogsWPF.GoogleAuthDialog(settings, GmailWrapper.GetUserEmail);
+            dialog.ShowDialog();
+            if (dialog.IsErrorHappened || string.IsNullOrEmpty(dialog.Account))
+            {
+                throw new Exception("Google's sign-in closed without an account.");
+            }
+            callbacks.ReturnAccount(new GmailAccount(dialog.Account, string.Empty, true) { RefreshToken = dialog.RefreshToken });
         }
 
         /// <summary>

@@ -1181,6 +1181,17 @@ namespace OutlookGmailSync.Wrappers
         }
 
         /// <summary>
+        /// The address of the Google account that the token belongs to: the id of the contacts feed
+        /// that Google gives for the token (GoogleAuthDialog's getUserEmail).
+        /// </summary>
+        public static string GetUserEmail(string refreshToken)
+        {
+            var service = new ContactsService("google-ContactsClient");
+            service.SetAuthenticationToken(refreshToken);
+            return service.Query(new ContactsQuery(ContactsQuery.CreateContactsUri("default"))).Id.AbsoluteUri;
+        }
+
+        /// <summary>
         /// One wrapper is kept per username for the process. Later calls return it regardless of
         /// the password or settings passed in. If the constructor throws, nothing is cached and the
         /// next call tries again.
