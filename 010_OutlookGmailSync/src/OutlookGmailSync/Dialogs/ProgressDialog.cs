@@ -227,7 +227,7 @@ namespace OutlookGmailSync.Dialogs
         /// <summary>
         /// Blocks the caller until the action has run on the new STA thread.
         /// </summary>
-        private static void RunAsSTAThread(Action goForIt)
+        internal static void RunAsSTAThread(Action goForIt)
         {
             var doneEvent = new AutoResetEvent(false);
 

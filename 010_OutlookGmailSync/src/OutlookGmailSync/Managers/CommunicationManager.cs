@@ -606,7 +606,7 @@ namespace OutlookGmailSync.Managers
         {
             InternalLogger.Log("+ Client Channel: Host processing FindSimilarAppointments Command");
             var calendarIds = syncRelations.Values.SelectMany(x => x).Select(x => x.OutlookCalendar.Id).ToList();
-            return DeleteMatchingAppointments(calendarIds, settings, silentSync, (kept, appointment) => kept.IsSimilarTo(appointment), "similar to an earlier one", "Similar appointments");
+            return DeleteMatchingAppointments(calendarIds, settings, silentSync, (kept, appointment) => kept.IsSimilarTo(appointment), "similar to an earlier one", "Similar appointments", true);
         }
 
         /// <summary>
@@ -616,14 +616,14 @@ namespace OutlookGmailSync.Managers
         public ServiceReturnObject<bool> CheckDuplicatesInOutlookCalendars(List<string> calendarIds, SyncSettings settings, bool silentSync)
         {
             InternalLogger.Log("+ Client Channel: Host processing CheckDuplicatesInOutlookCalendars Command");
-            return DeleteMatchingAppointments(calendarIds, settings, silentSync, (kept, appointment) => kept.Equals(appointment), "duplicating an earlier one", "Duplicate appointments");
+            return DeleteMatchingAppointments(calendarIds, settings, silentSync, (kept, appointment) => kept.Equals(appointment), "duplicating an earlier one", "Duplicate appointments", false);
         }
 
         /// <summary>
         /// A silent run shows no delete prompt: it follows the last stored answer and leaves it as it is.
         /// </summary>
         private ServiceReturnObject<bool> DeleteMatchingAppointments(List<string> calendarIds, SyncSettings settings, bool silentSync,
-            Func<CalendarAPI.GeneralAppointment, CalendarAPI.GeneralAppointment, bool> isMatch, string matchMessage, string title)
+            Func<CalendarAPI.GeneralAppointment, CalendarAPI.GeneralAppointment, bool> isMatch, string matchMessage, string title, bool fSimilarPrompt)
         {
             return DoSafe<bool>(
                 () =>
@@ -638,7 +638,7 @@ namespace OutlookGmailSync.Managers
                     };
                     Action find = delegate
                     {
-                        calendarsManager.DeleteMatchingAppointments(calendarIds, settings, isMatch, matchMessage);
+                        calendarsManager.DeleteMatchingAppointments(calendarIds, settings, isMatch, matchMessage, fSimilarPrompt);
                         if (!silentSync)
                         {
                             callbacks.UpdateConfigOptions(new ConfigChangesInfo { ShowDeleteAppointmentsDialog = calendarsManager.ShowDeleteDialog, DeleteAppointmentsDialogResult = calendarsManager.DeleteDialogResult });

@@ -15,6 +15,7 @@ using Shared.Constants;
 using Shared.Managers;
 
 using OutlookGmailSync.Dialogs;
+using OutlookGmailSync.DialogsWpf;
 using OutlookGmailSync.Core;
 using CalendarAPI;
 
@@ -318,6 +319,34 @@ namespace OutlookGmailSync.Managers
         }
 
         /// <summary>
+        /// Offers the similar appointments in DeleteSimilarItemsPrompt, shown on an STA thread of its
+        /// own: on OK those the user moved to Delete are to be deleted. The stored answers stay as
+        /// they are, since this prompt does not ask them.
+        /// </summary>
+        private static bool ChooseSimilarAppointmentsToDelete(ref List<GeneralAppointment> appointments)
+        {
+            var similar = appointments;
+            List<GeneralAppointment> toDelete = null;
+            ProgressDialog.RunAsSTAThread(() => toDelete = ShowDeleteSimilarItemsPrompt(similar));
+            if (toDelete == null)
+            {
+                return false;
+            }
+            appointments = toDelete;
+            return true;
+        }
+
+        /// <summary>
+        /// The one method that uses WPF, so that a run that shows no prompt never compiles it
+        /// (Mono has no WPF). Returns the appointments moved to Delete, or null when cancelled.
+        /// </summary>
+        private static List<GeneralAppointment> ShowDeleteSimilarItemsPrompt(List<GeneralAppointment> appointments)
+        {
+            var prompt = new DeleteSimilarItemsPrompt(appointments);
+            return prompt.ShowDialog() == true ? prompt.ItemsToDelete.ToList() : null;
+        }
+
+        /// <summary>
         /// With FilterEventsByDate, a single appointment that starts before the freshness date
         /// (EventFreshnessValue days before the sync's day) is left out of the sync; series always take part.
         /// </summary>
@@ -329,11 +358,12 @@ namespace OutlookGmailSync.Managers
         /// <summary>
         /// Finds, in each Outlook calendar, the appointments that match an earlier one of the same
         /// calendar (the first of each kind is kept, as the calendars are read from first to last)
-        /// and offers them for deletion. Only Outlook changes: the next sync carries the deletions
+        /// and offers them for deletion, in DeleteSimilarItemsPrompt when fSimilarPrompt is set and
+        /// the prompt is shown. Only Outlook changes: the next sync carries the deletions
         /// to Google as it carries any other, by the relation's direction.
         /// </summary>
         public void DeleteMatchingAppointments(IEnumerable<string> outlookCalendarIds, SyncSettings settings,
-            Func<GeneralAppointment, GeneralAppointment, bool> isMatch, string matchMessage)
+            Func<GeneralAppointment, GeneralAppointment, bool> isMatch, string matchMessage, bool fSimilarPrompt)
         {
             TimeZoneUtility.Instance.SettingsFolderPath = settings.SettingsFolderPath;
             SyncCalendarsManager.SettingsFolderPath = settings.SettingsFolderPath;
@@ -364,7 +394,7 @@ namespace OutlookGmailSync.Managers
                 found.AddRange(calendarFound);
             }
 
-            if (found.Count > 0 && ChooseAppointmentsToDelete(ref found))
+            if (found.Count > 0 && (fSimilarPrompt && ShowDeleteDialog ? ChooseSimilarAppointmentsToDelete(ref found) : ChooseAppointmentsToDelete(ref found)))
             {
                 outlookWrapper.DeleteCalendarAppointments(found);
                 SendCallback("deleted from Outlook", found.Count);
