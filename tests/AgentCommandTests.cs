@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using OutlookGmailSync;
+using SqliteProcessing.DbObjects;
 using Xunit;
 
 namespace Tests
@@ -45,6 +47,17 @@ namespace Tests
             Assert.Contains("Unknown command word \"no-such-word\"", error.ToString());
             Assert.Contains("\"get-google-groups\" needs the parameter -a", error.ToString());
             Assert.Contains("\"sync-contacts\" needs the parameter --db-path", error.ToString());
+        }
+
+        [Fact]
+        public void AValueThatBeginsWithADashIsStillTheValueOfItsKey()
+        {
+            using (var run = new AgentRun())
+            {
+                run.WriteGoogleContacts();
+                Assert.Equal(0, run.Run("create-google-task-list", "-a", run.User, "-n", "-Urgent"));
+                Assert.Equal("-Urgent", run.Database.GetObjects<GoogleTasksList>().Single().Name);
+            }
         }
     }
 }

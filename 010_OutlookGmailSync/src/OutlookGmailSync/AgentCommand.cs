@@ -52,6 +52,9 @@ namespace OutlookGmailSync
         /// <summary>The one word that runs without a settings database.</summary>
         private const string WordWithoutDatabase = "send-feedback-mail";
 
+        /// <summary>The keys of a silent run, the only ones that may stand without a value.</summary>
+        private static readonly string[] SilentKeys = { "-s", "--silent" };
+
         public string Word { get; private set; }
 
         public Dictionary<string, string> Parameters { get; private set; }
@@ -83,8 +86,9 @@ namespace OutlookGmailSync
         }
 
         /// <summary>
-        /// Reads the word and its parameters. A key is followed by its value unless the next
-        /// argument is another key; -s and --silent count as given unless their value is "false".
+        /// Reads the word and its parameters. A key is followed by its value, whatever it begins with
+        /// (the launcher writes every parameter as key "value"); only -s and --silent may be followed
+        /// by the next key instead, and they count as given unless their value is "false".
         /// Throws ArgumentException for an unknown word or a missing parameter.
         /// </summary>
         public static AgentCommand Parse(string[] args)
@@ -101,11 +105,11 @@ namespace OutlookGmailSync
                 {
                     throw new ArgumentException(string.Format("Unexpected argument \"{0}\" after \"{1}\".", args[i], command.Word));
                 }
-                bool fHasValue = i + 1 < args.Length && !args[i + 1].StartsWith("-");
+                bool fHasValue = i + 1 < args.Length && !(SilentKeys.Contains(args[i]) && args[i + 1].StartsWith("-"));
                 command.Parameters[args[i]] = fHasValue ? args[++i] : string.Empty;
             }
 
-            command.Silent = new[] { "-s", "--silent" }.Any(k => command.Parameters.ContainsKey(k) &&
+            command.Silent = SilentKeys.Any(k => command.Parameters.ContainsKey(k) &&
                 !"false".Equals(command.Parameters[k], StringComparison.OrdinalIgnoreCase));
 
             // A word's own parameters may be empty (the launcher passes what it has); the database may not.
