@@ -138,6 +138,28 @@ namespace Tests
         }
 
         [Fact]
+        public void RestoreContactsGivesAChangedContactTheBackupsValueBack()
+        {
+            using (var run = new AgentRun())
+            {
+                var folder = run.NewContactsFolder();
+                var mona = AgentRun.AddContact(folder, "Mona", "Outlook", "mona@example.com");
+                mona.JobTitle = "Engineer";
+                mona.Save();
+                string backups = Path.Combine(run.Folder, "backups");
+                Assert.Equal(0, run.Run("backup-contacts", "-s", "True", "-o", backups, "-e", folder.EntryID));
+                mona.JobTitle = "Manager";
+                mona.Save();
+
+                // A restore sets no merge rules: by their default the merge's Outlook side, which the backup's card is, wins.
+                Assert.Equal(0, run.Run("restore-contacts", "-s", "True", "-i", Directory.GetFiles(backups).Single(), "-e", folder.EntryID));
+
+                var restored = new Application().Session.GetFolderFromID(folder.EntryID).Items.Cast<ContactItem>().Single();
+                Assert.Equal("Engineer", restored.JobTitle);
+            }
+        }
+
+        [Fact]
         public void FixBirthdaysWritesGoogleBirthdaysInTheFormTheSyncReads()
         {
             using (var run = new AgentRun())

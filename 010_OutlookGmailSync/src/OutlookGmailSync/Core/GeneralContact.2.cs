@@ -1248,10 +1248,10 @@ namespace OutlookGmailSync.Core
         private void ActWithAllProperties(GeneralContact contact, Func<object, object, object> act)
         {
             // The merge callback always receives the Gmail value first and the Outlook value
-            // second, whichever side this instance is. If both contacts have the same Type, that
-            // contact fills both roles.
+            // second, whichever side this instance is. A backup's card (Imported) is the Outlook
+            // side, and the Outlook contact it restores the other.
             GeneralContact gmail = Type == Shared.Constants.ContactType.Gmail ? this : contact;
-            GeneralContact outlook = Type == Shared.Constants.ContactType.Outlook ? this : contact;
+            GeneralContact outlook = Type == Shared.Constants.ContactType.Outlook || Type == Shared.Constants.ContactType.Imported ? this : contact;
 
             // Each chained assignment writes the merged value into both contacts, so after a merge
             // they hold the same field values.

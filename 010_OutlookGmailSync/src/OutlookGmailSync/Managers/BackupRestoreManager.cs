@@ -89,8 +89,9 @@ namespace OutlookGmailSync.Managers
 
                         if (!outlookContact.Equals(similarContact))
                         {
-                            // Type is Imported only during the merge and is set to Outlook
-                            // afterwards.
+                            // Imported only during the merge, where the backup's card is the
+                            // Outlook side: a restore sets no merge rules, and their default
+                            // (SourceType Outlook) lets that side win.
                             similarContact.Type = ContactType.Imported;
                             similarContact.MergeWithContact(outlookContact);
                             similarContact.Type = ContactType.Outlook;
