@@ -686,10 +686,7 @@ namespace OutlookGmailSync.Managers
             InternalLogger.Log("+ Client Channel: Host processing AddNewAccount Command");
             var callbacks = CurrentCallbacks;
             ServiceReturnObject<bool> result = null;
-            var thread = new System.Threading.Thread(() => result = DoSafe<bool>(() => SignInGoogleAccount(settings, callbacks), settings));
-            thread.SetApartmentState(System.Threading.ApartmentState.STA);
-            thread.Start();
-            thread.Join();
+            ProgressDialog.RunAsSTAThread(() => result = DoSafe<bool>(() => SignInGoogleAccount(settings, callbacks), settings));
             if (result.HasError)
             {
                 callbacks.UpdateState(100, "No Google account was added: " + result.ErrorString);
