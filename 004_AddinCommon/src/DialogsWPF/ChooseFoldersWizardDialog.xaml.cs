@@ -82,12 +82,20 @@ namespace Addin.Common.DialogsWPF
 		}
 
 		/// <summary>
-		/// OK/Next and a double-click in the tree: the view model moves to the next step, or sets the
-		/// result and closes the dialog.
+		/// OK/Next: the view model moves to the next step, or sets the result and closes the dialog.
 		/// </summary>
 		private void OkBtnClick(object sender, RoutedEventArgs e)
 		{
 			ChooseFoldersWizardBaseViewModel.TreeViewDoubleClick(sender, e);
+		}
+
+		/// <summary>
+		/// A double-click in the tree acts as OK/Next only where OK is enabled.
+		/// </summary>
+		private void TreeViewMouseDoubleClick(object sender, RoutedEventArgs e)
+		{
+			if (ChooseFoldersWizardBaseViewModel.IsOkBtnEnabled)
+				OkBtnClick(sender, e);
 		}
 
 		/// <summary>
