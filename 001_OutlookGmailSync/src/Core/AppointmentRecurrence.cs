@@ -389,9 +389,11 @@ namespace OutlookGmailSync.Core
         {
             // MergeObjects picks the Google or Outlook value by each side's LastModifiedUTC. Both
             // objects record the change and end with the same merged value.
+            var googleLastModifiedUTC = (Type == CalendarType.GoogleCalendar) ? this.LastModifiedUTC : appointmentRecurrence.LastModifiedUTC;
+            var outlookLastModifiedUTC = (Type == CalendarType.OutlookCalendar) ? this.LastModifiedUTC : appointmentRecurrence.LastModifiedUTC;
             Func<string, dynamic, dynamic, dynamic> act = (propertyName, googleProperty, outlookProperty) =>
             {
-                dynamic mergedValue = MergeRulesManager.MergeObjects(googleProperty, this.LastModifiedUTC, outlookProperty, appointmentRecurrence.LastModifiedUTC);
+                dynamic mergedValue = MergeRulesManager.MergeObjects(googleProperty, googleLastModifiedUTC, outlookProperty, outlookLastModifiedUTC);
 
                 this.AddChange("Recurrence - " + propertyName, googleProperty, mergedValue);
                 appointmentRecurrence.AddChange("Recurrence - " + propertyName, outlookProperty, mergedValue);
@@ -536,6 +538,7 @@ namespace OutlookGmailSync.Core
                     case OlRecurrenceType.olRecursMonthNth:
                         pattern.Instance = this.Instance;
                         pattern.DayOfWeekMask = this.DayOfWeekMask;
+                        pattern.Interval = this.Interval;
                         break;
                     case OlRecurrenceType.olRecursYearly:
                         pattern.SafeSetInterval(this.Interval);
@@ -548,6 +551,7 @@ namespace OutlookGmailSync.Core
                     case OlRecurrenceType.olRecursYearNth:
                         pattern.Instance = this.Instance;
                         pattern.MonthOfYear = this.Month;
+                        pattern.DayOfWeekMask = this.DayOfWeekMask;
                         pattern.Interval = this.Interval;
                         break;
                 }
