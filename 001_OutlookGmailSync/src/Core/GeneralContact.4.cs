@@ -250,7 +250,7 @@ namespace OutlookGmailSync.Core
 					}
 					// Skipped numbers not placed in a slot are written back unchanged, so clearing
 					// Phonenumbers above does not lose them.
-					foreach (GeneralPhone phone in PhoneNumbersRelTypeSkipped)
+					foreach (GeneralPhone phone in PhoneNumbersRelTypeSkipped.Where(n => !n.ReRelated))
 					{
 						GoogleContact.PhoneNumber currPhone = new() { Value = phone.OriginalValue };
 						if (!string.IsNullOrEmpty(phone.OriginalUri))
@@ -276,7 +276,7 @@ namespace OutlookGmailSync.Core
 				// The list is replaced with a new one, so every number on the person is rewritten
 				// each time.
 				p.PhoneNumbers = new List<GooglePeople.PhoneNumber>();
-				foreach (KeyValuePair<PhoneType, GeneralPhone> phone in PhoneNumbersByType)
+				foreach (KeyValuePair<PhoneType, GeneralPhone> phone in PhoneNumbersByType.Where(n => !n.Value.IsDeleted))
 				{
 					switch (phone.Key)
 					{
@@ -294,7 +294,7 @@ namespace OutlookGmailSync.Core
 						default: p.PhoneNumbers.Add(new GooglePeople.PhoneNumber() { Type = phone.Key.ToString(), Value = phone.Value.Value }); break;
 					}
 				}
-				foreach (GeneralPhone phone in PhoneNumbersRelTypeSkipped)
+				foreach (GeneralPhone phone in PhoneNumbersRelTypeSkipped.Where(n => !n.ReRelated))
 				{
 					p.PhoneNumbers.Add(new GooglePeople.PhoneNumber() { Type = phone.Type.ToString().ToLower(), Value = phone.Value });
 				}
