@@ -304,15 +304,18 @@ namespace OutlookGmailSync.Core
             }
             finally
             {
-                SyncEvents.Log("Fin: Duplex Channel Factory now is in State \"" + pipeFactory.State.ToString() + "\"", SyncEvents.Type.Default);
-                SyncEvents.Log("Fin: Duplex Channel now is in State \"" + ((IClientChannel)syncManagerProxy).State.ToString() + "\"", SyncEvents.Type.Default);
+                if (pipeFactory != null)
+                    SyncEvents.Log("Fin: Duplex Channel Factory now is in State \"" + pipeFactory.State.ToString() + "\"", SyncEvents.Type.Default);
+                if (syncManagerProxy != null)
+                    SyncEvents.Log("Fin: Duplex Channel now is in State \"" + ((IClientChannel)syncManagerProxy).State.ToString() + "\"", SyncEvents.Type.Default);
                 // Abort rather than Close, because Close would wait for a graceful shutdown
                 // bounded by the MaxValue timeouts set above.
                 if (syncManagerProxy != null && pipeFactory.State == CommunicationState.Opened)
                 {
                     ((IClientChannel)syncManagerProxy).Abort();
                 }
-                SyncEvents.Log("Fin: Duplex Channel now is in State \"" + ((IClientChannel)syncManagerProxy).State.ToString() + "\"", SyncEvents.Type.Default);
+                if (syncManagerProxy != null)
+                    SyncEvents.Log("Fin: Duplex Channel now is in State \"" + ((IClientChannel)syncManagerProxy).State.ToString() + "\"", SyncEvents.Type.Default);
                 if (pipeFactory != null)
                 {
                     // Only a Created or Opened factory is aborted; a faulted or closed factory
@@ -322,7 +325,8 @@ namespace OutlookGmailSync.Core
                         pipeFactory.Abort();
                     }
                 }
-                SyncEvents.Log("Fin: Duplex Channel Factory now is in State \"" + pipeFactory.State.ToString() + "\"" + Environment.NewLine, SyncEvents.Type.Default);
+                if (pipeFactory != null)
+                    SyncEvents.Log("Fin: Duplex Channel Factory now is in State \"" + pipeFactory.State.ToString() + "\"" + Environment.NewLine, SyncEvents.Type.Default);
 
                 // The references are dropped so the callback and proxy are not kept alive after
                 // the ping.
