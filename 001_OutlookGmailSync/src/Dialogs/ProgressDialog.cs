@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Management;
+using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Threading;
 using System.Windows.Forms;
@@ -107,7 +108,13 @@ namespace OutlookGmailSync.Dialogs
 					version, Environment.Is64BitOperatingSystem ? " x64" : " x86");
 				// System details, one blank line, then the error log.
 				var reportMessage = string.Format("{0}{2}{2}{1}", currentInfo, mReport, Environment.NewLine);
-				Clipboard.SetText(reportMessage);
+				try
+				{
+					Clipboard.SetText(reportMessage);
+				}
+				catch (ExternalException)
+				{
+				}
 			}
 		}
 
