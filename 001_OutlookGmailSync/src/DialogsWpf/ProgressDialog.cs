@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Management;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Windows;
@@ -188,7 +189,7 @@ namespace OutlookGmailSync.DialogsWpf
     public void UpdateStatus(string status)
     {
       // Keeps the current bar value and only changes the status text.
-      backgroundWorker.ReportProgress((int)progressBar.Value, status);
+      backgroundWorker.ReportProgress(Dispatcher.Invoke(() => (int)progressBar.Value), status);
     }
 
     /// <summary>
@@ -326,7 +327,13 @@ namespace OutlookGmailSync.DialogsWpf
 
         sbInfo.Append("System version".Translate() + " " + os + (Environment.Is64BitOperatingSystem ? " x64" : " x86"));
         // Layout is system info, a blank line, then the error report.
-        Clipboard.SetText(string.Format("{0}{2}{2}{1}", sbInfo.ToString(), mReport, Environment.NewLine));
+        try
+        {
+          Clipboard.SetText(string.Format("{0}{2}{2}{1}", sbInfo.ToString(), mReport, Environment.NewLine));
+        }
+        catch (ExternalException)
+        {
+        }
       }
     }
 
