@@ -65,8 +65,8 @@ namespace WPFControls
         static void GifSourceChanged(DependencyObject obj, DependencyPropertyChangedEventArgs ev)
         {
             GifImage gifImage = obj as GifImage;
-            // NewValue is converted with ToString, so GifSource must not be set to null.
-            gifImage.GifSourceChanged(ev.NewValue.ToString());
+            // NewValue is passed as a string; a null GifSource stops playback without loading a new GIF.
+            gifImage.GifSourceChanged(ev.NewValue as string);
         }
 
 
