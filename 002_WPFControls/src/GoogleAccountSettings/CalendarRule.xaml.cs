@@ -275,6 +275,12 @@ namespace WPFControls.GoogleAccountSettings
             {
                 // RunWorkerCompleted runs on the UI thread, which allows the combo box to be
                 // rebound. If GetAllCalendarFolders threw, reading Result here throws again.
+                if (args.Error != null)
+                {
+                    LogVerificationEvents(args.Error.Message, null);
+                    ShowWaitingAnimationAction(false);
+                    return;
+                }
                 GoogleAccountRules.OutlookFolders olFolders = (GoogleAccountRules.OutlookFolders)args.Result;
                 // The count is one less than the list size to leave out one entry of the
                 // enumerated list; for example, 5 entries are logged as 4 items found.
