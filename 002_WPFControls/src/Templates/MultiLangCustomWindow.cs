@@ -40,8 +40,8 @@ namespace WPFControls.Templates
 
         protected override void OnInitialized(EventArgs e)
         {
-            // The same dictionary object is added twice with its Source changed in between, so
-            // both entries end up sharing the last Source set.
+            // Each Source is loaded into its own dictionary object, so both entries keep their
+            // own content.
             ResourceDictionary resources = new ResourceDictionary();
 
             this.LogExtended("MultiLangCustom.OnInitialized: initialize English.xaml ...");
@@ -49,6 +49,7 @@ namespace WPFControls.Templates
             this.Resources.MergedDictionaries.Add(resources);
 
             this.LogExtended("MultiLangCustom.OnInitialized: initialize ToolTipStyle.xaml ...");
+            resources = new ResourceDictionary();
             resources.Source = new System.Uri("pack://application:,,,/WPFControls;component/Templates/CustomizedWindow/ToolTipStyle.xaml", System.UriKind.Absolute);
             this.Resources.MergedDictionaries.Add(resources);
 
