@@ -13,6 +13,7 @@ namespace WPFControls.Templates.UserControls
     public class MultiLangModernUserControl : UserControl
     {
         private TranslationManager translationManager;
+        private bool resizeHandlersAttached;
 
         protected List<FrameworkElement> ResizebleElementsList = new List<FrameworkElement>();
         protected Action ApplyTranslationsAction;
@@ -51,12 +52,13 @@ namespace WPFControls.Templates.UserControls
                 TranslationManager.Instance.LoadTranslationsForElement(this);
             };
 
-            // Elements added to ResizebleElementsList after the first load are not tracked. Each
-            // further load attaches another handler to every element.
+            // Elements added to ResizebleElementsList after the first load are not tracked. Handlers
+            // are attached to the elements only once.
             this.Loaded += (s, e) =>
             {
-                if (this.ResizebleElementsList.Count > 0)
+                if (!resizeHandlersAttached && this.ResizebleElementsList.Count > 0)
                 {
+                    resizeHandlersAttached = true;
                     foreach (FrameworkElement frameworkElement in ResizebleElementsList)
                         frameworkElement.SizeChanged += (s2, e2) =>
                         {
