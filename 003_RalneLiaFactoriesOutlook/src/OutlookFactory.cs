@@ -588,7 +588,7 @@ $@"Outlook Session Information:
                 var fsAddinLogPath = Path.Combine(commonAppDataFolderPath, fAddinLogName);
                 if (File.Exists(fsAddinLogPath))
                 {
-                    var appDataLogPath = fAddinLogName + ".txt";
+                    var appDataLogPath = "AddinCmmnApp.log.txt";
                     appDataLogPath = Path.Combine(strAppDataFolderPath, appDataLogPath);
 
                     File.Copy(fsAddinLogPath, appDataLogPath, true);
