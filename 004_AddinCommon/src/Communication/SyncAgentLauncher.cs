@@ -45,6 +45,20 @@ namespace Addin.Common.Communication
 			}
 		}
 
+		private static string GetEffectiveSettingsDBFilePath()
+		{
+			string instanceSettingsDBFilePath = Settings.Instance.SettingsDBFilePath;
+			// The local-cache copy of the settings database is used only when both it and the
+			// standard copy exist. Otherwise the standard path is passed.
+			if (OutlookInfo.CentennialLocalCache)
+			{
+				string centennialLocalCacheSettingsDBFilePath = instanceSettingsDBFilePath.Replace(OutlookInfo.AddinWorkingFolder, OutlookInfo.CentennialAddinWorkingFolder);
+				if (File.Exists(instanceSettingsDBFilePath) && File.Exists(centennialLocalCacheSettingsDBFilePath))
+					instanceSettingsDBFilePath = centennialLocalCacheSettingsDBFilePath;
+			}
+			return instanceSettingsDBFilePath;
+		}
+
 		public static bool IsContactsSyncInProgress
 		{
 			get
@@ -52,7 +66,7 @@ namespace Addin.Common.Communication
 				RemoveCompletedProcessesFromRunningAgents();
 				// A key matches only when it starts with the command and contains the current
 				// settings database path, so agents for other databases are not counted.
-				return runningAgents.Keys.Any(x => x.StartsWith("sync-contacts") && x.Contains(Settings.Instance.SettingsDBFilePath));
+				return runningAgents.Keys.Any(x => x.StartsWith("sync-contacts") && x.Contains(GetEffectiveSettingsDBFilePath()));
 			}
 		}
 
@@ -61,7 +75,7 @@ namespace Addin.Common.Communication
 			get
 			{
 				RemoveCompletedProcessesFromRunningAgents();
-				return runningAgents.Keys.Any(x => x.StartsWith("sync-calendars") && x.Contains(Settings.Instance.SettingsDBFilePath));
+				return runningAgents.Keys.Any(x => x.StartsWith("sync-calendars") && x.Contains(GetEffectiveSettingsDBFilePath()));
 			}
 		}
 
@@ -70,7 +84,7 @@ namespace Addin.Common.Communication
 			get
 			{
 				RemoveCompletedProcessesFromRunningAgents();
-				return runningAgents.Keys.Any(x => x.StartsWith("sync-tasks") && x.Contains(Settings.Instance.SettingsDBFilePath));
+				return runningAgents.Keys.Any(x => x.StartsWith("sync-tasks") && x.Contains(GetEffectiveSettingsDBFilePath()));
 			}
 		}
 
@@ -114,18 +128,7 @@ namespace Addin.Common.Communication
 					dicParameters.Add(parameter.Key, parameter.Value);
 
 			if (!skipDBPath)
-			{
-				string instanceSettingsDBFilePath = Settings.Instance.SettingsDBFilePath;
-				// The local-cache copy of the settings database is used only when both it and the
-				// standard copy exist. Otherwise the standard path is passed.
-				if (OutlookInfo.CentennialLocalCache)
-				{
-					string centennialLocalCacheSettingsDBFilePath = instanceSettingsDBFilePath.Replace(OutlookInfo.AddinWorkingFolder, OutlookInfo.CentennialAddinWorkingFolder);
-					if (File.Exists(instanceSettingsDBFilePath) && File.Exists(centennialLocalCacheSettingsDBFilePath))
-						instanceSettingsDBFilePath = centennialLocalCacheSettingsDBFilePath;
-				}
-				dicParameters.Add("--db-path", instanceSettingsDBFilePath);
-			}
+				dicParameters.Add("--db-path", GetEffectiveSettingsDBFilePath());
 
 			var profileName = OutlookFactory.CurrentProfileName;
 			var outlookVersion = OutlookFactory.OutlookVersion;
