@@ -129,9 +129,9 @@ namespace Addin.Common.Configuration
             }
             OutlookContactFolder folder = UpdateOrCreateOutlookContactFolder(outlookFolder);
 
-            // Matches on account and folder only, so a group-specific relation for the same pair
-            // can be returned here and reused.
-            GoogleOutlookContactRelation relation = GetGoogleOutlookContactsRelations().FirstOrDefault(x => x.GoogleAccountId == account.DbId && x.OutlookFolderId == folder.DbId);
+            // Matches on account and folder among account-wide relations only, so a group-specific
+            // relation for the same pair is not reused here.
+            GoogleOutlookContactRelation relation = GetGoogleOutlookContactsRelations().FirstOrDefault(x => x.GoogleAccountId == account.DbId && x.OutlookFolderId == folder.DbId && x.GoogleGroupId <= 0);
             if (relation == null)
             {
                 relation = new GoogleOutlookContactRelation
