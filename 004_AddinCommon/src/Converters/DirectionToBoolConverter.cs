@@ -19,8 +19,10 @@ namespace Addin.Common.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Returns the parameter's value whatever the incoming bool is, so the unchecked button
-            // also writes its own value back.
+            // Returns the parameter's value only when the incoming bool is true; the unchecked button
+            // leaves the source as it is.
+            if (!(bool)value)
+                return Binding.DoNothing;
             return (CalendarSyncSource)Enum.Parse(typeof(CalendarSyncSource), parameter.ToString());
         }
     }
