@@ -390,6 +390,7 @@ namespace Addin.Common.Dialogs
             this.tabMiscellaneous.Controls.Add(this.tabContacts);
             this.tabMiscellaneous.Controls.Add(this.tabCalendars);
             this.tabMiscellaneous.Controls.Add(this.tabOther);
+            this.tabMiscellaneous.Controls.Add(this.tabConections);
             this.tabMiscellaneous.Location = new System.Drawing.Point(6, 8);
             this.tabMiscellaneous.Name = "tabMiscellaneous";
             this.tabMiscellaneous.SelectedIndex = 0;
