@@ -181,7 +181,7 @@ namespace Addin.Common.Managers
 					foreach (RibbonCheckBox item in ribbonDropDown.Items)
 					{
 						item.Checked = false;
-						if (item.Tag == defaultValue)
+						if (object.Equals(item.Tag, defaultValue))
 							item.Checked = true;
 					}
 				}
@@ -984,9 +984,9 @@ namespace Addin.Common.Managers
 							item.Checked = true;
 					}
 
-					Settings.Instance.IsSyncOnSchedule = (((sender as RibbonCheckBox).Tag >= 0) == true);
+					Settings.Instance.IsSyncOnSchedule = (((int)(sender as RibbonCheckBox).Tag >= 0) == true);
 
-					if ((sender as RibbonCheckBox).Tag >= 0)
+					if ((int)(sender as RibbonCheckBox).Tag >= 0)
 						Settings.Instance.SchedulePeriod = (EnumSchedulePeriod)(sender as RibbonCheckBox).Tag;
 					if (SyncScheduler.IsInitialized())
 						SyncScheduler.Instance.UpdateSchedule(Settings.Instance.IsSyncOnSchedule, Settings.Instance.SchedulePeriod);
