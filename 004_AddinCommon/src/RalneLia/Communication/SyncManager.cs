@@ -771,7 +771,14 @@ namespace RalneLia.Communication
                 {
                     chosenFolder = outlookFolderDialog.SelectedFolders;
                 }
-                else return result;
+                else
+                {
+                    if (backupFinishedLocalCallback != null)
+                    {
+                        backupFinishedLocalCallback();
+                    }
+                    return result;
+                }
 
                 string action = "";
                 // Any other item type leaves the action empty.
