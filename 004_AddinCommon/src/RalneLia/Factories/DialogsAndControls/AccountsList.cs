@@ -202,8 +202,13 @@ namespace RalneLia.Factories.DialogsAndControls
         /// </summary>
         public void AddAndEditNewItem(Action<GmailAccount> onAccountAction = null)
         {
-            // onAccountAction is never passed on; the result only reaches OnNewAccountAdded.
-            SyncManager.AddNewGmailAccount(OnNewAccountAdded);
+            // The result reaches OnNewAccountAdded and then onAccountAction, when given.
+            SyncManager.AddNewGmailAccount((account) =>
+            {
+                OnNewAccountAdded(account);
+                if (onAccountAction != null)
+                    onAccountAction(account);
+            });
         }
         private void OnAddClicked(object sender, EventArgs args)
         {
