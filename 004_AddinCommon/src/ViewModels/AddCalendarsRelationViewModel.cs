@@ -341,7 +341,7 @@ namespace Addin.Common.ViewModels
             };
             backgroundWorker.RunWorkerCompleted += delegate (object o, RunWorkerCompletedEventArgs args)
             {
-                InitOutlookCalendarCombo((List<OutlookCalendar>)args.Result);
+                Core.Utility.DoSafe(() => InitOutlookCalendarCombo((List<OutlookCalendar>)args.Result));
             };
 
             backgroundWorker.RunWorkerAsync();
@@ -435,6 +435,7 @@ namespace Addin.Common.ViewModels
             Func<GoogleAccount, List<GoogleCalendar>> RequestGoogleCalendars = (GoogleAccount lGoogleAccount) =>
             {
                 var lSyncObject = new object();
+                var lDone = false;
                 var lCalendars = new List<GoogleCalendar>();
 
                 // Runs when the external agent process finishes; it reads the calendars that
@@ -445,6 +446,7 @@ namespace Addin.Common.ViewModels
                     {
                         lCalendars.AddRange(Settings.Instance.GetAllFromDB<GoogleCalendar>()
                             .Where(x => x.GoogleAccountId == lGoogleAccount.DbId));
+                        lDone = true;
                         Monitor.Pulse(lSyncObject);
                     }
                 };
@@ -455,11 +457,12 @@ namespace Addin.Common.ViewModels
                 };
                 SyncAgentLauncher.RunProcess("get-google-calendars", parameters, () => processResult());
 
-                // Blocks the background thread until processResult pulses. If the pulse fires
-                // before Wait starts, the wait never ends.
+                // Blocks the background thread until processResult has run. The flag covers a
+                // pulse that fires before Wait starts.
                 lock (lSyncObject)
                 {
-                    Monitor.Wait(lSyncObject);
+                    while (!lDone)
+                        Monitor.Wait(lSyncObject);
                 }
 
                 return lCalendars;
@@ -494,7 +497,7 @@ namespace Addin.Common.ViewModels
                 {
                     var googleCalendar = currentGoogleCalendares.FirstOrDefault(x => x.DbId == calendarRelation.GoogleCalendar.DbId);
                     var outlookCalendar = OutlookInfo.Instance.Calendars.FirstOrDefault(x => x.OutlookCalendarIdString == calendarRelation.OutlookCalendar.OutlookCalendarIdString);
-                    if (!calendarRelation.GoogleCalendar.Equals(googleCalendar))
+                    if (googleCalendar != null && !calendarRelation.GoogleCalendar.Equals(googleCalendar))
                     {
                         calendarRelation.GoogleCalendarId = googleCalendar.DbId;
                     }
