@@ -88,6 +88,9 @@ namespace Addin.Common.ViewModels.ChooseFolder
 
 		private void RefreshGoogleCollectionInDb(Action afterRefreshInDbAction = null)
 		{
+			// With no account there is nothing to refresh.
+			if (_currentAccount == null)
+				return;
 			// An empty refresh token means the account must be reauthorized; no refresh is
 			// attempted, and the callback and FireOnDbRefreshed are not run.
 			if (string.IsNullOrEmpty(_currentAccount.RefreshToken))
