@@ -131,6 +131,9 @@ namespace Addin.Common.ViewModels.ChooseFolder
 		/// </summary>
 		private void RefreshGoogleCollectionInDb(Action afterRefreshInDbAction = null)
 		{
+			if (_currentAccount == null)
+				return;
+
 			if (string.IsNullOrEmpty(_currentAccount.RefreshToken))
 			{
 				YesNoDialog yndReauthorize =
