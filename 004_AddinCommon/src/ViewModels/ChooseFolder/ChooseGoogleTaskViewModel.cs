@@ -93,6 +93,8 @@ namespace Addin.Common.ViewModels.ChooseFolder
 
 		private void RefreshGoogleCollectionInDb(Action afterRefreshInDbAction = null)
 		{
+			if (_currentAccount == null)
+				return;
 			// An empty refresh token means the account must be reauthorized; no refresh is
 			// attempted, and the callback and FireOnDbRefreshed are not run.
 			if (string.IsNullOrEmpty(_currentAccount.RefreshToken))
