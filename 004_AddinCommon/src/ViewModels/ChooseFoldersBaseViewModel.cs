@@ -130,6 +130,8 @@ namespace Addin.Common.ViewModels
                 // FolderViewModel instances and selection state starts empty.
                 _foldersTree =
                     new System.Collections.ObjectModel.ObservableCollection<FolderViewModel>();
+                _selectedItemsCounter = 0;
+                NotifyProperty("IsOkBtnEnabled");
                 if (OutlookFactory.Application != null)
                 {
                     var foldersHierarchy = new List<OutlookSubFolderInfo>();
