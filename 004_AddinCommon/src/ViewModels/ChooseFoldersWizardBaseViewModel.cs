@@ -122,8 +122,8 @@ namespace Addin.Common.ViewModels
                 }
             }
             
-            // Items is dereferenced here without the null check used above, so a node whose Items
-            // is null throws at this point.
+            // Items may be null here too, so the same check used above guards the loop.
+            if (folderViewModel.Items != null)
             foreach(FolderViewModel childFolderViewModel in folderViewModel.Items)
             {
                 UpdateOutlookItemName(childFolderViewModel);
@@ -304,10 +304,8 @@ namespace Addin.Common.ViewModels
                 if (newOutlookItem != null)
                 {
                     Step1Item = newOutlookItem;
-                    // RefreshWizardLists already sorts and labels the list in step one, so the
-                    // extra UpdateReadOnlyItemsNames call below runs over the same tree again.
+                    // RefreshWizardLists already sorts and labels the list in step one.
                     RefreshWizardLists();
-                    UpdateReadOnlyItemsNames();
                     SetSelectedOutlookItem();
                     NotifyProperty("IsOkBtnEnabled");
                 }
