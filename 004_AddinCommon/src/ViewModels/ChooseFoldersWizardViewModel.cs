@@ -172,6 +172,7 @@ namespace Addin.Common.ViewModels
 												  {
 													  var lSyncObject = new Object();
 													  var lCalendars = new List<GoogleCalendar>();
+													  var lDone = false;
 
 													  Action processResult = () =>
 													  {
@@ -182,6 +183,7 @@ namespace Addin.Common.ViewModels
 															  // account, so the list reflects whatever the agent
 															  // stored.
 															  lCalendars.AddRange(Settings.Instance.GetAllFromDB<GoogleCalendar>().Where(x => x.GoogleAccountId == lGoogleAccount.DbId));
+															  lDone = true;
 															  System.Threading.Monitor.Pulse(lSyncObject);
 														  }
 													  };
@@ -195,9 +197,10 @@ namespace Addin.Common.ViewModels
 													  {
 														  // Blocks this background thread until processResult
 														  // pulses lSyncObject after the sync agent process
-														  // finishes. A pulse that comes before this Wait is
-														  // entered leaves the wait with nothing to wake it.
-														  System.Threading.Monitor.Wait(lSyncObject);
+														  // finishes. A result that arrives before this Wait is
+														  // entered is seen through lDone, so no wait is needed.
+														  while (!lDone)
+															  System.Threading.Monitor.Wait(lSyncObject);
 													  }
 
 													  return lCalendars;
@@ -240,7 +243,7 @@ namespace Addin.Common.ViewModels
                         var googleCalendar =
 																				  OutlookInfo.Instance.Calendars.FirstOrDefault(
 																					  x => x.OutlookCalendarIdString == calendarRelation.OutlookCalendar.OutlookCalendarIdString);
-																		  if (!calendarRelation.GoogleCalendar.Equals(calendar))
+																		  if (calendar != null && !calendarRelation.GoogleCalendar.Equals(calendar))
 																		  {
 																			  calendarRelation.GoogleCalendarId = calendar.DbId;
 																		  }
