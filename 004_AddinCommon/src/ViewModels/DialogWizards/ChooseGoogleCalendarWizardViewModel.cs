@@ -55,7 +55,7 @@ namespace Addin.Common.ViewModels.DialogWizards
                 }
                 else
                 {
-                    SyncManager.Instance.UpdateGoogleCalendars(_currentAccount, afterRefreshInDbAction);
+                    SyncManager.Instance.UpdateGoogleCalendars(googleAccount, afterRefreshInDbAction);
                 }
             }          
         }
