@@ -185,6 +185,7 @@ namespace Addin.Common.ViewModels
                         catch
                         {
                             errorMesssage = "error-saving".Translate();
+                            ShowError(errorMesssage);
                             return;
                         }
                         if (!result)
