@@ -957,6 +957,11 @@ namespace Addin.Common.ViewModels
 				_eventFreshnessValue = FreshnessListDictionary.First(x => x.Key == (int)Settings.Instance.EventFreshnessValue);
 			}
 
+			if (FreshnessListDictionary.ContainsKey((int)Settings.Instance.TaskFreshnessValue))
+			{
+				_taskFreshnessValue = FreshnessListDictionary.First(x => x.Key == (int)Settings.Instance.TaskFreshnessValue);
+			}
+
 			SchedulePeriodListDictionary = new Dictionary<int, string>();
 
 			// init Schedule Period List Dictionary
