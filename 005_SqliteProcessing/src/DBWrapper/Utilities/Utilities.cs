@@ -18,7 +18,7 @@ namespace DBWrapper.Utilities
         /// <summary>
         /// A null googleItem is allowed, but outlookItem must be non-null. If both are read-only,
         /// the result is None, and a read-only Google item gives Google. If Outlook is read-only
-        /// and Google is null or writable, the result is Both.
+        /// and Google is null or writable, the result is Outlook; otherwise the result is Both.
         /// </summary>
         public static CalendarSyncSource GetMergeDirection(IRelationItem googleItem, IRelationItem outlookItem)
         {
@@ -28,7 +28,7 @@ namespace DBWrapper.Utilities
             if (googleItem != null && googleItem.IsReadOnly)
                 return CalendarSyncSource.Google;
 
-            if (!outlookItem.IsReadOnly)
+            if (outlookItem.IsReadOnly)
                 return CalendarSyncSource.Outlook;
 
             return CalendarSyncSource.Both;
