@@ -617,9 +617,11 @@ namespace SqliteProcessing
             if ((currentDbVersion > 0 && currentDbVersion < 60) /*calendar/tasks rule display names*/)
             {
                 // Calendar and task relations got their google_account_id and display name columns
-                // at versions 58 and 61, so both are refilled here. The threshold is 60, so a
-                // database already at exactly 60 gets neither refill.
+                // at versions 58-60 and 61-63, so each is refilled below its own threshold.
                 UpdateCalendarRulesDisplayNames();
+            }
+            if ((currentDbVersion > 0 && currentDbVersion < 63) /*tasks rule display names*/)
+            {
                 UpdateTaskRulesDisplayNames();
             }
         }
@@ -966,9 +968,8 @@ namespace SqliteProcessing
         #region operation functions
 
         /// <summary>
-        /// Runs the action only if the named mutex is free right now. WaitOne(0) never waits, so
-        /// when another thread or process holds the mutex the action is skipped and false is
-        /// returned.
+        /// Runs the action once the named mutex is acquired. WaitOne waits until another thread
+        /// or process holding the mutex releases or abandons it.
         /// </summary>
         public static bool RunSingletonAction(Action action, string mutexName)
         {
@@ -987,9 +988,8 @@ namespace SqliteProcessing
                 bool haveHandle = false;
                 try
                 {
-                    // The second argument has no effect here, because it only matters in
-                    // synchronization contexts, which this code does not enter.
-                    haveHandle = dBWrapperMutex.WaitOne(0, false);
+                    // Waits for the mutex to become free.
+                    haveHandle = dBWrapperMutex.WaitOne();
                     if (haveHandle)
                     {
                         action();
@@ -999,6 +999,8 @@ namespace SqliteProcessing
                 catch (AbandonedMutexException)
                 {
                     haveHandle = true;
+                    action();
+                    result = true;
                 }
                 finally
                 {
@@ -1095,8 +1097,8 @@ namespace SqliteProcessing
         }
 
         /// <summary>
-        /// Writes go through the cross-process mutex. If the mutex is busy, the SQL is not run and
-        /// 0 is returned, with no error raised.
+        /// Writes go through the cross-process mutex. If the mutex is busy, the SQL runs once it
+        /// is free.
         /// </summary>
         public int ExecuteNonQuery(string sql)
         {
@@ -1163,7 +1165,7 @@ namespace SqliteProcessing
 
         /// <summary>
         /// All statements commit together or none do, since Commit is reached only if every
-        /// statement succeeded. Like ExecuteNonQuery, nothing runs if the mutex is busy.
+        /// statement succeeded. Like ExecuteNonQuery, it waits for the mutex if it is busy.
         /// </summary>
         public void ExecuteTransaction(IEnumerable<string> sql)
         {
