@@ -28,12 +28,12 @@ namespace SqliteProcessing.RestoreObjects
 
         /// <summary>
         /// XmlSerializer writes this as an attribute and omits it when it equals EveryDay. On
-        /// reading, a missing attribute leaves the property's own initial value, which is the
-        /// enum's zero member, not EveryDay.
+        /// reading, a missing attribute leaves the property's own initial value, which is
+        /// EveryDay.
         /// </summary>
         [XmlAttribute("SchedulePeriod")]
         [DefaultValue(EnumSchedulePeriod.EveryDay)]
-        public EnumSchedulePeriod SchedulePeriod { get; set; }
+        public EnumSchedulePeriod SchedulePeriod { get; set; } = EnumSchedulePeriod.EveryDay;
 
         public bool IsSyncOnStart { get; set; }
 
