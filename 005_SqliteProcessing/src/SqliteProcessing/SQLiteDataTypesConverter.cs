@@ -18,6 +18,8 @@ namespace SqliteProcessing
             if (value is DBNull)
             {
                 value = fieldType.IsValueType ? Activator.CreateInstance(fieldType) : null;
+                fieldInfo.SetValue(obj, value);
+                return;
             }
 
             if (fieldType == typeof(bool))
