@@ -14,9 +14,16 @@ namespace CommunicationCore.Communucation
 			byte[] buffer = new byte[32];
 			int timeout = 1000;
 			PingOptions po = new PingOptions();
-			PingReply pr = p.Send(host, timeout, buffer, po);
+			try
+			{
+				PingReply pr = p.Send(host, timeout, buffer, po);
 
-			return IPStatus.Success == pr.Status;
+				return IPStatus.Success == pr.Status;
+			}
+			catch (PingException)
+			{
+				return false;
+			}
 		}
 	}
 }
