@@ -197,7 +197,7 @@ namespace InstallHelpers
                     // Falls back to the 32-bit registry view when the key is not found in the
                     // default view.
                     Microsoft.Win32.RegistryKey oBase = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32);
-                    oKey = oBase.OpenSubKey(outlookSettingsPath, true);
+                    oKey = oBase.OpenSubKey(outlookSettingsPath, false);
                 }                   
                 if (oKey != null)
                 {
@@ -213,9 +213,8 @@ namespace InstallHelpers
                     catch (Exception) { }
                 }
 
-                // Inside this branch the machine type is not AMD64, so OutlookProcessModule64 is
-                // false and this always ends with Outlook64 false.
-                if (Outlook64 && OutlookProcessModule64)
+                // The registry decides when the executable's machine type could not be read.
+                if (Outlook64 && (OutlookProcessModule64 || OutlookMachineType == MachineType.IMAGE_FILE_MACHINE_UNKNOWN))
                 {
                     Outlook64 = true;
                 }
