@@ -205,6 +205,14 @@ namespace InstallHelpers
                     }
                     else
                     {
+                        //adding any missing RalneLia entry with a value of 1
+                        foreach (string s in new[] { "RalneLia.Manager", "RalneLia.Connect.IDTExt", "RalneLia.Connect.VSTO" })
+                        {
+                            if (k.GetValue(s) == null)
+                            {
+                                k.SetValue(s, 1, RegistryValueKind.DWord);
+                            }
+                        }
                         //updating RalneLia.Manager and any other possible RalneLia.* regardless of its value
                         foreach (string n in k.GetValueNames())
                         {
