@@ -182,9 +182,9 @@ namespace Shared.Core
                 lIs &= Compare.CompareItems(lhs.InstanceType, rhs.InstanceType, false, false, false);
                 lIs &= Compare.CompareItems(lhs.HResult, rhs.HResult, false, false, false);
                 lIs &= Compare.CompareItems(lhs.StackTrace, rhs.StackTrace, false, false, false);
-                // Equality also requires both entries to wrap an inner exception; entries without
-                // one never compare equal and are never grouped.
-                lIs &= (lhs.IsInnerException && rhs.IsInnerException);
+                // Equality also requires both entries to agree on whether they wrap an inner
+                // exception.
+                lIs &= (lhs.IsInnerException == rhs.IsInnerException);
                 return lIs;
             }
 
