@@ -76,7 +76,7 @@ namespace Shared.Extensions
                 {
                     var sourceProperty = sourceProperties[name];
                     // The types must match exactly; assignable or nullable variants are skipped.
-                    if (targetProperty.PropertyType == sourceProperty.PropertyType)
+                    if (targetProperty.PropertyType == sourceProperty.PropertyType && targetProperty.CanWrite)
                     {
                         targetProperty.SetValue(destination, sourceProperty.GetValue(source, null), null);
                     }
