@@ -30,7 +30,8 @@ namespace Shared.Extensions
             DateTime convertedTimestamp = timestamp;
             try
             {
-                timestamp = CorrectWithDaylightSaving(timestamp, timeZone);
+                if (timeZone.IsInvalidTime(timestamp))
+                    timestamp = CorrectWithDaylightSaving(timestamp, timeZone);
                 // ConvertTimeToUtc throws when a Local-kind time is used with a non-local zone, so
                 // the kind is cleared unless the zone is Local.
                 timestamp = DateTime.SpecifyKind(timestamp, timeZone == TimeZoneInfo.Local ? DateTimeKind.Local : DateTimeKind.Unspecified);
@@ -58,9 +59,10 @@ namespace Shared.Extensions
             {
                 timestamp = DateTime.SpecifyKind(timestamp, DateTimeKind.Utc);
                 convertedTimestamp = TimeZoneInfo.ConvertTimeFromUtc(timestamp, timeZone);
-                // The daylight correction is applied after converting, so a time that falls in a
-                // gap or overlap of the target zone moves forward one hour.
-                convertedTimestamp = CorrectWithDaylightSaving(convertedTimestamp, timeZone);
+                // The daylight correction is applied after converting only to a time that falls in
+                // a gap of the target zone; a time in an overlap is kept as converted.
+                if (timeZone.IsInvalidTime(convertedTimestamp))
+                    convertedTimestamp = CorrectWithDaylightSaving(convertedTimestamp, timeZone);
             }
             catch (Exception exp)
             {
