@@ -520,7 +520,7 @@ namespace Shared.InstallHelpers
 
         public static string GetCentennialLocalCacheDatabase(string sFilePath)
         {
-            var pathTargetC = "string.Empty";
+            var pathTargetC = string.Empty;
 
             if (!OutlookStoreVersion)
             {
@@ -698,7 +698,7 @@ namespace Shared.InstallHelpers
                 Outlook64 = false;
             }
             // 64-bit is kept only when the registry Bitness value does not rule it out and the PE
-            // header said AMD64.
+            // header said AMD64 or could not be read.
             if (Outlook64 && OutlookMachineType != MachineType.IMAGE_FILE_MACHINE_AMD64)
             {
                 // Disagreement between registry and module machine type: take the bitness as in the registry
@@ -728,7 +728,7 @@ namespace Shared.InstallHelpers
                     }
                 }
 
-                if (Outlook64 && OutlookProcessModule64)
+                if (Outlook64 && (OutlookProcessModule64 || OutlookMachineType == MachineType.IMAGE_FILE_MACHINE_UNKNOWN))
                 {
                     Outlook64 = true;
                 }
