@@ -126,6 +126,10 @@ namespace Shared.Managers
                     // Log the fact that the mutex was abandoned in another process,
                     // it will still get acquired
                     haveLock = true;
+                    action();
+                    fReturn = true;
+                    if (eventlogs != null)
+                        eventlogs("Main Action Thread finished successfully");
                 }
                 finally
                 {
