@@ -52,10 +52,9 @@ namespace CalendarAPI
             if (when != null)
             {
                 AllDayEvent = when.AllDay;
-                // Only the zone's base offset is removed, so a time inside daylight saving is
-                // shifted by the standard offset, not the offset in force on that date.
-                StartUTC = when.StartTime.Subtract(CalendarTimeZone.BaseUtcOffset);
-                EndUTC = when.EndTime.Subtract(CalendarTimeZone.BaseUtcOffset);
+                // The offset in force on each date is removed, so daylight saving is taken into account.
+                StartUTC = when.StartTime.Subtract(CalendarTimeZone.GetUtcOffset(DateTime.SpecifyKind(when.StartTime, DateTimeKind.Unspecified)));
+                EndUTC = when.EndTime.Subtract(CalendarTimeZone.GetUtcOffset(DateTime.SpecifyKind(when.EndTime, DateTimeKind.Unspecified)));
             }
 
             // An event with an original event is one changed instance of a series; ParentId keeps
@@ -134,11 +133,13 @@ namespace CalendarAPI
         {
             // Each field goes to whichever side was modified later, judged by the LastModifiedUTC
             // of the two appointments.
+            var googleModifiedUTC = Type == CalendarType.Google ? LastModifiedUTC : appointment.LastModifiedUTC;
+            var outlookModifiedUTC = Type == CalendarType.Outlook ? LastModifiedUTC : appointment.LastModifiedUTC;
             Func<object, object, object> mergeFunc = (googleProperty, outlookProperty) =>
             {
                 return MergeRulesManager.MergeObjects(
-                    googleProperty, LastModifiedUTC,
-                    outlookProperty, appointment.LastModifiedUTC);
+                    googleProperty, googleModifiedUTC,
+                    outlookProperty, outlookModifiedUTC);
             };
             ActWithAllProperties(appointment, mergeFunc);
         }
@@ -241,8 +242,8 @@ namespace CalendarAPI
                     calendarEvent.Times.Add(new When()
                     {
                         AllDay = AllDayEvent,
-                        StartTime = StartUTC.Add(CalendarTimeZone.BaseUtcOffset),
-                        EndTime = EndUTC.Add(CalendarTimeZone.BaseUtcOffset),
+                        StartTime = StartUTC.Add(CalendarTimeZone.GetUtcOffset(DateTime.SpecifyKind(StartUTC, DateTimeKind.Utc))),
+                        EndTime = EndUTC.Add(CalendarTimeZone.GetUtcOffset(DateTime.SpecifyKind(EndUTC, DateTimeKind.Utc))),
                     });
                 }
                 calendarEvent.Locations.Clear();
