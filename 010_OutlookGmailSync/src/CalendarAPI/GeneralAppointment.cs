@@ -185,7 +185,7 @@ namespace CalendarAPI
         {
             Func<object, object, object> act = (googleProperty, outlookProperty) =>
             {
-                return MergeRulesManager.MergeObjects(googleProperty, this.LastModifiedUTC, outlookProperty, appointment.LastModifiedUTC);
+                return MergeRulesManager.MergeObjects(googleProperty, (Type == Constants.CalendarType.Google ? this : appointment).LastModifiedUTC, outlookProperty, (Type == Constants.CalendarType.Outlook ? this : appointment).LastModifiedUTC);
             };
 
             ActWithAllProperties(appointment, act);
