@@ -103,9 +103,9 @@ namespace CalendarAPI
             }
             if (Appointments.Count > 0)
             {
-                // The calendar's time is the earliest appointment change, not the latest; with no
+                // The calendar's time is the latest appointment change; with no
                 // appointments it is MinValue, so the other side wins every merge.
-                LastModifiedUTC = Appointments.OrderBy(x => x.LastModifiedUTC).First().LastModifiedUTC;
+                LastModifiedUTC = Appointments.OrderByDescending(x => x.LastModifiedUTC).First().LastModifiedUTC;
             }
             else
             {
@@ -118,8 +118,8 @@ namespace CalendarAPI
             Func<object, object, object> mergeFunc = (googleProperty, outlookProperty) =>
             {
                 return MergeRulesManager.MergeObjects(
-                    googleProperty, LastModifiedUTC,
-                    outlookProperty, calendar.LastModifiedUTC);
+                    googleProperty, Type == CalendarType.Google ? LastModifiedUTC : calendar.LastModifiedUTC,
+                    outlookProperty, Type == CalendarType.Google ? calendar.LastModifiedUTC : LastModifiedUTC);
             };
             ActWithAllProperties(calendar, mergeFunc);
         }
