@@ -120,9 +120,9 @@ namespace CalendarAPI
 
             if (Appointments.Count > 0)
             {
-                // Takes the earliest appointment time, not the latest. An empty calendar gets
+                // Takes the latest appointment time. An empty calendar gets
                 // DateTime.MinValue.
-                LastModifiedUTC = Appointments.OrderBy(x => x.LastModifiedUTC).First().LastModifiedUTC;
+                LastModifiedUTC = Appointments.OrderByDescending(x => x.LastModifiedUTC).First().LastModifiedUTC;
             }
             else
             {
@@ -137,9 +137,11 @@ namespace CalendarAPI
         /// </summary>
         public void Merge(GeneralCalendar calendar)
         {
+            var googleModified = Type == Constants.CalendarType.Google ? this.LastModifiedUTC : calendar.LastModifiedUTC;
+            var outlookModified = Type == Constants.CalendarType.Outlook ? this.LastModifiedUTC : calendar.LastModifiedUTC;
             Func<object, object, object> act = (googleProperty, outlookProperty) =>
             {
-                return MergeRulesManager.MergeObjects(googleProperty, this.LastModifiedUTC, outlookProperty, calendar.LastModifiedUTC);
+                return MergeRulesManager.MergeObjects(googleProperty, googleModified, outlookProperty, outlookModified);
             };
 
             ActWithAllProperties(calendar, act);
