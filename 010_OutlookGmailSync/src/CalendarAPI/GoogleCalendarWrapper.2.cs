@@ -12,10 +12,10 @@ namespace CalendarAPI
         private CalendarService CalendarService { get; set; }
         public string ApplicationName = "RalneLia";
         /// <summary>
-        /// Both parameters have defaults, so a parameterless call signs in with the built-in
+        /// Both parameters default to empty strings, so a parameterless call signs in with no
         /// credentials rather than failing.
         /// </summary>
-        public GoogleCalendarWrapper(string username = @"sync.tester@mail.example", string password = @"PASSWORD_PLACEHOLDER") 
+        public GoogleCalendarWrapper(string username = "", string password = "") 
         {
             // The service is built with the field's current value, so changing ApplicationName
             // after construction has no effect on it.
