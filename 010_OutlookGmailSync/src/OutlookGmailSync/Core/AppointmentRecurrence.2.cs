@@ -244,8 +244,8 @@ namespace OutlookGmailSync.Core {
           // Duration in minutes is the end, shifted to UTC by its own zone's base offset, minus
           // the local start shifted to UTC; this line depends on DTSTART having been read first,
           // otherwise PatternStartDate still holds the pattern's default.
-          recurrencePattern.Duration = (int)(endResult.Item2 - endResult.Item1.BaseUtcOffset - (recurrencePattern.PatternStartDate - TimeZoneInfo.Local.BaseUtcOffset)).TotalMinutes;
-          recurrencePattern.EndTime = recurrencePattern.PatternStartDate + new TimeSpan(0, 0, recurrencePattern.Duration, 0, 0);
+          recurrencePattern.Duration = (int)(endResult.Item2 - endResult.Item1.BaseUtcOffset - (recurrencePattern.PatternStartDate.Date + recurrencePattern.StartTime.TimeOfDay - TimeZoneInfo.Local.BaseUtcOffset)).TotalMinutes;
+          recurrencePattern.EndTime = recurrencePattern.PatternStartDate.Date + recurrencePattern.StartTime.TimeOfDay + new TimeSpan(0, 0, recurrencePattern.Duration, 0, 0);
         }
         else if (line.StartsWith("RRULE:") && !rruleSet) {
           rruleSet = true;
@@ -266,13 +266,16 @@ namespace OutlookGmailSync.Core {
           }
 
           if (ruleParameters.ContainsKey("BYDAY")) {
-            var regex = new Regex(@"^(?<instance>\d*)(?<day>\w+)");
+            var regex = new Regex(@"^(?<instance>-?\d*)(?<day>\w+)");
             OlDaysOfWeek days = 0;
             foreach (var day in ruleParameters["BYDAY"].Split(',')) {
               var groups = regex.Match(day);
               if (!String.IsNullOrWhiteSpace(groups.Groups["instance"].Value)) {
                 var instance = 0;
                 int.TryParse(groups.Groups["instance"].Value, out instance);
+                if (instance == -1) {
+                  instance = 5;
+                }
                 if (instance > 0) {
                   // A numbered BYDAY such as "2TU" turns a monthly rule into month-nth and any
                   // other frequency into year-nth, so FREQ has to be read before BYDAY for this
@@ -337,8 +340,10 @@ namespace OutlookGmailSync.Core {
     }
 
     public void Merge(AppointmentRecurrence appointmentRecurrence) {
+      var googleModifiedUTC = Type == Shared.Constants.CalendarType.GOOGLE ? LastModifiedUTC : appointmentRecurrence.LastModifiedUTC;
+      var outlookModifiedUTC = Type == Shared.Constants.CalendarType.OUTLOOK ? LastModifiedUTC : appointmentRecurrence.LastModifiedUTC;
       Func<object, object, object> MergeProperty = (googleProperty, outlookProperty) => {
-        return MergeRulesManager.MergeObjects(googleProperty, LastModifiedUTC, outlookProperty, appointmentRecurrence.LastModifiedUTC);
+        return MergeRulesManager.MergeObjects(googleProperty, googleModifiedUTC, outlookProperty, outlookModifiedUTC);
       };
       ActWithAllProperties(appointmentRecurrence, MergeProperty);
     }
@@ -409,6 +414,7 @@ namespace OutlookGmailSync.Core {
             break;
           case OlRecurrenceType.olRecursMonthNth:
             pattern.Instance = Instance;
+            pattern.Interval = Interval;
             pattern.DayOfWeekMask = DayOfWeekMask;
             break;
           case OlRecurrenceType.olRecursYearly:
@@ -418,6 +424,7 @@ namespace OutlookGmailSync.Core {
             break;
           case OlRecurrenceType.olRecursYearNth:
             pattern.Instance = Instance;
+            pattern.DayOfWeekMask = DayOfWeekMask;
             pattern.MonthOfYear = Month;
             pattern.Interval = Interval;
             break;
@@ -450,9 +457,10 @@ namespace OutlookGmailSync.Core {
             break;
           case OlRecurrenceType.olRecursMonthNth:
             properties["FREQ"] = "MONTHLY";
+            properties["INTERVAL"] = Interval.ToString();
             // The instance number goes in front of the day list, so instance 2 with Tuesday gives
             // "2TU".
-            properties["BYDAY"] = string.Format(@"{0}{1}", Instance, GetDaysOfWeekString(DayOfWeekMask));
+            properties["BYDAY"] = string.Format(@"{0}{1}", Instance == 5 ? -1 : Instance, GetDaysOfWeekString(DayOfWeekMask));
             break;
           case OlRecurrenceType.olRecursYearly:
             properties["FREQ"] = "YEARLY";
@@ -461,7 +469,7 @@ namespace OutlookGmailSync.Core {
             break;
           case OlRecurrenceType.olRecursYearNth:
             properties["FREQ"] = "YEARLY";
-            properties["BYDAY"] = string.Format(@"{0}{1}", Instance, GetDaysOfWeekString(DayOfWeekMask));
+            properties["BYDAY"] = string.Format(@"{0}{1}", Instance == 5 ? -1 : Instance, GetDaysOfWeekString(DayOfWeekMask));
             properties["BYMONTH"] = Month.ToString();
             properties["INTERVAL"] = (Interval / 12).ToString();
             break;
