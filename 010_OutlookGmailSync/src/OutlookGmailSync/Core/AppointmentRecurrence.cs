@@ -584,10 +584,12 @@ namespace OutlookGmailSync.Core
         /// </summary>
         public void Merge(AppointmentRecurrence appointmentRecurrence)
         {
+            var googleLastModifiedUTC = (Type == CalendarType.Google) ? this.LastModifiedUTC : appointmentRecurrence.LastModifiedUTC;
+            var outlookLastModifiedUTC = (Type == CalendarType.Outlook) ? this.LastModifiedUTC : appointmentRecurrence.LastModifiedUTC;
             Func<object, object, object> ActionForAllProperties = (googleProperty, outlookProperty) =>
             {
-                return MergeRulesManager.MergeObjects(googleProperty, this.LastModifiedUTC,
-                                                              outlookProperty, appointmentRecurrence.LastModifiedUTC);
+                return MergeRulesManager.MergeObjects(googleProperty, googleLastModifiedUTC,
+                                                              outlookProperty, outlookLastModifiedUTC);
             };
 
             this.ActWithAllProperties(appointmentRecurrence, ActionForAllProperties);
@@ -682,6 +684,7 @@ namespace OutlookGmailSync.Core
                         {
                             pattern.Instance = Instance;
                             pattern.DayOfWeekMask = DayOfWeekMask;
+                            pattern.Interval = Interval;
                         } break;
 
                     case Outlook.OlRecurrenceType.olRecursYearly:
@@ -699,6 +702,7 @@ namespace OutlookGmailSync.Core
                         {
                             pattern.Instance = Instance;
                             pattern.MonthOfYear = Month;
+                            pattern.DayOfWeekMask = DayOfWeekMask;
                             pattern.Interval = Interval;
                         } break;
                 }
@@ -748,6 +752,7 @@ namespace OutlookGmailSync.Core
                     case Outlook.OlRecurrenceType.olRecursMonthNth:
                         {
                             rule["FREQ"] = "MONTHLY";
+                            rule["INTERVAL"] = Interval.ToString();
                             // This is the reverse of the BYDAY parsing: Instance 5 is written as
                             // -1, so "last Tuesday" becomes BYDAY=-1TU.
                             rule["BYDAY"] = string.Format("{0}{1}", Instance == 5 ? -1 : Instance, GetDaysOfWeekString(DayOfWeekMask));
