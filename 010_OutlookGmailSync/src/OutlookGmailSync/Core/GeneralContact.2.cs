@@ -386,20 +386,32 @@ namespace OutlookGmailSync.Core
                 ContactItem contact = cont as ContactItem;
 
                 // Outlook holds three addresses. Entries past the third are not written, and slots
-                // past Count keep whatever they held before.
+                // past Count are cleared.
                 if (EmailsWithRelations.Count > 0)
                 {
                     contact.Email1Address = EmailsWithRelations[0].Address;
+                }
+                else
+                {
+                    contact.Email1Address = String.Empty;
                 }
 
                 if (EmailsWithRelations.Count > 1)
                 {
                     contact.Email2Address = EmailsWithRelations[1].Address;
                 }
+                else
+                {
+                    contact.Email2Address = String.Empty;
+                }
 
                 if (EmailsWithRelations.Count > 2)
                 {
                     contact.Email3Address = EmailsWithRelations[2].Address;
+                }
+                else
+                {
+                    contact.Email3Address = String.Empty;
                 }
             }
         }
@@ -1363,16 +1375,16 @@ namespace OutlookGmailSync.Core
 
             if (MergeRulesManager.SyncCategories)
             {
-                // Categories are merged as a whole list. Here the times are paired by this and
-                // contact, not by the Gmail and Outlook roles.
-                Categories = contact.Categories = (List<CategoriesnGroups>)MergeRulesManager.MergeObjects(Categories, LastModified, contact.Categories, contact.LastModified);
+                // Categories are merged as a whole list.
+                Categories = contact.Categories = (List<CategoriesnGroups>)MergeRulesManager.MergeObjects(gmail.Categories, gmail.LastModified, outlook.Categories, outlook.LastModified);
             }
         }
         public void MergeWithContact(GeneralContact contact)
         {
-            // The first value is paired with this.LastModified and the second with
-            // contact.LastModified.
-            Func<object, object, object> merge = (gmailProperty, outlookProperty) => MergeRulesManager.MergeObjects(gmailProperty, this.LastModified, outlookProperty, contact.LastModified);
+            // Each value is paired with the modification time of its own side.
+            var gmailModified = Type == Shared.Constants.ContactType.Gmail ? this.LastModified : contact.LastModified;
+            var outlookModified = Type == Shared.Constants.ContactType.Outlook || Type == Shared.Constants.ContactType.Imported ? this.LastModified : contact.LastModified;
+            Func<object, object, object> merge = (gmailProperty, outlookProperty) => MergeRulesManager.MergeObjects(gmailProperty, gmailModified, outlookProperty, outlookModified);
             ActWithAllProperties(contact, merge);
         }
 
@@ -1380,9 +1392,8 @@ namespace OutlookGmailSync.Core
         {
             if (contact != null)
             {
-                // Exact full-name equality counts as a match, so two contacts whose full names are
-                // both empty are treated as the same.
-                if (this.NameFull == contact.NameFull)
+                // Exact equality of non-empty full names counts as a match.
+                if (!String.IsNullOrEmpty(this.NameFull) && this.NameFull == contact.NameFull)
                 {
                     return true;
                 }
