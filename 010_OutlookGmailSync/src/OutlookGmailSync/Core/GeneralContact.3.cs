@@ -263,18 +263,30 @@ namespace OutlookGmailSync.Core
                 var contactItem = cont as ContactItem;
 
                 // Outlook has only three e-mail slots, so entries past the third are dropped. When
-                // there are fewer entries, the remaining slots keep their old values.
+                // there are fewer entries, the remaining slots are cleared.
                 if (EmailsWithRelations.Count > 0)
                 {
                     contactItem.Email1Address = EmailsWithRelations[0].Address;
+                }
+                else
+                {
+                    contactItem.Email1Address = string.Empty;
                 }
                 if (EmailsWithRelations.Count > 1)
                 {
                     contactItem.Email2Address = EmailsWithRelations[1].Address;
                 }
+                else
+                {
+                    contactItem.Email2Address = string.Empty;
+                }
                 if (EmailsWithRelations.Count > 2)
                 {
                     contactItem.Email3Address = EmailsWithRelations[2].Address;
+                }
+                else
+                {
+                    contactItem.Email3Address = string.Empty;
                 }
             }
         }
@@ -882,21 +894,22 @@ namespace OutlookGmailSync.Core
         public void MergeWithContact(GeneralContact contact)
         {
             // Each property is resolved by MergeRulesManager using both sides' LastModified times.
-            // This instance's time is always passed with the Gmail-position value, even when this
-            // instance is the Outlook contact.
-            Func<object, object, object> act = (gmailProperty, outlookProperty) => MergeRulesManager.MergeObjects(gmailProperty, LastModified, outlookProperty, contact.LastModified);
+            // Each value is passed with the modification time of the side it came from.
+            DateTime gmailTime = Type == Constants.ContactType.Gmail ? LastModified : contact.LastModified;
+            DateTime outlookTime = Type == Constants.ContactType.Gmail ? contact.LastModified : LastModified;
+            Func<object, object, object> act = (gmailProperty, outlookProperty) => MergeRulesManager.MergeObjects(gmailProperty, gmailTime, outlookProperty, outlookTime);
             ActWithAllProperties(contact, act);
         }
 
         /// <summary>
         /// Two contacts count as the same when the full names match exactly or when any e-mail
-        /// matches ignoring case. Two empty full names also count as a match.
+        /// matches ignoring case.
         /// </summary>
         public bool IsTheSameContact(GeneralContact contact)
         {
             if (contact != null)
             {
-                if (NameFull == contact.NameFull)
+                if (!String.IsNullOrEmpty(NameFull) && NameFull == contact.NameFull)
                 {
                     return true;
                 }
