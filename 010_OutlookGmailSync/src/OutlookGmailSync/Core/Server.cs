@@ -248,9 +248,11 @@ namespace OutlookGmailSync.Core
             }
             finally
             {
-                InternalLogger.Log("Fin: Duplex Channel Factory now is in State \"" +
+                if (channelFactory != null)
+                    InternalLogger.Log("Fin: Duplex Channel Factory now is in State \"" +
                                     channelFactory.State.ToString() + "\"");
-                InternalLogger.Log("Fin: Duplex Channel now is in State \"" +
+                if (client != null)
+                    InternalLogger.Log("Fin: Duplex Channel now is in State \"" +
                                      (client as IClientChannel).State.ToString() + "\"");
 
                 // Abort is used rather than Close so cleanup never blocks on the infinite timeouts
@@ -261,7 +263,8 @@ namespace OutlookGmailSync.Core
                     (client as IClientChannel).Abort();
                 }
 
-                InternalLogger.Log("Fin: Duplex Channel now is in State \"" +
+                if (client != null)
+                    InternalLogger.Log("Fin: Duplex Channel now is in State \"" +
                                     (client as IClientChannel).State.ToString() + "\"");
 
                 // The factory is aborted only from Created or Opened, and one already Faulted or
@@ -271,7 +274,8 @@ namespace OutlookGmailSync.Core
                         channelFactory.State == System.ServiceModel.CommunicationState.Opened)
                         channelFactory.Abort();
 
-                InternalLogger.Log("Fin: Duplex Channel Factory now is in State \"" +
+                if (channelFactory != null)
+                    InternalLogger.Log("Fin: Duplex Channel Factory now is in State \"" +
                                    channelFactory.State.ToString() + "\"" +
                                    Environment.NewLine);
 
