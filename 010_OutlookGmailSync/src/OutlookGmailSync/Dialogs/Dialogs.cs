@@ -291,22 +291,27 @@ namespace OutlookGmailSync.Dialogs
                 // DialogAction runs inside DoSafe on the worker thread, so errors come back in the
                 // result rather than being thrown.
                 var result = Managers.CommunicationManager.DoSafe<bool>(DialogAction, Settings);
-                if (result.HasError) AddErrorDetail(result.ErrorString, result.StackTrace);
-
-                // A non-empty mReport means at least one error was recorded, either from this
-                // result or from earlier AddErrorDetail calls.
-                if (!String.IsNullOrWhiteSpace(mReport))
+                MethodInvoker showErrors = delegate
                 {
-                    buttonCancelDone.Text = "Done";
+                    if (result.HasError) AddErrorDetail(result.ErrorString, result.StackTrace);
 
-                    labelStatus.Text = "Some errors occured. Please see errors log for more details.";
-                    progressBar.Value = 100;
-                    if (EventsLogger != null && EventsLogger.SendCallbackAction != null)
+                    // A non-empty mReport means at least one error was recorded, either from this
+                    // result or from earlier AddErrorDetail calls.
+                    if (!String.IsNullOrWhiteSpace(mReport))
                     {
-                        EventsLogger.SendCallbackAction(100, labelStatus.Text);
+                        buttonCancelDone.Text = "Done";
+
+                        labelStatus.Text = "Some errors occured. Please see errors log for more details.";
+                        progressBar.Value = 100;
+                        if (EventsLogger != null && EventsLogger.SendCallbackAction != null)
+                        {
+                            EventsLogger.SendCallbackAction(100, labelStatus.Text);
+                        }
+                        if (!Visible) ShowDialog();
                     }
-                    ShowDialog();
-                }
+                };
+                // A dialog never shown has no handle yet, so the worker uses and shows it itself.
+                if (InvokeRequired) Invoke(showErrors); else showErrors();
             }
         }
 
