@@ -5,6 +5,7 @@ using Shared.Managers;
 using System;
 using System.ComponentModel;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Threading;
 using System.Windows.Forms;
@@ -93,7 +94,13 @@ namespace OutlookGmailSync.Dialogs
                         // The clipboard text is the system details, a blank line, then every
                         // logged error.
                         string allData = string.Format("{0}{2}{2}{1}", sSystemDetails, mReport, Environment.NewLine);
-                        Clipboard.SetText(allData);
+                        try
+                        {
+                            Clipboard.SetText(allData);
+                        }
+                        catch (ExternalException)
+                        {
+                        }
                     }
                 });
             };
@@ -167,26 +174,31 @@ namespace OutlookGmailSync.Dialogs
             if (DialogAction != null)
             {
                 var invokeResult = CommunicationManager.DoSafe<bool>(DialogAction, Settings, CurrentOperationContext, OnExceptionAction);
-                if (invokeResult.HasError)
+                MethodInvoker showErrors = () =>
                 {
-                    AddErrorDetail(invokeResult.ErrorString, invokeResult.StackTrace);
-                }
-
-                // A non-empty report means at least one error was logged. Forcing the bar to 100
-                // makes IsWorkFinished true, so the dialog stays open in its "Done" state.
-                if (!string.IsNullOrWhiteSpace(mReport ))
-                {
-                    buttonCancelDone.Text = "Done";
-                    labelStatus.Text = "Some errors occured. Please see errors log for more details.";
-                    progressBar.Value = 100;
-
-                    // If the dialog was never displayed, it is shown here so the errors still
-                    // reach the user.
-                    if (!mIsShown)
+                    if (invokeResult.HasError)
                     {
-                        this.ShowDialog();
+                        AddErrorDetail(invokeResult.ErrorString, invokeResult.StackTrace);
                     }
-                }
+
+                    // A non-empty report means at least one error was logged. Forcing the bar to 100
+                    // makes IsWorkFinished true, so the dialog stays open in its "Done" state.
+                    if (!string.IsNullOrWhiteSpace(mReport ))
+                    {
+                        buttonCancelDone.Text = "Done";
+                        labelStatus.Text = "Some errors occured. Please see errors log for more details.";
+                        progressBar.Value = 100;
+
+                        // If the dialog was never displayed, it is shown here so the errors still
+                        // reach the user.
+                        if (!mIsShown)
+                        {
+                            this.ShowDialog();
+                        }
+                    }
+                };
+                // A dialog never shown has no handle yet, so the worker uses and shows it itself.
+                if (InvokeRequired) Invoke(showErrors); else showErrors();
             }
         }
 
