@@ -215,6 +215,13 @@ namespace OutlookGmailSync.Managers
                         // Runs after splitting so that items tied to a stored pair whose other
                         // side failed to parse are neither added again nor deleted.
                         splittedAppointments = FilterFailedEvents(storedRelations, splittedAppointments, outlookCalendar.FailedToParse, googleCalendar.FailedToParse);
+                        // Items sent again to either side drop their old pair here, so a new one is stored.
+                        storedRelations.RemoveRelationsByOutlookId(splittedAppointments.AddToGoogleList
+                            .Where(x => storedRelations.OutlookToGoogle.ContainsKey(x.Id))
+                            .Select(x => x.Id).ToList());
+                        storedRelations.RemoveRelationsByGoogleId(splittedAppointments.AddToOutlookList
+                            .Where(x => storedRelations.OutlookToGoogle.ContainsValue(x.Id))
+                            .Select(x => x.Id).ToList());
                         // Wrappers call this for each created item, so new items are stored as a
                         // pair with their source.
                         Action<string, string> addUpdate = (outlookAppointmentId, googleAppointmentId)
@@ -468,10 +475,9 @@ namespace OutlookGmailSync.Managers
                         }
                         else
                         {
-                            // When Outlook may not change, the item is sent to Google again and
-                            // its old pair is dropped so a new one is stored.
+                            // When Outlook may not change, the item is sent to Google again; its
+                            // old pair is dropped after failed items are filtered.
                             result.AddToGoogleList.Add(outlookAppointment);
-                            storedRelations.RemoveRelationsByOutlookId(new List<string> { outlookAppointment.Id });
                         }
                     }
                 }
@@ -508,9 +514,8 @@ namespace OutlookGmailSync.Managers
                     {
                         // Adding and then removing leaves exactly one copy in the list, since
                         // Remove drops only the first occurrence, so the item stays queued for
-                        // Outlook with its pair dropped.
+                        // Outlook; its pair is dropped after failed items are filtered.
                         result.AddToOutlookList.Add(item);
-                        storedRelations.RemoveRelationsByGoogleId(new List<string> { item.Id });
                     }
                     result.AddToOutlookList.Remove(item);
                 }
@@ -526,10 +531,10 @@ namespace OutlookGmailSync.Managers
             var failedRelations = storedRelations.OutlookToGoogle
                 .Where(x =>  FailedToParseFromOutlook.Contains(x.Key) || FailedToParseFromGoogle.Contains(x.Value));
             splittedAppointments.AddToGoogleList = splittedAppointments.AddToGoogleList
-                .Where(x => !failedRelations.Any(r => r.Value == x.Id))
+                .Where(x => !failedRelations.Any(r => r.Key == x.Id))
                 .ToList();
             splittedAppointments.AddToOutlookList = splittedAppointments.AddToOutlookList
-                .Where(x => !failedRelations.Any(r => r.Key == x.Id))
+                .Where(x => !failedRelations.Any(r => r.Value == x.Id))
                 .ToList();
             splittedAppointments.DeleteFromGoogleList = splittedAppointments.DeleteFromGoogleList
                 .Where(x => !failedRelations.Any(r => r.Value == x.Id))
