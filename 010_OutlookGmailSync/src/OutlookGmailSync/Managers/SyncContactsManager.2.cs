@@ -130,7 +130,17 @@ namespace OutlookGmailSync.Managers
                     // Outlook pass only adds or deletes what is left. Deletion runs last, after
                     // both passes have queued their candidates.
                     ProcessGmailContacts(outlookWrapper, gmailWrapper, gmailContactsList, outlookContactsList, accountRelations);
+                    if (ActionCanceled())
+                    {
+                        return;
+                    }
+
                     ProcessOutlookContacts(outlookWrapper, gmailWrapper, gmailContactsList, outlookContactsList, accountRelations);
+                    if (ActionCanceled())
+                    {
+                        return;
+                    }
+
                     DeleteSelectedContacts(outlookWrapper, gmailWrapper, accountRelations);
 
                     // The timestamps are set only when the run reaches the end. An early return on
