@@ -88,7 +88,7 @@ namespace OutlookGmailSync.Managers
             this.SendCallback(string.Format("Start synchronization Gmail account(\"{0}\") and Outlook folder(\"{1}\")", account.Username, account.FolderName));
 
             // A cancel returns without touching the counters or the delete queue. A cancel inside
-            // either pass only ends that pass, and SyncAll goes on to the next steps.
+            // either pass ends that pass, and SyncAll returns after it.
             if (this.ActionCanceled())
                 return;
 
@@ -161,7 +161,11 @@ namespace OutlookGmailSync.Managers
             // The Gmail pass must run before the Outlook pass, because it removes matched Outlook
             // contacts from the list the Outlook pass walks.
             ProcessGmailContacts(outlookWrapper, gmailWrapper, gmailContactsList, outlookContactsList, contactsRelations);
+            if (this.ActionCanceled())
+                return;
             ProcessOutlookContacts(outlookWrapper, gmailWrapper, gmailContactsList, outlookContactsList, contactsRelations);
+            if (this.ActionCanceled())
+                return;
 
             // Deletion comes after both passes because both of them fill the delete queue.
             DeleteSelectedContacts(outlookWrapper, gmailWrapper, contactsRelations);
@@ -335,6 +339,7 @@ namespace OutlookGmailSync.Managers
                     RemoveContactFromRelations(gmailContactsList, outlookContact);
                     if (!outlookContact.Equals(relatedContact))
                     {
+                        relatedContact.MergeWithContact(outlookContact);
                         if (MergeRulesManager.CanUpdateGoogle)
                         {
                             updateGmailContactsList.Add(relatedContact);
