@@ -24,7 +24,8 @@ namespace OutlookGmailSync.Managers
                 _HttpWebRequest.Timeout = 20000;
                 WebResponse _WebResponse = _HttpWebRequest.GetResponse();
                 Stream _WebStream = _WebResponse.GetResponseStream();
-                _tmpImage = Image.FromStream(_WebStream);
+                using (Image _streamImage = Image.FromStream(_WebStream))
+                    _tmpImage = new Bitmap(_streamImage);
                 _WebStream.Close();
                 _WebResponse.Close();
             }
