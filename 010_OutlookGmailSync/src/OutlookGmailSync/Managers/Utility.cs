@@ -32,7 +32,10 @@ namespace OutlookGmailSync.Managers
                 webRequest.Timeout = 20000;
                 WebResponse webResponse = webRequest.GetResponse();
                 Stream stream = webResponse.GetResponseStream();
-                img = Image.FromStream(stream);
+                MemoryStream imageStream = new MemoryStream();
+                stream.CopyTo(imageStream);
+                imageStream.Position = 0;
+                img = Image.FromStream(imageStream);
                 webResponse.Close();
                 webResponse.Close();
             }
