@@ -316,6 +316,16 @@ namespace OutlookGmailSync.Wrappers
 							}
 							continue;
 						}
+						if (entry.BatchData.Status?.Code >= 300)
+						{
+							string failedMessage = string.Format(
+								"Batch request failed. Code:{0}. Reason:{1}",
+								entry.BatchData.Status.Code, entry.BatchData.Status.Reason);
+							this.AddErrorDetail(failedMessage, string.Empty);
+							this.SendCallback(failedMessage);
+							resultFailed.Add(entry);
+							continue;
+						}
 						result.Add(entry);
 					}
 				}
