@@ -204,9 +204,8 @@ namespace OutlookGmailSync.Wrappers
                     }
                     // When a title repeats, newCount is for the id already stored and oldCount is
                     // for the current entry. Stored 0 and current 5 makes the map point at the
-                    // current group. If either count is 0, the entry is skipped and the stored id
-                    // stays unless it was just replaced. If both are above 0, control falls
-                    // through to Add, which throws because the key exists.
+                    // current group. In every case the entry is skipped, and the stored id stays
+                    // unless it was just replaced.
                     if (NoSystemGroups.ContainsKey(groupEntry.Title))
                     {
                         int newCount = GetGoogleGroupContactsNumber(cr, NoSystemGroups[groupEntry.Title]);
@@ -215,10 +214,7 @@ namespace OutlookGmailSync.Wrappers
                         {
                             NoSystemGroups[groupEntry.Title] = groupEntry.Id;
                         }
-                        if (newCount == 0 || oldCount == 0)
-                        {
-                            continue;
-                        }
+                        continue;
                     }
                     try
                     {
@@ -915,6 +911,7 @@ namespace OutlookGmailSync.Wrappers
                         new System.Uri("https://www.google.com/m8/feeds/contacts/default/full/batch"), GDataBatchOperationType.Default);
                 if (feed != null)
                 {
+                    int nResultStart = result.Count;
                     foreach (Contact entry in feed.Entries)
                     {
                         // The first entry whose interrupt reports zero successes makes the whole
@@ -924,7 +921,7 @@ namespace OutlookGmailSync.Wrappers
                         {
                             if (entry.BatchData.Interrupt.Successes == 0)
                             {
-                                result.Clear();
+                                result.RemoveRange(nResultStart, result.Count - nResultStart);
                                 int nChildCounter = currentContactNumber;
                                 foreach (Contact cntItem in request)
                                 {
