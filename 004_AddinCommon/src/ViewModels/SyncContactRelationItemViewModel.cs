@@ -90,9 +90,7 @@ namespace Addin.Common.ViewModels
 						catch
 						{
 							errorMessage = "error-saving".Translate();
-
-							// If the save throws, the method returns silently; the translated
-							// message is assigned but never shown.
+							ShowError(errorMessage);
 							return;
 						}
 
