@@ -119,7 +119,8 @@ namespace OutlookGmailSync.Managers
                 using (var _WebResponse = _HttpWebRequest.GetResponse())
                 using (var _WebStream = _WebResponse.GetResponseStream())
                     // Convert the downloaded stream to a System.Drawing.Image                
-                    _tmpImage = Image.FromStream(_WebStream);
+                using (Image _streamImage = Image.FromStream(_WebStream))
+                    _tmpImage = new Bitmap(_streamImage);
 
             }
             catch (Exception ex)
