@@ -89,8 +89,8 @@ namespace OutlookGmailSync.Managers
                 storedRelations.OutlookToGoogle.Where(x =>
                     failedToParseFromOutlook.Contains(x.Key) || failedToParseFromGoogle.Contains(x.Value));
             // This query is lazy and is run again for each item in all four filters below.
-            splittedItems.AddToGoogleList = splittedItems.AddToGoogleList.Where(x => !failedRelations.Any(r => r.Value == x.Id)).ToList();
-            splittedItems.AddToOutlookList = splittedItems.AddToOutlookList.Where(x => !failedRelations.Any(r => r.Key == x.Id)).ToList();
+            splittedItems.AddToGoogleList = splittedItems.AddToGoogleList.Where(x => !failedRelations.Any(r => r.Key == x.Id)).ToList();
+            splittedItems.AddToOutlookList = splittedItems.AddToOutlookList.Where(x => !failedRelations.Any(r => r.Value == x.Id)).ToList();
             splittedItems.DeleteFromGoogleList = splittedItems.DeleteFromGoogleList.Where(x => !failedRelations.Any(r => r.Value == x.Id)).ToList();
             splittedItems.DeleteFromOutlookList = splittedItems.DeleteFromOutlookList.Where(x => !failedRelations.Any(r => r.Key == x.Id)).ToList();
 

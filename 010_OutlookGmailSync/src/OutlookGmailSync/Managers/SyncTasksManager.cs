@@ -90,6 +90,9 @@ namespace OutlookGmailSync.Managers
                 var storedRelations = TaskRelations.Get(settings.SettingsFolderPath, relation);
                 var splitted = FilterFailedEvents(storedRelations, SplitTasks(storedRelations, googleTasks.Tasks, outlookTasks.Tasks),
                     outlookTasks.FailedToParse, googleTasks.FailedToParse);
+                // Tasks sent again to either side drop their old pair here, so a new one is stored.
+                storedRelations.RemoveRelationsByOutlookId(splitted.AddToGoogleList.Where(x => storedRelations.OutlookToGoogle.ContainsKey(x.Id)).Select(x => x.Id).ToList());
+                storedRelations.RemoveRelationsByGoogleId(splitted.AddToOutlookList.Where(x => storedRelations.OutlookToGoogle.ContainsValue(x.Id)).Select(x => x.Id).ToList());
                 splitted.DeleteFromOutlookList.AddRange(outlookDuplicates);
                 splitted.DeleteFromGoogleList.AddRange(googleDuplicates);
 
@@ -186,7 +189,6 @@ namespace OutlookGmailSync.Managers
                     else
                     {
                         result.AddToGoogleList.Add(outlookTask);
-                        storedRelations.RemoveRelationsByOutlookId(new List<string> { outlookTask.Id });
                     }
                 }
                 else
@@ -212,10 +214,6 @@ namespace OutlookGmailSync.Managers
                     {
                         result.DeleteFromGoogleList.Add(googleTask);
                         result.AddToOutlookList.Remove(googleTask);
-                    }
-                    else
-                    {
-                        storedRelations.RemoveRelationsByGoogleId(new List<string> { googleTask.Id });
                     }
                 }
             }
