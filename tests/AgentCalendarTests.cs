@@ -66,5 +66,52 @@ namespace Tests
                 Assert.Equal(new[] { "Google lunch", "Outlook meeting" }, events);
             }
         }
+
+        [Fact]
+        public void SyncCalendarsCarriesTheIntervalOfAMonthlyNthWeekdaySeriesBothWays()
+        {
+            using (var run = new AgentRun())
+            {
+                var folder = Calendars.NewOutlookCalendar();
+                var review = Calendars.Add(folder, "Outlook review", new DateTime(2024, 1, 9, 10, 0, 0));
+                var pattern = review.GetRecurrencePattern();
+                pattern.RecurrenceType = OlRecurrenceType.olRecursMonthNth;
+                pattern.Instance = 2;
+                pattern.DayOfWeekMask = OlDaysOfWeek.olTuesday;
+                pattern.Interval = 2;
+                review.Save();
+                var series = new JObject { ["title"] = "Google review", ["recurrence"] = "DTSTART;TZID=UTC:20240109T090000\r\nDTEND;TZID=UTC:20240109T100000\r\nRRULE:FREQ=MONTHLY;INTERVAL=2;BYDAY=2TU" };
+                Calendars.Relate(run, folder, Calendars.WriteGoogleCalendar(run, series), CalendarSyncSource.Both);
+
+                Assert.Equal(0, run.Run("sync-calendars", "-s", "True"));
+
+                var fromGoogle = Calendars.Items(folder).Single(a => a.Subject == "Google review").GetRecurrencePattern();
+                Assert.Equal(OlRecurrenceType.olRecursMonthNth, fromGoogle.RecurrenceType);
+                Assert.Equal(2, fromGoogle.Interval);
+                var fromOutlook = JObject.Parse(File.ReadAllText(run.GoogleFile))["calendars"][0]["events"].Single(e => (string)e["title"] == "Outlook review");
+                Assert.Contains("INTERVAL=2", (string)fromOutlook["recurrence"]);
+            }
+        }
+
+        [Fact]
+        public void AnAppointmentWhoseGooglePartnerFailsToParseIsNotSentToGoogleAgain()
+        {
+            using (var run = new AgentRun())
+            {
+                var folder = Calendars.NewOutlookCalendar();
+                Calendars.Add(folder, "Outlook review", DateTime.Today.AddDays(2).AddHours(10));
+                Calendars.Relate(run, folder, Calendars.WriteGoogleCalendar(run), CalendarSyncSource.OutlookToGoogle);
+                Assert.Equal(0, run.Run("sync-calendars", "-s", "True"));
+                Assert.Equal(new[] { "Outlook review" }, Calendars.GoogleTitles(run));
+
+                // The Google copy stops parsing: its pair stands, so only Google may change yet nothing is added to it.
+                var account = JObject.Parse(File.ReadAllText(run.GoogleFile));
+                account["calendars"][0]["events"][0]["recurrence"] = "DTSTART:broken";
+                File.WriteAllText(run.GoogleFile, account.ToString());
+                Assert.Equal(0, run.Run("sync-calendars", "-s", "True"));
+
+                Assert.Equal(new[] { "Outlook review" }, Calendars.GoogleTitles(run));
+            }
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Microsoft.Office.Interop.Outlook;
+using Newtonsoft.Json.Linq;
 using OutlookGmailSync.Managers;
 using Shared.Constants;
 using SqliteProcessing.DbObjects;
@@ -69,6 +70,47 @@ namespace Tests
 
                 Assert.Equal(new[] { "Frank", "Gina" }, run.GoogleNames);
                 Assert.Equal(new[] { "Erin", "Frank", "Gina" }, AgentRun.OutlookNames(folder));
+            }
+        }
+
+        [Fact]
+        public void TwoGoogleGroupsWithTheSameTitleDoNotStopTheSync()
+        {
+            using (var run = new AgentRun())
+            {
+                var folder = run.NewContactsFolder();
+                run.WriteGoogleContacts(("Gina", "Google", "gina@example.com"), ("Hugo", "Google", "hugo@example.com"));
+                var account = JObject.Parse(File.ReadAllText(run.GoogleFile));
+                ((JArray)account["groups"]).Add(new JObject { ["id"] = "team1", ["title"] = "Team" });
+                ((JArray)account["groups"]).Add(new JObject { ["id"] = "team2", ["title"] = "Team" });
+                ((JArray)account["contacts"][0]["groups"]).Add("team1");
+                ((JArray)account["contacts"][1]["groups"]).Add("team2");
+                File.WriteAllText(run.GoogleFile, account.ToString());
+                Relate(run, folder, CalendarSyncSource.Both);
+
+                Assert.Equal(0, run.Run("sync-contacts", "-s", "True"));
+
+                Assert.Equal(new[] { "Gina", "Hugo" }, AgentRun.OutlookNames(folder));
+            }
+        }
+
+        [Fact]
+        public void AnEmailRemovedInGoogleIsClearedInOutlook()
+        {
+            using (var run = new AgentRun())
+            {
+                var folder = run.NewContactsFolder();
+                var frank = AgentRun.AddContact(folder, "Frank", "Both", "frank@example.com");
+                frank.Email2Address = "old@example.com";
+                frank.Save();
+                run.WriteGoogleContacts(("Frank", "Both", "frank@example.com"));
+                Relate(run, folder, CalendarSyncSource.GoogleToOutlook);
+
+                Assert.Equal(0, run.Run("sync-contacts", "-s", "True"));
+
+                var synced = new Application().Session.GetFolderFromID(folder.EntryID).Items.Cast<ContactItem>().Single();
+                Assert.Equal("frank@example.com", synced.Email1Address);
+                Assert.Equal("", synced.Email2Address ?? "");
             }
         }
 
