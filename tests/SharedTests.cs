@@ -68,6 +68,23 @@ namespace Tests
         }
 
         [Fact]
+        public void RunSingletonActionRunsTheActionWhenTheMutexWasAbandoned()
+        {
+            string name = "O4G-TEST-ABANDONED-" + Guid.NewGuid().ToString("N");
+            using (var abandoned = new System.Threading.Mutex(false, name))
+            {
+                // The owning thread ends without releasing the mutex, which leaves it abandoned.
+                var owner = new System.Threading.Thread(() => abandoned.WaitOne());
+                owner.Start();
+                owner.Join();
+
+                bool ran = false;
+                Assert.True(Shared.Managers.SynchronizationProcessesManager.RunSingletonAction(() => ran = true, name));
+                Assert.True(ran);
+            }
+        }
+
+        [Fact]
         public void OutlookFoldersListsTheContactFoldersOfTheProfile()
         {
             Application application = new Application();

@@ -85,6 +85,44 @@ namespace Tests
         }
 
         [Fact]
+        public void WriteMadeWhileAnotherThreadBrieflyHoldsTheWriteMutexIsNotLost()
+        {
+            var wrapper = new SqliteProcessing.DBWrapper(Path.Combine(folder, "Settings.db"));
+            var account = DbObject.Add(wrapper, new GoogleAccount { UserName = "first@example.com" });
+            var held = new System.Threading.ManualResetEventSlim();
+            var holder = new System.Threading.Thread(() =>
+            {
+                using (var mutex = new System.Threading.Mutex(false, "Global\\O4G-SQLITE-{22E95FDB-05B8-42F7-97EF-7BEFA3F727D6}"))
+                {
+                    mutex.WaitOne();
+                    held.Set();
+                    System.Threading.Thread.Sleep(300);
+                    mutex.ReleaseMutex();
+                }
+            });
+            holder.Start();
+            held.Wait();
+
+            account.UserName = "second@example.com";
+            holder.Join();
+
+            Assert.Equal("second@example.com", wrapper.GetObjectById<GoogleAccount>(account.DbId).UserName);
+        }
+
+        [Fact]
+        public void NullInABoolColumnReadsAsFalse()
+        {
+            var wrapper = new SqliteProcessing.DBWrapper(Path.Combine(folder, "Settings.db"));
+            wrapper.ExecuteNonQuery("INSERT INTO GoogleAccounts(username) VALUES('legacy@example.com');");
+
+            var account = wrapper.GetObjects<GoogleAccount>().Single();
+
+            Assert.Equal("legacy@example.com", account.UserName);
+            Assert.False(account.IsLiteRules);
+            Assert.False(account.IsVerified);
+        }
+
+        [Fact]
         public void HashRelationsAreStoredUnderTheirStorageKey()
         {
             var wrapper = new SqliteProcessing.DBWrapper(Path.Combine(folder, "Settings.db"));
