@@ -250,8 +250,8 @@ namespace Shared.Managers
             try
             {
                 // Any failure, such as the service not being installed, is treated as not running.
-                ServiceController svcPrinter = new ServiceController("Garmin Core Update Service");
-                if (svcPrinter.Status == ServiceControllerStatus.Running)
+                ServiceController garminService = new ServiceController("Garmin Core Update Service");
+                if (garminService.Status == ServiceControllerStatus.Running)
                     return true;
             }
             catch (Exception)

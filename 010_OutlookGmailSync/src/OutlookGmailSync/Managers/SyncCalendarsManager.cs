@@ -313,14 +313,14 @@ namespace OutlookGmailSync.Managers
         {
             if (ShowDeleteDialog)
             {
-                var DeleteItemsPrompt = new DeleteItemsPrompt(appointments);
-                DeleteItemsPrompt.ShowDialog();
+                var deletePrompt = new DeleteItemsPrompt(appointments);
+                deletePrompt.ShowDialog();
                 // Once the user turns the prompt off, the answer given here is reused for
                 // every later pair handled by this instance.
-                ShowDeleteDialog = DeleteItemsPrompt.ShowAgain;
-                DeleteDialogResult = DeleteItemsPrompt.DialogResult == DialogResult.OK;
+                ShowDeleteDialog = deletePrompt.ShowAgain;
+                DeleteDialogResult = deletePrompt.DialogResult == DialogResult.OK;
                 // Only the items the user selected are deleted.
-                appointments = DeleteItemsPrompt.GetSelectedItems<GeneralAppointment>();
+                appointments = deletePrompt.GetSelectedItems<GeneralAppointment>();
             }
             return DeleteDialogResult;
         }
