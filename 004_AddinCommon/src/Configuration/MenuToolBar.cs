@@ -1380,167 +1380,167 @@ namespace Addin.Common.Configuration
                 switch (ePicture)
                 {
                     case MenuAndToolbar.SyncNow:
-                        lImg = ((System.Drawing.Bitmap)Resources.synchronize_16x16);
+                        lImg = Resources.synchronize_16x16;
                         break;
                     case MenuAndToolbar.SyncNowMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.synchronize_16x16_mask);
+                        lImg = Resources.synchronize_16x16_mask;
                         break;
                     case MenuAndToolbar.Accounts:
-                        lImg = ((System.Drawing.Bitmap)Resources.accounts_16x16);
+                        lImg = Resources.accounts_16x16;
                         break;
                     case MenuAndToolbar.AccountsMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.accounts_16x16_mask);
+                        lImg = Resources.accounts_16x16_mask;
                         break;
                     case MenuAndToolbar.Other:
-                        lImg = ((System.Drawing.Bitmap)Resources.another_preferences_16);
+                        lImg = Resources.another_preferences_16;
                         break;
                     case MenuAndToolbar.OtherMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.another_preferences_mask);
+                        lImg = Resources.another_preferences_mask;
                         break;
                     case MenuAndToolbar.Contacts:
                     // The settings entries for contacts, calendars and tasks share one configure
                     // icon and one mask.
                     case MenuAndToolbar.Calendars:
                     case MenuAndToolbar.Tasks:
-                        lImg = ((System.Drawing.Bitmap)Resources.configure_16);
+                        lImg = Resources.configure_16;
                         break;
                     case MenuAndToolbar.ContactsMask:
                     case MenuAndToolbar.CalendarsMask:
                     case MenuAndToolbar.TasksMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.configure_mask_16);
+                        lImg = Resources.configure_mask_16;
                         break;
                     // Each enable/disable pair uses the same bitmap. Only the button State
                     // distinguishes them.
                     case MenuAndToolbar.ContactsMenuEnable:
                     case MenuAndToolbar.ContactsMenuDisable:
-                        lImg = ((System.Drawing.Bitmap)Resources.contacts_16);
+                        lImg = Resources.contacts_16;
                         break;
                     case MenuAndToolbar.CalendarsMenuEnable:
                     case MenuAndToolbar.CalendarsMenuDisable:
-                        lImg = ((System.Drawing.Bitmap)Resources.calendar_16);
+                        lImg = Resources.calendar_16;
                         break;
                     case MenuAndToolbar.TasksMenuEnable:
                     case MenuAndToolbar.TasksMenuDisable:
-                        lImg = ((System.Drawing.Bitmap)Resources.tasks_16);
+                        lImg = Resources.tasks_16;
                         break;
                     case MenuAndToolbar.ContactsMenuEnableMask:
                     case MenuAndToolbar.ContactsMenuDisableMask:
                     case MenuAndToolbar.CalendarsMenuEnableMask:
                     case MenuAndToolbar.CalendarsMenuDisableMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.calendar_contacts_events_mask_16);
+                        lImg = Resources.calendar_contacts_events_mask_16;
                         break;
                     case MenuAndToolbar.TasksMenuEnableMask:
                     case MenuAndToolbar.TasksMenuDisableMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.tasks_16_mask);
+                        lImg = Resources.tasks_16_mask;
                         break;
                     case MenuAndToolbar.Export:
                     case MenuAndToolbar.CalendarExport:
-                        lImg = ((System.Drawing.Bitmap)Resources.export_16x16);
+                        lImg = Resources.export_16x16;
                         break;
                     case MenuAndToolbar.ExportMask:
                     case MenuAndToolbar.CalendarExportMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.export_16x16_mask);
+                        lImg = Resources.export_16x16_mask;
                         break;
                     case MenuAndToolbar.Import:
                     case MenuAndToolbar.CalendarImport:
-                        lImg = ((System.Drawing.Bitmap)Resources.import_16x16);
+                        lImg = Resources.import_16x16;
                         break;
                     case MenuAndToolbar.ImportMask:
                     case MenuAndToolbar.CalendarImportMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.import_16x16_mask);
+                        lImg = Resources.import_16x16_mask;
                         break;
                     case MenuAndToolbar.FileAs:
                     case MenuAndToolbar.CalendarFixShiftedAppointments:
-                        lImg = ((System.Drawing.Bitmap)Resources.fix_shifted_events_16);
+                        lImg = Resources.fix_shifted_events_16;
                         break;
                     case MenuAndToolbar.FixBirthday:
-                        lImg = ((System.Drawing.Bitmap)Resources.fix_birthday_16);
+                        lImg = Resources.fix_birthday_16;
                         break;
                     case MenuAndToolbar.FileAsMask:
                     case MenuAndToolbar.CalendarFixShiftedAppointmentsMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.fix_shifted_events_16_mask);
+                        lImg = Resources.fix_shifted_events_16_mask;
                         break;
                     case MenuAndToolbar.FixBirthdayMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.fix_birthday_16_mask);
+                        lImg = Resources.fix_birthday_16_mask;
                         break;
                     case MenuAndToolbar.Activate:
-                        lImg = ((System.Drawing.Bitmap)Resources.license_16x16);
+                        lImg = Resources.license_16x16;
                         break;
                     case MenuAndToolbar.ActivateMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.license_16x16_mask);
+                        lImg = Resources.license_16x16_mask;
                         break;
                     case MenuAndToolbar.EventLog:
-                        lImg = ((System.Drawing.Bitmap)Resources.events_16x16);
+                        lImg = Resources.events_16x16;
                         break;
                     case MenuAndToolbar.EventLogMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.calendar_contacts_events_mask_16);
+                        lImg = Resources.calendar_contacts_events_mask_16;
                         break;
                     case MenuAndToolbar.SendFeedback:
-                        lImg = ((System.Drawing.Bitmap)Resources.feedback_16x16);
+                        lImg = Resources.feedback_16x16;
                         break;
                     case MenuAndToolbar.SendFeedbackMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.feedback_16x16_mask);
+                        lImg = Resources.feedback_16x16_mask;
                         break;
                     case MenuAndToolbar.Online:
-                        lImg = ((System.Drawing.Bitmap)Resources.online_16x16);
+                        lImg = Resources.online_16x16;
                         break;
                     case MenuAndToolbar.OnlineMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.online_16x16_mask);
+                        lImg = Resources.online_16x16_mask;
                         break;
                     case MenuAndToolbar.FAQ:
-                        lImg = ((System.Drawing.Bitmap)Resources.faq_16x16);
+                        lImg = Resources.faq_16x16;
                         break;
                     case MenuAndToolbar.FAQMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.faq_16x16_mask);
+                        lImg = Resources.faq_16x16_mask;
                         break;
                     case MenuAndToolbar.About:
-                        lImg = ((System.Drawing.Bitmap)Resources.about_16x16);
+                        lImg = Resources.about_16x16;
                         break;
                     case MenuAndToolbar.AboutMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.about_16x16_mask);
+                        lImg = Resources.about_16x16_mask;
                         break;
                     case MenuAndToolbar.AboutCompany:
-                        lImg = ((System.Drawing.Bitmap)Resources.about_company_16x16);
+                        lImg = Resources.about_company_16x16;
                         break;
                     case MenuAndToolbar.AboutCompanyMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.about_company_16x16_mask);
+                        lImg = Resources.about_company_16x16_mask;
                         break;
                     case MenuAndToolbar.Free:
-                        lImg = ((System.Drawing.Bitmap)Resources.free_16);
+                        lImg = Resources.free_16;
                         break;
                     case MenuAndToolbar.FreeMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.free_16_mask);
+                        lImg = Resources.free_16_mask;
                         break;
                     case MenuAndToolbar.Trial:
-                        lImg = ((System.Drawing.Bitmap)Resources.trial_16);
+                        lImg = Resources.trial_16;
                         break;
                     case MenuAndToolbar.TrialMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.trial_16_mask);
+                        lImg = Resources.trial_16_mask;
                         break;
                     case MenuAndToolbar.TrialEndl:
-                        lImg = ((System.Drawing.Bitmap)Resources.tria_end_16);
+                        lImg = Resources.tria_end_16;
                         break;
                     case MenuAndToolbar.TrialEndlMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.tria_end_16_mask);
+                        lImg = Resources.tria_end_16_mask;
                         break;
                     case MenuAndToolbar.RequestTrial:
-                        lImg = ((System.Drawing.Bitmap)Resources.request_trial_16);
+                        lImg = Resources.request_trial_16;
                         break;
                     case MenuAndToolbar.RequestTrialMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.request_trial_16_mask);
+                        lImg = Resources.request_trial_16_mask;
                         break;
                     case MenuAndToolbar.RequestCoupon:
                         // The coupon request item reuses the trial request images.
-                        lImg = ((System.Drawing.Bitmap)Resources.request_trial_16);
+                        lImg = Resources.request_trial_16;
                         break;
                     case MenuAndToolbar.RequestCouponMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.request_trial_16_mask);
+                        lImg = Resources.request_trial_16_mask;
                         break;
                     case MenuAndToolbar.LcnsFull:
-                        lImg = ((System.Drawing.Bitmap)Resources.license_16x16);
+                        lImg = Resources.license_16x16;
                         break;
                     case MenuAndToolbar.LcnsFullMask:
-                        lImg = ((System.Drawing.Bitmap)Resources.license_16x16_mask);
+                        lImg = Resources.license_16x16_mask;
                         break;
                     // Kinds with no image return null directly, so the button is left with no
                     // custom picture.

@@ -57,12 +57,12 @@ namespace Addin.Common.Core
             if (isSyncOnSchedule)
             {
                 // GetTimeValue is taken as seconds; 3600 gives a 3 600 000 ms interval.
-                int value = ((EnumSchedulePeriod)schedulePeriod).GetTimeValue();
+                int value = schedulePeriod.GetTimeValue();
                 if (value > 0)
                 {
                     // Stop before changing the interval so the countdown restarts from zero.
                     timer.Stop();
-                    timer.Interval = 1000 * ((int)value);
+                    timer.Interval = 1000 * value;
                     timer.Start();
                 }
                 else

@@ -116,7 +116,7 @@ namespace RalneLia.Communication
         {
             if (!_dispatcher.Thread.Equals(Thread.CurrentThread))
             {
-                return (T) _dispatcher.Invoke(func);
+                return _dispatcher.Invoke(func);
             }
             return func.Invoke();
         }
@@ -1106,7 +1106,7 @@ namespace RalneLia.Communication
                     // The selected calendar is read from the wizard's view model. Only the first
                     // selected item that is a GoogleCalendar is used, and none selected means no
                     // action is taken.
-                    var wizardViewModel = (ChooseGoogleCalendarWizardViewModel)((FrameworkElement)chooseCalendarDialog).DataContext;
+                    var wizardViewModel = (ChooseGoogleCalendarWizardViewModel)chooseCalendarDialog.DataContext;
                     var selectedCalendar = wizardViewModel.ListViewItemsStep2
                         .Where(x => x.IsSelected)
                         .Select(x => x.FolderObject as GoogleCalendar)

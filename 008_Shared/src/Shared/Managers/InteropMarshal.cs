@@ -108,7 +108,7 @@ namespace Shared.Managers
             {
                 try
                 {
-                    refRCWCount = Marshal.FinalReleaseComObject(((object)o));
+                    refRCWCount = Marshal.FinalReleaseComObject(o);
                     o = null;
                 }
                 catch (Exception)
