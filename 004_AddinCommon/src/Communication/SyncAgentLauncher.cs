@@ -39,9 +39,7 @@ namespace Addin.Common.Communication
 				string destinationFileName = string.Format("OutlookGmailSync.{0}.exe", Environment.Is64BitProcess ? "x64" : "x86");
 				string applicationFolderPath = Settings.ApplicationFolderPath;
 
-				string syncAgentPath = Path.Combine(applicationFolderPath, destinationFileName);
-
-				return syncAgentPath;
+				return Path.Combine(applicationFolderPath, destinationFileName);
 			}
 		}
 
@@ -147,8 +145,7 @@ namespace Addin.Common.Communication
 													select string.Format("{0} \"{1}\"", x.Key, x.Value));
 
 
-			string formattedCommand = string.Format("{0} {1}", command, parametersString);
-			return formattedCommand;
+			return string.Format("{0} {1}", command, parametersString);
 		}
 
 		internal static void RunProcess(string command, Dictionary<string, string> parameters = null, Action callback = null, bool silent = false, bool skipDBPath = false, bool showerrors = false)

@@ -86,9 +86,7 @@ namespace Addin.Common.Configuration
             var simpleObjects = dbWrapper.GetObjects<GoogleOutlookContactRelation>();
 
             // LoadAssociations depends on the objects dictionary to keep the association valid.
-            var relationList = GoogleOutlookContactRelation.LoadAssociations(dbWrapper, simpleObjects, includeEmptyContactFolder);
-
-            return relationList;
+            return GoogleOutlookContactRelation.LoadAssociations(dbWrapper, simpleObjects, includeEmptyContactFolder);
         }
 
         /// <summary>
@@ -100,9 +98,7 @@ namespace Addin.Common.Configuration
             // GetObjects of simple classes is for the lack of SQLite knowledge.
             var simpleObjects = dbWrapper.GetObjects<GoogleOutlookCalendarRelation>();
             // LoadAssociations depends on the objects dictionary to keep the association valid.
-            var relationList = GoogleOutlookCalendarRelation.LoadAssociations(dbWrapper, simpleObjects, loadBrokenRules);
-
-            return relationList;
+            return GoogleOutlookCalendarRelation.LoadAssociations(dbWrapper, simpleObjects, loadBrokenRules);
         }
 
 
@@ -111,9 +107,7 @@ namespace Addin.Common.Configuration
             // GetObjects of simple classes is for the lack of SQLite knowledge.
             var simpleObjects = dbWrapper.GetObjects<GoogleOutlookTasksRelation>();
             // LoadAssociations depends on the objects dictionary to keep the association valid.
-            var relationList = GoogleOutlookTasksRelation.LoadAssociations(dbWrapper, simpleObjects, loadBrokenRules);
-
-            return relationList;
+            return GoogleOutlookTasksRelation.LoadAssociations(dbWrapper, simpleObjects, loadBrokenRules);
         }
 
         public GoogleOutlookContactRelation AddGoogleOutlookContactRelation(OutlookFolderInfo outlookFolder, string googleUserName, out string errorMesssage)

@@ -38,8 +38,7 @@ namespace Addin.Common.Core
         public static bool CheckIfProcessRunning(int processId)
         {
             Process[] processlist = Process.GetProcesses();
-            bool res = processlist.Any(x => x.Id == processId);
-            return res;
+            return processlist.Any(x => x.Id == processId);
         }
 
         /// <summary>
@@ -49,8 +48,7 @@ namespace Addin.Common.Core
         public static bool CheckIfProcessRunningByName(int processId, string processName, string arguments)
         {
             Process[] processlist = Process.GetProcesses();
-            bool res = processlist.Any(x => (x.Id == processId && x.ProcessName.ToLower().Contains(processName.ToLower())));
-            return res;
+            return processlist.Any(x => (x.Id == processId && x.ProcessName.ToLower().Contains(processName.ToLower())));
         }
 
         public static string GetProcessNameById(int processId)

@@ -202,8 +202,7 @@ namespace Shared.Managers
         public static bool CheckIfEventSignaled(string name)
         {
             EventWaitHandle resetEvent = GetEventHandle(name);
-            bool fSignaled = resetEvent.WaitOne(0);
-            return fSignaled;
+            return resetEvent.WaitOne(0);
         }
         public static void FireEvent(string name)
         {

@@ -86,15 +86,12 @@ namespace OutlookGmailSync.Managers
         /// </summary>
         private static bool CompareLists<T>(List<T> o1, List<T> o2)
         {
-            List<T> lo1 = o1;
-            List<T> lo2 = o2;
-
-            if (lo1.Count != lo2.Count)
+            if (o1.Count != o2.Count)
                 return false;
 
-            foreach (var item in lo1)
+            foreach (var item in o1)
             {
-                if (!lo2.Contains(item))
+                if (!o2.Contains(item))
                     return false;
             }
             return true;
