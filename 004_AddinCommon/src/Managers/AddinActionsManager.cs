@@ -663,7 +663,7 @@ namespace Addin.Common.Managers
 			else if (sender is System.Windows.Controls.CheckBox)
 				fRes = (sender as System.Windows.Controls.CheckBox).IsChecked.GetValueOrDefault();
 			else if (sender is CommandBarButton)
-				fRes = ((sender as CommandBarButton).FaceId != 7623);
+				fRes = ((sender as CommandBarButton).FaceId != FaceIdChecked);
 			return fRes;
 		}
 
@@ -696,7 +696,7 @@ namespace Addin.Common.Managers
 				Settings.Instance.SyncPictures = IsCheckBoxChecked(sender);
 				if (sender is CommandBarButton)
 				{
-					(sender as CommandBarButton).FaceId = Settings.Instance.SyncPictures ? 7623 : 7621;
+					(sender as CommandBarButton).FaceId = Settings.Instance.SyncPictures ? FaceIdChecked : FaceIdUnchecked;
 					(sender as CommandBarButton).State = Settings.Instance.SyncPictures ?
 						MsoButtonState.msoButtonDown : MsoButtonState.msoButtonUp;
 				}
@@ -713,7 +713,7 @@ namespace Addin.Common.Managers
 				Settings.Instance.SyncReminders = IsCheckBoxChecked(sender);
 				if (sender is CommandBarButton)
 				{
-					(sender as CommandBarButton).FaceId = Settings.Instance.SyncReminders ? 7623 : 7621;
+					(sender as CommandBarButton).FaceId = Settings.Instance.SyncReminders ? FaceIdChecked : FaceIdUnchecked;
 					(sender as CommandBarButton).State = Settings.Instance.SyncReminders ?
 						MsoButtonState.msoButtonDown : MsoButtonState.msoButtonUp;
 				}
@@ -729,7 +729,7 @@ namespace Addin.Common.Managers
 				Settings.Instance.CleanCategories = IsCheckBoxChecked(sender);
 				if (sender is CommandBarButton)
 				{
-					(sender as CommandBarButton).FaceId = Settings.Instance.CleanCategories ? 7623 : 7621;
+					(sender as CommandBarButton).FaceId = Settings.Instance.CleanCategories ? FaceIdChecked : FaceIdUnchecked;
 					(sender as CommandBarButton).State = Settings.Instance.CleanCategories ?
 						MsoButtonState.msoButtonDown : MsoButtonState.msoButtonUp;
 				}
@@ -768,7 +768,7 @@ namespace Addin.Common.Managers
 				Settings.Instance.SyncCalendars = correctValue(Settings.Instance.SyncCalendars);
 				if (sender is CommandBarButton)
 				{
-					(sender as CommandBarButton).FaceId = Settings.Instance.SyncCalendars ? 7623 : 7621;
+					(sender as CommandBarButton).FaceId = Settings.Instance.SyncCalendars ? FaceIdChecked : FaceIdUnchecked;
 					(sender as CommandBarButton).State = Settings.Instance.SyncCalendars ?
 						MsoButtonState.msoButtonDown : MsoButtonState.msoButtonUp;
 				}
