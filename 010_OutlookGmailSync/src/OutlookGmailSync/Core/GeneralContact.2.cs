@@ -1257,13 +1257,29 @@ namespace OutlookGmailSync.Core
                 }
             }
         }
+        /// <summary>
+        /// Of this contact and the other one of a pair, the one that stands for Gmail.
+        /// </summary>
+        private GeneralContact GmailSide(GeneralContact contact)
+        {
+            return Type == Shared.Constants.ContactType.Gmail ? this : contact;
+        }
+
+        /// <summary>
+        /// Of this contact and the other one of a pair, the one that stands for Outlook. A backup's
+        /// card (Imported) is the Outlook side, and the Outlook contact it restores the other.
+        /// </summary>
+        private GeneralContact OutlookSide(GeneralContact contact)
+        {
+            return Type == Shared.Constants.ContactType.Outlook || Type == Shared.Constants.ContactType.Imported ? this : contact;
+        }
+
         private void ActWithAllProperties(GeneralContact contact, Func<object, object, object> act)
         {
             // The merge callback always receives the Gmail value first and the Outlook value
-            // second, whichever side this instance is. A backup's card (Imported) is the Outlook
-            // side, and the Outlook contact it restores the other.
-            GeneralContact gmail = Type == Shared.Constants.ContactType.Gmail ? this : contact;
-            GeneralContact outlook = Type == Shared.Constants.ContactType.Outlook || Type == Shared.Constants.ContactType.Imported ? this : contact;
+            // second, whichever side this instance is.
+            GeneralContact gmail = GmailSide(contact);
+            GeneralContact outlook = OutlookSide(contact);
 
             // Each chained assignment writes the merged value into both contacts, so after a merge
             // they hold the same field values.
@@ -1382,8 +1398,8 @@ namespace OutlookGmailSync.Core
         public void MergeWithContact(GeneralContact contact)
         {
             // Each value is paired with the modification time of its own side.
-            var gmailModified = Type == Shared.Constants.ContactType.Gmail ? this.LastModified : contact.LastModified;
-            var outlookModified = Type == Shared.Constants.ContactType.Outlook || Type == Shared.Constants.ContactType.Imported ? this.LastModified : contact.LastModified;
+            var gmailModified = GmailSide(contact).LastModified;
+            var outlookModified = OutlookSide(contact).LastModified;
             Func<object, object, object> merge = (gmailProperty, outlookProperty) => MergeRulesManager.MergeObjects(gmailProperty, gmailModified, outlookProperty, outlookModified);
             ActWithAllProperties(contact, merge);
         }
