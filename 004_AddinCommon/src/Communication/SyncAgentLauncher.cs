@@ -64,7 +64,8 @@ namespace Addin.Common.Communication
 				RemoveCompletedProcessesFromRunningAgents();
 				// A key matches only when it starts with the command and contains the current
 				// settings database path, so agents for other databases are not counted.
-				return runningAgents.Keys.Any(x => x.StartsWith("sync-contacts") && x.Contains(GetEffectiveSettingsDBFilePath()));
+				string settingsDBFilePath = GetEffectiveSettingsDBFilePath();
+				return runningAgents.Keys.Any(x => x.StartsWith("sync-contacts") && x.Contains(settingsDBFilePath));
 			}
 		}
 
@@ -73,7 +74,8 @@ namespace Addin.Common.Communication
 			get
 			{
 				RemoveCompletedProcessesFromRunningAgents();
-				return runningAgents.Keys.Any(x => x.StartsWith("sync-calendars") && x.Contains(GetEffectiveSettingsDBFilePath()));
+				string settingsDBFilePath = GetEffectiveSettingsDBFilePath();
+				return runningAgents.Keys.Any(x => x.StartsWith("sync-calendars") && x.Contains(settingsDBFilePath));
 			}
 		}
 
@@ -82,7 +84,8 @@ namespace Addin.Common.Communication
 			get
 			{
 				RemoveCompletedProcessesFromRunningAgents();
-				return runningAgents.Keys.Any(x => x.StartsWith("sync-tasks") && x.Contains(GetEffectiveSettingsDBFilePath()));
+				string settingsDBFilePath = GetEffectiveSettingsDBFilePath();
+				return runningAgents.Keys.Any(x => x.StartsWith("sync-tasks") && x.Contains(settingsDBFilePath));
 			}
 		}
 
