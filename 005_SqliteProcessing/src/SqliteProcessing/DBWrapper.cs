@@ -990,17 +990,19 @@ namespace SqliteProcessing
                 {
                     // Waits for the mutex to become free.
                     haveHandle = dBWrapperMutex.WaitOne();
+                }
+                catch (AbandonedMutexException)
+                {
+                    // A mutex abandoned by its owner is acquired all the same.
+                    haveHandle = true;
+                }
+                try
+                {
                     if (haveHandle)
                     {
                         action();
                         result = true;
                     }
-                }
-                catch (AbandonedMutexException)
-                {
-                    haveHandle = true;
-                    action();
-                    result = true;
                 }
                 finally
                 {

@@ -107,6 +107,15 @@ namespace Shared.Managers
                 try
                 {
                     haveLock = mutex.WaitOne(0, false);
+                }
+                catch (AbandonedMutexException)
+                {
+                    // Log the fact that the mutex was abandoned in another process,
+                    // it will still get acquired
+                    haveLock = true;
+                }
+                try
+                {
                     if (haveLock)
                     {
                         // execute action
@@ -120,16 +129,6 @@ namespace Shared.Managers
                         fReturn = false;
                     }
 
-                }
-                catch (AbandonedMutexException)
-                {
-                    // Log the fact that the mutex was abandoned in another process,
-                    // it will still get acquired
-                    haveLock = true;
-                    action();
-                    fReturn = true;
-                    if (eventlogs != null)
-                        eventlogs("Main Action Thread finished successfully");
                 }
                 finally
                 {
