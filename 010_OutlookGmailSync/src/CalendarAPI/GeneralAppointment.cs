@@ -183,9 +183,11 @@ namespace CalendarAPI
         /// </summary>
         public void Merge(GeneralAppointment appointment)
         {
+            var googleModified = Type == Constants.CalendarType.Google ? this.LastModifiedUTC : appointment.LastModifiedUTC;
+            var outlookModified = Type == Constants.CalendarType.Outlook ? this.LastModifiedUTC : appointment.LastModifiedUTC;
             Func<object, object, object> act = (googleProperty, outlookProperty) =>
             {
-                return MergeRulesManager.MergeObjects(googleProperty, (Type == Constants.CalendarType.Google ? this : appointment).LastModifiedUTC, outlookProperty, (Type == Constants.CalendarType.Outlook ? this : appointment).LastModifiedUTC);
+                return MergeRulesManager.MergeObjects(googleProperty, googleModified, outlookProperty, outlookModified);
             };
 
             ActWithAllProperties(appointment, act);
