@@ -56,6 +56,39 @@ namespace Tests
         }
 
         [Fact]
+        public void TheAnswerToTheDeletePromptIsKeptForTheNextSync()
+        {
+            using (var run = new AgentRun())
+            {
+                var folder = run.NewContactsFolder();
+                AgentRun.AddContact(folder, "Alice", "Outlook", "alice@example.com");
+                Relate(run, folder, CalendarSyncSource.Both);
+                Assert.Equal(0, run.Run("sync-contacts", "-s", "True"));
+                new Application().Session.GetFolderFromID(folder.EntryID).Items.Cast<ContactItem>().Single().Delete();
+                var settings = new Settings();
+                run.Database.LoadObject(settings);
+                settings.ShowDeleteContacts = true;
+                settings.DeleteContactsResult = true;
+
+                // The user closes the delete prompt without deleting.
+                new System.Threading.Thread(() =>
+                {
+                    System.Windows.Forms.Form prompt;
+                    while ((prompt = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().FirstOrDefault(f => f.GetType().Name == "DeleteItemsPrompt")) == null)
+                    {
+                        System.Threading.Thread.Sleep(100);
+                    }
+                    prompt.Invoke((Action)prompt.Close);
+                }) { IsBackground = true }.Start();
+                Assert.Equal(0, OutlookGmailSync.AgentCommand.Run(new[] { "sync-contacts", "--db-path", run.DatabasePath, "--outlookVersion", "11.0", "--profile", "Outlook" }));
+
+                run.Database.LoadObject(settings);
+                Assert.False(settings.DeleteContactsResult);
+                Assert.Equal(new[] { "Alice" }, run.GoogleNames);
+            }
+        }
+
+        [Fact]
         public void AOneWayRelationWritesOnlyItsTargetAndMatchesTheSamePerson()
         {
             using (var run = new AgentRun())

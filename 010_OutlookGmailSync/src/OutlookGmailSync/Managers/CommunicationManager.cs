@@ -140,7 +140,7 @@ namespace OutlookGmailSync.Managers
         {
             InternalLogger.Log("+ Client Channel: Host processing SyncContacts Command");
             // Ref parameters cannot be used inside lambdas. The flags travel through these locals
-            // and are copied back after DoSafe returns.
+            // and are copied back once the sync has finished.
             bool localShowDeleteDialog = showDeleteDialog;
             bool localDeleteDialogresult = deleteDialogresult; 
 
@@ -194,6 +194,7 @@ namespace OutlookGmailSync.Managers
 
             // If DoSafe caught an error, these still hold the values the caller passed in, unless
             // the sync delegate had already updated them.
+            WaitForRunningActions();
             showDeleteDialog = localShowDeleteDialog;
             deleteDialogresult = localDeleteDialogresult;
 
