@@ -71,6 +71,17 @@ namespace Tests
         }
 
         [Fact]
+        public void AConfigUpdateWithoutTheGroupCleanupValueKeepsTheCategoryCleanup()
+        {
+            RalneLia.Factories.Outlook.OutlookFactory.Application = new Microsoft.Office.Interop.Outlook.Application();
+            AddinSettings.Instance.CleanCategories = true;
+
+            new RalneLia.Communication.CallbackReciever().UpdateConfigOptions(new Shared.Communication.ConfigChangesInfo { ShowDeleteDialog = true });
+
+            Assert.True(AddinSettings.Instance.CleanCategories);
+        }
+
+        [Fact]
         public void TheFreeEditionIsWhatTheSettingsReport()
         {
             AddinSettings.SetCurrentProfileFolderName("tests-" + Guid.NewGuid().ToString("N"));

@@ -100,8 +100,8 @@ namespace RalneLia.Communication
             Settings.Instance.ShowDeleteAppointments = info.ShowDeleteAppointmentsDialog ?? Settings.Instance.ShowDeleteAppointments;
             Settings.Instance.DeleteAppointmentsResult = info.DeleteAppointmentsDialogResult ?? Settings.Instance.DeleteAppointmentsResult;
             // CleanCategories is only ever turned off here, never on. A missing
-            // CleanupGoogleGroups value counts as false and clears it.
-            var cleanup = info.CleanupGoogleGroups ?? false;
+            // CleanupGoogleGroups value leaves it as it is.
+            var cleanup = info.CleanupGoogleGroups ?? Settings.Instance.CleanCategories;
             if (!cleanup && Settings.Instance.CleanCategories)
             {
                 Settings.Instance.CleanCategories = cleanup;
