@@ -21,22 +21,22 @@ namespace Addin.Common.Converters
                 switch (param)
                 {
                     case CalendarSyncSource.Google:
-                        // Syncing from Google writes into Outlook here only if the Google side is
-                        // writable, so the check follows the Google flag as the code reads.
-                        return !calendarModel.GoogleCalendar.IsReadOnly;
+                        // Syncing from Google writes into Outlook, so the Outlook calendar must be
+                        // writable.
+                        return !calendarModel.OutlookCalendar.IsReadOnly;
                     case CalendarSyncSource.TwoWays:
                         return !calendarModel.GoogleCalendar.IsReadOnly && !calendarModel.OutlookCalendar.IsReadOnly;
                     case CalendarSyncSource.Outlook:
-                        return !calendarModel.OutlookCalendar.IsReadOnly;
+                        return !calendarModel.GoogleCalendar.IsReadOnly;
                 }
             }
 
             var contactModel = relationModel.GetRelationModel() as SqliteProcessing.DbObjects.GoogleOutlookContactRelation;
             if (contactModel != null)
             {
-                // For contacts only the Outlook folder is checked; a Google-direction choice stays
+                // For contacts only the Outlook folder is checked; an Outlook-direction choice stays
                 // enabled.
-                if (param == CalendarSyncSource.Outlook || param == CalendarSyncSource.TwoWays)
+                if (param == CalendarSyncSource.Google || param == CalendarSyncSource.TwoWays)
                 {
                     return !contactModel.OutlookContactFolder.IsReadOnly;
                 }
