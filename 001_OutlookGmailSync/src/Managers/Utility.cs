@@ -74,7 +74,6 @@ namespace OutlookGmailSync.Managers
                     request.Method = "HEAD";
                     using (var response = (HttpWebResponse)request.GetResponse())
                     {
-                        response.Close();
                         var contentType = response.ContentType;
                         if (response.StatusCode == HttpStatusCode.OK && contentType.ToLower().Contains("image"))
                         {
@@ -83,6 +82,7 @@ namespace OutlookGmailSync.Managers
                         }
 
                         ExceptionAgregator.AddLogEvent(string.Format("... Warning: failed to validate picture Uri ({2}): {0} {1}", response.StatusCode, response.StatusDescription, sltTime[i]), i < 1);
+                        response.Close();
                     }
                 }
                 catch (Exception ex)
