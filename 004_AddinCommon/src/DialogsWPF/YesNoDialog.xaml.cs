@@ -93,8 +93,8 @@ namespace Addin.Common.DialogsWPF {
 			var savedRowHeight = checkBoxRow.Height.Value;
 			if (!showControl) {
 				checkBoxRow.Height = new GridLength(0);
+				Height = Height - savedRowHeight;
 			}
-			Height = Height - savedRowHeight;
 		}
 
 		public void SetCheckBoxText(string text) {
