@@ -140,7 +140,6 @@ namespace OutlookGmailSync
                 bool fShowDeleteDialog = command.Settings.ShowDeleteContacts && !command.Silent;
                 bool fDeleteDialogResult = command.Settings.DeleteContactsResult;
                 var relationResult = operations.SyncContacts(new List<GmailAccount> { account }, settings, command.Silent, ref fShowDeleteDialog, ref fDeleteDialogResult);
-                CommunicationManager.WaitForRunningActions();
                 if (!command.Silent)
                 {
                     command.Settings.ShowDeleteContacts = fShowDeleteDialog;

@@ -192,9 +192,9 @@ namespace OutlookGmailSync.Managers
                 settings
                 );
 
+            WaitForRunningActions();
             // If DoSafe caught an error, these still hold the values the caller passed in, unless
             // the sync delegate had already updated them.
-            WaitForRunningActions();
             showDeleteDialog = localShowDeleteDialog;
             deleteDialogresult = localDeleteDialogresult;
 
